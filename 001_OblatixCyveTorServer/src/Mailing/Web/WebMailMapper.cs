@@ -1,0 +1,74 @@
+using Oblatix.CyveTor.Server.Mailing.Web.Model;
+using Oblatix.CyveTor.Shared.Helpers;
+using System.Net.Mail;
+
+namespace Oblatix.CyveTor.Server.Mailing.Web;
+
+/// <summary>
+/// Maps a Mail onto the JSON shape posted to the HTTP mail service.
+/// </summary>
+public static class WebMailMapper
+{
+    private const int MaxRecipientBatchCount = 500;
+
+    /// <summary>
+    /// Yields one WebMail per batch of at most 500 recipients, so 1,200 addresses give batches of
+    /// 500, 500 and 200. Each batch's addresses are returned with it so the caller knows who a
+    /// successful post reached. The method is lazy, and attachments are read again for every batch.
+    /// </summary>
+    public static IEnumerable<(WebMail Mail, MailAddress[] MailAddress)> CreateWebMails(this Mail mail)
+    {
+        foreach (var mailAddress in mail.To.Batch(MaxRecipientBatchCount))
+            yield return (new WebMail
+            {
+                From = mail.From.CreateEmailAddress(),
+                Recipients = mailAddress.Select(a => a.CreateRecipients()).ToArray(),
+                Subject = mail.Subject,
+                Contents = new[] { mail.HtmlContent.CreateHtmlContent() },
+                Attachments = mail.Attachments.Select(a => a.CreateAttachment()).ToArray()
+            }, mailAddress);
+    }
+
+    /// <summary>
+    /// Each address gets its own recipients entry with a single To, so recipients in a batch do not
+    /// see each other.
+    /// </summary>
+    private static WebMailRecipients CreateRecipients(this MailAddress a)
+    {
+        return new WebMailRecipients
+        {
+            To = new[] { a.CreateEmailAddress() }
+        };
+    }
+
+    private static WebMailEmailAddress CreateEmailAddress(this MailAddress a)
+    {
+        return new WebMailEmailAddress
+        {
+            Email = a.Address,
+            Name = a.DisplayName
+        };
+    }
+
+    private static WebMailContent CreateHtmlContent(this string a)
+    {
+        return new WebMailContent
+        {
+            Type = "text/html",
+            Value = a
+        };
+    }
+
+
+    private static WebMailAttachment CreateAttachment(this Attachment a)
+    {
+        return new WebMailAttachment
+        {
+            ContentId = a.ContentId,
+            Content = Convert.ToBase64String(File.ReadAllBytes(a.FileName)),
+            Type = a.ContentType,
+            FileName = a.Name ?? Path.GetFileName(a.FileName),
+            Disposition = a.IsInline ? "inline" : "attachment"
+        };
+    }
+}
