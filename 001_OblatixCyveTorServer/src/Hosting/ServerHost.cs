@@ -1,0 +1,56 @@
+using Autofac;
+using Autofac.Core;
+using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.AppSettings.ConfigurationSource;
+using Oblatix.CyveTor.Shared.ConsoleWriting;
+using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Startup;
+using Oblatix.CyveTor.Shared.TimeProviders;
+
+namespace Oblatix.CyveTor.Server.Hosting;
+
+/// <summary>
+/// The main web host: the server's services, controllers and startup services.
+/// </summary>
+public static class ServerHost
+{
+    public static WebApplication Build(ServerStartupArguments startupArguments, GlobalAppSettings appSettings, FileLoggerWriter fileLoggerWriter)
+    {
+        var port = startupArguments.Port ?? new WebHostConfiguration(appSettings.GetSnapshot()).PortNumber.ToString();
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions
+        {
+            Args = startupArguments.CommandLineArguments,
+            ContentRootPath = Path.GetDirectoryName(MainAssembly.Current.Location)
+        });
+        ServerConsole.PrintHeader();
+
+        builder.Host.UseServiceProviderFactory(new CyveTorServiceProviderFactory());
+        builder.Host.ConfigureContainer<ContainerBuilder>(
+            cb => AutofacConfiguratorFactory.Create(appSettings, startupArguments).ConfigureBuilder(cb, HostModules()));
+        builder.WebHost.UseUrls("http://+:" + port);
+        builder.Configuration.Sources.Insert(0, new GlobalAppSettingsConfigurationSource(appSettings));
+        builder.Logging.AddFileLogger(fileLoggerWriter);
+
+        builder.Services.AddSettingsTimeProvider();
+        builder.Services.AddHttpClient();
+        builder.Services.AddControllers()
+            .AddApplicationPart(MainAssembly.Current)
+            .AddNewtonsoftJson();
+        builder.Services.AddSingleton<StartupServicesStateAccessor>();
+        builder.Services.AddHostedService<StartupServicesRunner>();
+
+        var app = builder.Build();
+        StartupHandler.OnServicesConfigured(app.Services);
+
+        app.UseRouting();
+        app.MapControllers();
+
+        ServerConsole.PrintFooter();
+        Console.WriteLine($"Listening on: http://localhost:{port}");
+        return app;
+    }
+
+    private static IEnumerable<IModule> HostModules() => [];
+}

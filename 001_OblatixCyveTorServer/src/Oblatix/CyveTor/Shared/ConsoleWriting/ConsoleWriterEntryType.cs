@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Shared.ConsoleWriting;
+
+public enum ConsoleWriterEntryType
+{
+    Info,
+    Success,
+    Warning,
+    Error,
+}
