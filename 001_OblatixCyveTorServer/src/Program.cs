@@ -21,7 +21,7 @@ public static class Program
     /// <summary>
     /// CyraRelSettings.json beside the executable, then the one in the data folder it names.
     /// </summary>
-    public static GlobalAppSettings LoadAppSettings()
+    private static GlobalAppSettings LoadAppSettings()
     {
         var settingsFile = new SettingsFileUpdater(Paths.GetAbsolutePath("CyraRelSettings.json"), false);
         var dataDirSettingsFile = new SettingsFileUpdater(Path.Combine(settingsFile.GetSnapshot().DataDir(), "CyraRelSettings.json"), true);

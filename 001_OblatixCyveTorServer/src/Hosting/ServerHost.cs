@@ -34,7 +34,6 @@ public static class ServerHost
         builder.Logging.AddFileLogger(fileLoggerWriter);
 
         builder.Services.AddSettingsTimeProvider();
-        builder.Services.AddHttpClient();
         builder.Services.AddControllers()
             .AddApplicationPart(MainAssembly.Current)
             .AddNewtonsoftJson();
@@ -48,9 +47,12 @@ public static class ServerHost
         app.MapControllers();
 
         ServerConsole.PrintFooter();
-        Console.WriteLine($"Listening on: http://localhost:{port}");
+        app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"Listening on: http://localhost:{port}"));
         return app;
     }
 
+    /// <summary>
+    /// The modules of the first commit, each as its area compiles.
+    /// </summary>
     private static IEnumerable<IModule> HostModules() => [];
 }
