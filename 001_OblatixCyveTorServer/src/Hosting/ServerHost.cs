@@ -1,5 +1,6 @@
 using Autofac;
 using Autofac.Core;
+using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -34,6 +35,9 @@ public static class ServerHost
         builder.Logging.AddFileLogger(fileLoggerWriter);
 
         builder.Services.AddSettingsTimeProvider();
+        // Telemetry is sent only where the settings give "ApplicationInsights.ConnectionString".
+        builder.Services.AddApplicationInsightsTelemetry();
+        builder.Services.Configure<AppInsightsSamplingSettings>(builder.Configuration.GetSection("ApplicationInsights:Sampling"));
         builder.Services.AddControllers()
             .AddApplicationPart(MainAssembly.Current)
             .AddNewtonsoftJson();
@@ -43,6 +47,7 @@ public static class ServerHost
         var app = builder.Build();
         StartupHandler.OnServicesConfigured(app.Services);
 
+        app.ConfigureAppInsights();
         app.UseRouting();
         app.MapControllers();
 
