@@ -30,17 +30,22 @@ public class SchedulingTests
     [Fact]
     public async Task SchedulerWaitsWhilePausedAndSurvivesAFailingRun()
     {
+        var failed = new TaskCompletionSource();
         var ran = new TaskCompletionSource();
         var runs = 0;
         var scheduler = new AsyncTaskScheduler(_ =>
         {
-            if (++runs == 1) throw new InvalidOperationException("fails");
+            if (++runs == 1)
+            {
+                failed.SetResult();
+                throw new InvalidOperationException("fails");
+            }
             ran.SetResult();
             return Task.FromResult<TimeSpan?>(null);
         });
 
         scheduler.Schedule(TimeSpan.Zero);
-        await Task.Delay(100);
+        await failed.Task.WaitAsync(TimeSpan.FromSeconds(5));
         var pause = await scheduler.PauseAsync();
         scheduler.Schedule(TimeSpan.Zero);
         await Task.Delay(100);
@@ -62,7 +67,7 @@ public class SchedulingTests
         var runner = new StartupServicesRunner(controller, state, NullLogger<StartupServicesRunner>.Instance);
 
         await runner.StartAsync(CancellationToken.None);
-        for (var i = 0; i < 50 && state.State == StartupServicesState.Starting; i++) await Task.Delay(20);
+        for (var i = 0; i < 250 && state.State == StartupServicesState.Starting; i++) await Task.Delay(20);
         Assert.Equal(StartupServicesState.Failed, state.State);
 
         await runner.StopAsync(CancellationToken.None);
