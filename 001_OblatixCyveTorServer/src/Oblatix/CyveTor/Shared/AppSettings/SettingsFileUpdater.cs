@@ -21,8 +21,6 @@ public sealed class SettingsFileUpdater : ISettingsSource
         _createDirectory = createDirectory;
     }
 
-    public string FilePath => _path;
-
     public IGlobalAppSettingsSnapshot GetSnapshot() => new GlobalAppSettingsSnapshot(Read());
 
     public async Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(CancellationToken cancellationToken = default)
