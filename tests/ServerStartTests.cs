@@ -11,12 +11,14 @@ namespace CyveTor.Server.Tests;
 
 public class ServerStartTests
 {
-    // J1: the main host starts, runs its startup services and reports their state over HTTP.
+    // J1: the main host starts on the configured database (SQLite), runs its startup services and reports their state over HTTP.
     [Fact]
     public async Task ServerStartingStateIsServedOnceTheStartupServicesRan()
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
-        var appSettings = new GlobalAppSettings(new SettingsFileUpdater(Path.Combine(folder, "CyraRelSettings.json"), true));
+        var settingsFile = Path.Combine(folder, "CyraRelSettings.json");
+        File.WriteAllText(settingsFile, DynamicSettings.Empty.Update("dataDir", folder).Update("database.provider", "SQLite").Serialize());
+        var appSettings = new GlobalAppSettings(new SettingsFileUpdater(settingsFile, true));
         var port = FreePort();
         await using var app = ServerHost.Build(ServerStartupArguments.Parse(["--port", port.ToString()]), appSettings, new FileLoggerWriter(folder));
         await app.StartAsync();

@@ -1,6 +1,8 @@
 using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Databases.Sql;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Startup;
 
@@ -13,6 +15,10 @@ public static class Program
         var startupArguments = ServerStartupArguments.Parse(args);
         var appSettings = LoadAppSettings();
         var fileLoggerWriter = new FileLoggerWriter(Path.Combine(appSettings.GetSnapshot().DataDir(), "Logs"));
+
+        // The wizard runs when asked for, for the upgrade step, and while no database is configured.
+        if (startupArguments.Setup || startupArguments.MsiUpgrade || appSettings.GetSnapshot().GetDatabaseProvider() is null)
+            return SetupHost.Start(startupArguments, appSettings, fileLoggerWriter) ? 0 : 1;
 
         ServerHost.Build(startupArguments, appSettings, fileLoggerWriter).Run();
         return 0;

@@ -1,11 +1,14 @@
 using Autofac;
 using Autofac.Core;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.AppSettings.ConfigurationSource;
 using Oblatix.CyveTor.Shared.ConsoleWriting;
+using Oblatix.CyveTor.Shared.DatabaseInitialization;
+using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Startup;
 using Oblatix.CyveTor.Shared.TimeProviders;
@@ -35,6 +38,7 @@ public static class ServerHost
         builder.Logging.AddFileLogger(fileLoggerWriter);
 
         builder.Services.AddSettingsTimeProvider();
+        new DatabaseServiceProviderFactory(appSettings).AddDatabaseServices(builder.Services, appSettings.GetSnapshot().GetDynamicSettings());
         // Telemetry is sent only where the settings give "ApplicationInsights.ConnectionString".
         builder.Services.AddApplicationInsightsTelemetry();
         builder.Services.Configure<AppInsightsSamplingSettings>(builder.Configuration.GetSection("ApplicationInsights:Sampling"));
@@ -46,6 +50,7 @@ public static class ServerHost
 
         var app = builder.Build();
         StartupHandler.OnServicesConfigured(app.Services);
+        InitializeDatabase(app.Services, appSettings);
 
         app.ConfigureAppInsights();
         app.UseRouting();
@@ -54,6 +59,19 @@ public static class ServerHost
         ServerConsole.PrintFooter();
         app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"Listening on: http://localhost:{port}"));
         return app;
+    }
+
+    /// <summary>
+    /// The configured database is initialised as the setup wizard does it, before any service reads
+    /// it; from then on the settings beyond the settings file are kept in the database.
+    /// </summary>
+    private static void InitializeDatabase(IServiceProvider services, GlobalAppSettings appSettings)
+    {
+        services.GetRequiredService<DatabaseInitializationService>().InitializeAsync().GetAwaiter().GetResult();
+        services.GetRequiredService<DocumentDatabaseConfigurator>().EnsureConfigured();
+        var databaseSettingsSource = services.GetRequiredService<DatabaseSettingsSource>();
+        databaseSettingsSource.RefreshAsync(CancellationToken.None).GetAwaiter().GetResult();
+        appSettings.SetSourceUpdater(databaseSettingsSource);
     }
 
     /// <summary>

@@ -94,6 +94,8 @@ public static class SetupHost
 		builder.Host.ConfigureContainer<ContainerBuilder>(
 			cb => AutofacConfiguratorFactory.Create(appSettings, startupArguments).ConfigureBuilder(cb, null));
 		builder.WebHost.UseUrls(url);
+		// Serves the framework's scripts (_framework/blazor.server.js) beside the wizard's web root.
+		builder.WebHost.UseStaticWebAssets();
 		// Inserted at index 0 so later sources, such as command-line arguments, take precedence
 		// over app settings.
 		builder.Configuration.Sources.Insert(0, new GlobalAppSettingsConfigurationSource(appSettings));

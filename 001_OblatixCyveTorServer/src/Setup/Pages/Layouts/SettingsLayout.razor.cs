@@ -1,6 +1,5 @@
 using Oblatix.CyveTor.Server.Setup.Components;
 using Oblatix.CyveTor.Server.Setup.DatabaseConnectionHandling;
-using Oblatix.CyveTor.Server.Setup.Helpers;
 using Oblatix.CyveTor.Server.TranslationServices;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -7,4 +7,23 @@ public static class AppSettingsSnapshotExtensions
     /// </summary>
     public static string DataDir(this IGlobalAppSettingsSnapshot snapshot)
         => Paths.GetAbsolutePath(snapshot.Get<string>("dataDir") ?? "Data");
+
+    /// <summary>
+    /// The display language ("general.language"), English by default.
+    /// </summary>
+    public static string GetDisplayLanguage(this IGlobalAppSettingsSnapshot snapshot)
+        => snapshot.Get<string>("general.language") ?? "en";
+
+    public static void SetDisplayLanguage(this IGlobalAppSettingsUpdater updater, string language)
+        => updater.Update("general.language", language);
+
+    /// <summary>
+    /// "web.authentication.type"; without it Windows users sign in on Windows and the server's own
+    /// users elsewhere.
+    /// </summary>
+    public static string AuthenticationType(this IGlobalAppSettingsSnapshot snapshot)
+        => snapshot.Get<string>("web.authentication.type") ?? (OperatingSystem.IsWindows() ? "Windows" : "CyveTor");
+
+    public static bool IsWindowsAuthentication(this IGlobalAppSettingsSnapshot snapshot)
+        => snapshot.AuthenticationType() == "Windows";
 }

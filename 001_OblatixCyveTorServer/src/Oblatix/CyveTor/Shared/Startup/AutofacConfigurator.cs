@@ -1,5 +1,7 @@
 using Autofac;
 using Autofac.Core;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.General;
+using Oblatix.CyveTor.Server.TranslationServices;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Server.Web.ScopedTasks;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -21,6 +23,8 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
         builder.Register(c => new WebHostConfiguration(c.Resolve<IGlobalAppSettingsSnapshot>()));
         builder.RegisterType<StartupServiceController>().SingleInstance();
         builder.RegisterType<ScopedTaskRunner>().As<IScopedTaskRunner>().SingleInstance();
+        builder.RegisterType<TranslationCache>().SingleInstance();
+        builder.RegisterType<LanguagesEnumerator>().SingleInstance();
 
         foreach (var module in hostModules ?? [])
             builder.RegisterModule(module);

@@ -9,7 +9,6 @@ using Oblatix.CyveTor.Shared.Databases.Sql;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Logging;
-using AppContext = Oblatix.CyveTor.Shared.Context.AppContext;
 
 namespace Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Database;
 

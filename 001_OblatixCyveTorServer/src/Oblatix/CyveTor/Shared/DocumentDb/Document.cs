@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.DocumentDb;
+
+public record Document<T>(DocumentMetadata Metadata, T Content);

@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Server.Setup.DatabaseHandling;
+
+public enum DatabaseState
+{
+    UpToDate,
+    UpgradeNeeded,
+    NotConfigured,
+    IncompatibleVersion
+}

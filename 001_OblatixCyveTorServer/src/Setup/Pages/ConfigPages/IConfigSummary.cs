@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Server.Setup.Pages.ConfigPages;
+
+/// <summary>
+/// One card of the overview page.
+/// </summary>
+public interface IConfigSummary
+{
+    Task<ConfigSummaryViewModel> GetViewModelAsync(CancellationToken cancellationToken = default);
+}
