@@ -1,4 +1,5 @@
 using System.Reactive.Subjects;
+using Microsoft.Extensions.Logging.Abstractions;
 using Npgsql;
 using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Setup.DatabaseConnectionHandling;
@@ -103,6 +104,23 @@ public class SetupDatabaseTests
         var refused = await Assert.ThrowsAsync<UserDisplayException>(() => _handler.HandleExistingDatabaseAndGetNavigationUrl(newer));
         Assert.Equal("setup.incompatibleDbVersion", refused.TranslationKey);
         Assert.Equal(info.CoreDatabaseName, new NpgsqlConnectionStringBuilder(_settingsFile.GetSnapshot().Get<string>("database.connectionString")).Database);
+    }
+
+    // J13: after an installer upgrade, a SQL Server connection string that fails is given
+    // TrustServerCertificate once; one that already names it is left alone.
+    [Fact]
+    public async Task MsiUpgradePatchesFailingSqlServerConnectionStrings()
+    {
+        const string core = "Server=localhost,1; Database=CyveTorCore; User Id=cyvetoruser; Password=p; Connect Timeout=2";
+        const string reports = "Server=localhost,1; Database=CyveTorReports; TrustServerCertificate=False; Connect Timeout=2";
+        await _settingsFile.SetDatabaseAsync(DynamicSettings.Empty.SetDatabase("MsSql", core, reports), CancellationToken.None);
+        var upgrade = new MsiUpgradeService(_factory, _settingsFile, NullLogger<MsiUpgradeService>.Instance);
+
+        await upgrade.ExecuteAsync();
+        await upgrade.ExecuteAsync();
+
+        Assert.Equal(core + "; TrustServerCertificate=True;", _settingsFile.GetSnapshot().Get<string>("database.connectionString"));
+        Assert.Equal(reports, _settingsFile.GetSnapshot().Get<string>("reporting.database.connectionString"));
     }
 
     private static DatabaseSetupConnectionInfo NewConnectionInfo(string password)

@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Administrators;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Authentication;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Database;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Https;
@@ -17,6 +18,7 @@ public static class ConfigSummaryServiceCollectionExtensions
     {
         services.AddScoped<IConfigSummary, ConnectionStringsConfigSummary>();
         services.AddScoped<IConfigSummary, AuthenticationTypeConfigSummary>();
+        services.AddScoped<IConfigSummary, AddAdministratorConfigSummary>();
         services.AddScoped<IConfigSummary, LanguageConfigSummary>();
         services.AddScoped<IConfigSummary, PortNumberConfigSummary>();
         services.AddScoped<IConfigSummary, HttpsConfigSummary>();
