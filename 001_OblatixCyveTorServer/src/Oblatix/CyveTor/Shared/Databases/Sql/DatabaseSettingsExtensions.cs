@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
 using Oblatix.CyveTor.Shared.AppSettings;
 
 namespace Oblatix.CyveTor.Shared.Databases.Sql;
@@ -17,7 +18,7 @@ public static class DatabaseSettingsExtensions
         var provider = snapshot.GetDatabaseProvider() ?? "SQLite";
         var connectionString = snapshot.Get<string>(databaseType == DatabaseTypes.Core ? "database.connectionString" : "reporting.database.connectionString");
         if (string.IsNullOrEmpty(connectionString) && provider == "SQLite")
-            connectionString = "Data Source=" + Path.Combine(snapshot.DataDir(), (databaseType == DatabaseTypes.Core ? "CyveTorCore" : "CyveTorReports") + ".db");
+            connectionString = "Data Source=" + Path.Combine(snapshot.DataDir(), (databaseType == DatabaseTypes.Core ? DatabaseTypeFullName.CyveTorCore : DatabaseTypeFullName.CyveTorReports) + ".db");
         return new SqlConnectionInfo(databaseType, provider, connectionString ?? "", null, null);
     }
 }

@@ -7,11 +7,9 @@ namespace Oblatix.CyveTor.Shared.Databases.Sql;
 /// </summary>
 public class SqlDatabase(SqlConnectionInfo connectionInfo, Func<SqlConnectionInfo, DbConnection> createConnection)
 {
-    public SqlConnectionInfo ConnectionInfo { get; } = connectionInfo;
-
     public async Task<DbConnection> OpenConnectionAsync(CancellationToken cancellationToken = default)
     {
-        var connection = createConnection(ConnectionInfo);
+        var connection = createConnection(connectionInfo);
         try
         {
             await connection.OpenAsync(cancellationToken).ConfigureAwait(false);
