@@ -5,5 +5,7 @@ namespace Oblatix.CyveTor.Server.Security;
 /// </summary>
 public sealed record ResourceKey(string Type, string Id)
 {
+    public const string TeamType = "Team";
+
     public static readonly ResourceKey Server = new("Server", "");
 }

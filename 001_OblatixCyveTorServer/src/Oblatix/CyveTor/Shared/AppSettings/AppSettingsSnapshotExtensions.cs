@@ -26,4 +26,10 @@ public static class AppSettingsSnapshotExtensions
 
     public static bool IsWindowsAuthentication(this IGlobalAppSettingsSnapshot snapshot)
         => snapshot.AuthenticationType() == "Windows";
+
+    /// <summary>
+    /// "multitenancy.enabled": each user a tenant of its own; off by default.
+    /// </summary>
+    public static bool MultitenancyEnabled(this IGlobalAppSettingsSnapshot snapshot)
+        => snapshot.Get<bool?>("multitenancy.enabled") ?? false;
 }

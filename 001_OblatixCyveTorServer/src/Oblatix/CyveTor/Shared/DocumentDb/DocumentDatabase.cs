@@ -36,6 +36,9 @@ public class DocumentDatabase(SqlDatabase database)
         return timestamp;
     }
 
+    public Task DeleteAsync(string collection, string id, CancellationToken cancellationToken)
+        => database.ExecuteAsync(DocumentSql.Delete, cancellationToken, ("@collection", collection), ("@id", id));
+
     private async IAsyncEnumerable<(DocumentMetadata, string?)> ReadAsync(string collection, string sql, [EnumeratorCancellation] CancellationToken cancellationToken)
     {
         await using var connection = await database.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);

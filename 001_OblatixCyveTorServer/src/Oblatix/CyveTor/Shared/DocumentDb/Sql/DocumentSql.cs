@@ -12,4 +12,6 @@ public static class DocumentSql
     public const string Update = "UPDATE Documents SET Content = @content, UpdatedUtcTime = @updatedUtcTime, RandomSequence = @randomSequence WHERE Collection = @collection AND Id = @id";
 
     public const string Insert = "INSERT INTO Documents (Collection, Id, Content, UpdatedUtcTime, RandomSequence) VALUES (@collection, @id, @content, @updatedUtcTime, @randomSequence)";
+
+    public const string Delete = "DELETE FROM Documents WHERE Collection = @collection AND Id = @id";
 }

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Teams;
+
+public sealed record TeamMember(int UserId);

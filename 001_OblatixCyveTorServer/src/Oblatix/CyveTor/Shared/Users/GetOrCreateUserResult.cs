@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Users;
+
+public sealed record GetOrCreateUserResult(ServerUser ServerUser, bool Existed);

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Users;
+
+public sealed record UserDetails(string? Name, string? Email);

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Users;
+
+public class UserNotFoundException() : Exception("User not found.");

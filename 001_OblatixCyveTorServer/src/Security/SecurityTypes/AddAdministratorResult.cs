@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Server.Security.SecurityTypes;
+
+public enum AddAdministratorResult
+{
+    Created,
+    InvalidUsername,
+    InvalidPassword,
+    AlreadyExists
+}
