@@ -1,7 +1,10 @@
 using Autofac;
 using Autofac.Core;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
+using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -42,7 +45,8 @@ public static class ServerHost
         // Telemetry is sent only where the settings give "ApplicationInsights.ConnectionString".
         builder.Services.AddApplicationInsightsTelemetry();
         builder.Services.Configure<AppInsightsSamplingSettings>(builder.Configuration.GetSection("ApplicationInsights:Sampling"));
-        builder.Services.AddControllers()
+        builder.Services.AddServerAuthentication(appSettings.GetSnapshot());
+        builder.Services.AddControllers(options => options.Filters.Add<SecurityExceptionFilter>())
             .AddApplicationPart(MainAssembly.Current)
             .AddNewtonsoftJson();
         builder.Services.AddSingleton<StartupServicesStateAccessor>();
@@ -54,6 +58,7 @@ public static class ServerHost
 
         app.ConfigureAppInsights();
         app.UseRouting();
+        app.UseServerAuthentication();
         app.MapControllers();
 
         ServerConsole.PrintFooter();
@@ -77,5 +82,5 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    private static IEnumerable<IModule> HostModules() => [];
+    private static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule()];
 }

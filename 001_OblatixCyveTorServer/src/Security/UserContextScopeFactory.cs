@@ -1,11 +1,12 @@
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Multitenancy;
 using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server.Security;
 
 /// <summary>
-/// The current user context flows with the async calls of a request or a background run; a scope
-/// puts the previous context back when disposed.
+/// The current user context flows with the async calls of a request or a background run, its
+/// settings scopes with it; a scope puts the previous context back when disposed.
 /// </summary>
 public class UserContextScopeFactory : IUserContextScopeFactory, IUserAccessor, IAuthorizationTokenAccessor, ITenantAccessor
 {
@@ -13,9 +14,9 @@ public class UserContextScopeFactory : IUserContextScopeFactory, IUserAccessor, 
 
     public IDisposable Create(UserContext userContext)
     {
-        var previous = Current.Value;
-        Current.Value = userContext;
-        return new Scope(() => Current.Value = previous);
+        var (previous, previousScopes) = (Current.Value, SettingsScopes.Current);
+        (Current.Value, SettingsScopes.Current) = (userContext, userContext.SettingsScopes);
+        return new Scope(() => (Current.Value, SettingsScopes.Current) = (previous, previousScopes));
     }
 
     public bool HasValue => Current.Value is not null;

@@ -1,3 +1,8 @@
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.Notifications;
+using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
+using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling.MsSql;
@@ -7,26 +12,43 @@ using Oblatix.CyveTor.Shared.DatabaseInitialization;
 using Oblatix.CyveTor.Shared.Databases;
 using Oblatix.CyveTor.Shared.Databases.Sql;
 using Oblatix.CyveTor.Shared.DocumentDb;
+using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
+using Oblatix.CyveTor.Shared.Teams;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.TimeProviders;
 using Oblatix.CyveTor.Shared.Users;
+using Oblatix.CyveTor.Server.TranslationServices;
+using Oblatix.CyveTor.Server.Users;
+using Oblatix.CyveTor.Server.Web.ScopedTasks;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 namespace Oblatix.CyveTor.Server.Setup;
 
 /// <summary>
 /// The database services for the current settings, for candidate settings, or for a provider alone
-/// (connection tests). The main host registers the same services in its container.
+/// (connection tests), with the user services over them. The main host registers the same
+/// services in its container.
 /// </summary>
-public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings)
+public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILoggerFactory? loggerFactory = null)
 {
-    public ServiceProvider Create() => Create(appSettings.GetSnapshot().GetDynamicSettings());
+    public AutofacServiceProvider Create() => Create(appSettings.GetSnapshot().GetDynamicSettings());
 
-    public ServiceProvider Create(string databaseProvider) => Create(DynamicSettings.Empty.Update("database.provider", databaseProvider));
+    public AutofacServiceProvider Create(string databaseProvider) => Create(DynamicSettings.Empty.Update("database.provider", databaseProvider));
 
-    public ServiceProvider Create(DynamicSettings settings)
+    public AutofacServiceProvider Create(DynamicSettings settings)
     {
         var services = new ServiceCollection();
+        if (loggerFactory is not null) services.AddSingleton(loggerFactory);
+        services.AddLogging().AddSettingsTimeProvider();
         AddDatabaseServices(services, settings);
-        return services.BuildServiceProvider();
+        var builder = new ContainerBuilder();
+        builder.Populate(services);
+        builder.RegisterType<ScopedTaskRunner>().As<IScopedTaskRunner>().SingleInstance();
+        builder.RegisterType<TranslationCache>().SingleInstance();
+        builder.RegisterModule<SecurityModule>();
+        builder.RegisterModule<UsersModule>();
+        return new AutofacServiceProvider(builder.Build());
     }
 
     public void AddDatabaseServices(IServiceCollection services, DynamicSettings settings)
@@ -50,10 +72,20 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings)
         services.AddSingleton<DatabaseInitializationService>();
         services.AddSingleton<DatabaseSettingsSource>();
         services.AddSingleton<DatabaseSetupService>();
-        services.AddSingleton<UserDatabase>();
+        AddDocumentDatabase<UserDatabase>(services);
         services.AddSingleton<IUserDatabase>(provider => provider.GetRequiredService<UserDatabase>());
-        services.AddSingleton<IDocumentDatabase>(provider => provider.GetRequiredService<UserDatabase>());
-        services.AddSingleton<ServerRoleDatabase>();
-        services.AddSingleton<IDocumentDatabase>(provider => provider.GetRequiredService<ServerRoleDatabase>());
+        AddDocumentDatabase<ServerRoleDatabase>(services);
+        AddDocumentDatabase<TeamDatabase>(services);
+        AddDocumentDatabase<TimelineService>(services);
+        services.AddSingleton<ITimelineService>(provider => provider.GetRequiredService<TimelineService>());
+        AddDocumentDatabase<NotificationService>(services);
+        AddDocumentDatabase<AssignmentUpdaterFactory>(services);
+        AddDocumentDatabase<TagCombinationListDatabase>(services);
+    }
+
+    private static void AddDocumentDatabase<T>(IServiceCollection services) where T : class, IDocumentDatabase
+    {
+        services.AddSingleton<T>();
+        services.AddSingleton<IDocumentDatabase>(provider => provider.GetRequiredService<T>());
     }
 }

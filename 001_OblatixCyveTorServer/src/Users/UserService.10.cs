@@ -7,7 +7,7 @@ namespace Oblatix.CyveTor.Server.Users
 {
     public partial class UserService : IUserService
     {
-        public async Task SetMailErrorAsync(int userId, string mailError, CancellationToken cancellationToken)
+        public async Task SetMailErrorAsync(int userId, string? mailError, CancellationToken cancellationToken)
         {
             using (Profiler.Task("UserService.SetMailErrorAsync"))
             {
@@ -31,7 +31,7 @@ namespace Oblatix.CyveTor.Server.Users
             }
         }
 
-        public async Task<ServerUser?> SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken)
+        public async Task<ServerUser?> SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken = default)
         {
             using (Profiler.Task("UserService.SetPrimaryTeamAsync"))
             {
@@ -87,35 +87,7 @@ namespace Oblatix.CyveTor.Server.Users
             {
                 foreach (var user in users)
                 {
-                    await UpdateUserDetailsFromActiveDirectoryAsync(user, cancellationToken).ConfigureAwait(false);
-                }
-            }
-        }
-
-        private async Task UpdateUserDetailsFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken)
-        {
-            using (Profiler.Task("UserService.UpdateUserDetailsFromActiveDirectoryAsync"))
-            {
-                // Only Windows users are refreshed; all other users are skipped without saving.
-                if (user.UserType != WindowsUser.WindowsUserType)
-                {
-                    return;
-                }
-                try
-                {
-                    var wUser = new WindowsUser(user.UserKey, user.Fullname, user.Email);
-                    // GetUserDetails is synchronous, so it runs on the thread pool to keep this
-                    // async path unblocked.
-                    var userDetails = await Task.Run(() => _userDetailsDatabase.GetUserDetails(wUser));
-                    user = user.SetDetailsFrom(userDetails);
-                    // Runs after SetDetailsFrom and fills the e-mail from wUser only when the user
-                    // has none.
-                    user = user.SetEmailIfEmpty(wUser);
-                    await _userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);
-                }
-                catch (Exception ex)
-                {
-                    _logger.LogWarning(ex, "Unable to resolve email address for user {User} {Exception}", user.UserKey, ex.GetAllMessages());
+                    await UpdateNameFromActiveDirectoryAsync(user, cancellationToken).ConfigureAwait(false);
                 }
             }
         }

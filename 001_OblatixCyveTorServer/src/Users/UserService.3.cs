@@ -1,5 +1,4 @@
 using System.Security.Principal;
-using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Auth;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Profiling;
@@ -24,7 +23,7 @@ public partial class UserService : IUserService
             throw new ArgumentException("CreateUser arguments are invalid or missing.");
         }
 
-        var passwordHash = user.LockSecret.HashSHA256();
+        var passwordHash = LockSecretProtector.Protect(user.LockSecret);
         var newUser = ServerUser.CreateNew("CyveTor", user.UserKey, user.Username, user.DisplayName, lockSecretHash: passwordHash);
 
         // The flag is true when the user count is still below the licence limit, so false means

@@ -1,9 +1,6 @@
-using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.Cryptography;
 using Oblatix.CyveTor.Shared.Helpers;
-using Oblatix.CyveTor.Shared.HttpClientExtensions;
 using Oblatix.CyveTor.Shared.Multitenancy;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Timelines;

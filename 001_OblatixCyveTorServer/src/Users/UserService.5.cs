@@ -1,15 +1,6 @@
-using Oblatix.CyveTor.Server.Data;
-using Oblatix.CyveTor.Server.Groups;
-using Oblatix.CyveTor.Server.Processing.Activities;
-using Oblatix.CyveTor.Servers.Providers;
-using Oblatix.CyveTor.Servers.Store;
-using Oblatix.CyveTor.Shared.AppSettings.Global;
-using Oblatix.CyveTor.Shared.Groups;
-using Oblatix.CyveTor.Shared.Groups.Queries;
-using Oblatix.CyveTor.Shared.Objects;
+using Oblatix.CyveTor.Server.LogOn;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Users;
-using Oblatix.CyveTor.Timelines;
-using Oblatix.CyveTor.Timelines.Queries;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -18,7 +9,6 @@ using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Shared.Profiling;
-using Oblatix.CyveTor.Shared.TenantSettings.Global;
 
 namespace Oblatix.CyveTor.Server.Users
 {
@@ -57,7 +47,7 @@ namespace Oblatix.CyveTor.Server.Users
 				return null;
 
 			// The updated user returned by ForgetPassword is the one that gets saved and returned.
-			var updatedUser = user.ForgetPassword(cyveTorUser.PasswordResetSecret!, cyveTorUser.PasswordResetDate.Value);
+			var updatedUser = user.ForgetPassword(TokenCredentials.Parse(cyveTorUser.PasswordResetSecret!), cyveTorUser.PasswordResetDate.Value);
 			await _userDatabase.SaveAsync(updatedUser, cancellationToken).ConfigureAwait(false);
 			return updatedUser;
 		}

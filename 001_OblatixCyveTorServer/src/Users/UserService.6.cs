@@ -69,7 +69,7 @@ namespace Oblatix.CyveTor.Server.Users
             return serverUsers.ToArray();
         }
 
-        public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken)
+        public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken = default)
         {
             var licenseInfo = _licenseReader.GetLicenseInfo();
             // Archived users are excluded, so archiving frees a licensed slot.
@@ -81,7 +81,7 @@ namespace Oblatix.CyveTor.Server.Users
             return createdUserCount < userLimit;
         }
 
-        public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
+        public async Task<ServerUser?> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
         {
             using var profiler = Profiler.Task("UserService.LockUserAsync");
             // The cast throws if the source is not a CyveTorUser.

@@ -1,16 +1,12 @@
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
-using Oblatix.CyveTor.Server.Leaves;
 using Oblatix.CyveTor.Server.Mailing;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Security;
-using Oblatix.CyveTor.Server.Settings;
-using Oblatix.CyveTor.Server.Tenancy;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
-using Oblatix.CyveTor.Shared.Reports;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Users;
 using System;
@@ -20,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace Oblatix.CyveTor.Server.Users {
     public partial class UserService : IUserService {
-      public async Task RemoveAllUserReferences(ServerUser user, CancellationToken cancellationToken) {
+      public async Task RemoveAllUserReferencesAsync(ServerUser user, CancellationToken cancellationToken) {
         using var _ = Profiler.Task("UserService.RemoveAllUserReferences");
         // The user's context scope covers only the steps inside this block; team, work-time,
         // screenshot, settings and assignment cleanup below runs after it is disposed.
@@ -61,12 +57,12 @@ namespace Oblatix.CyveTor.Server.Users {
 
         foreach (var team in teams) {
           // Only teams that list the user as a member are rewritten.
-          if (team.Members.Any(x => x.AccountId == user.UserId)) {
+          if (team.Members.Any(x => x.UserId == user.UserId)) {
             await _teamDatabase.SaveAsync(team.RemoveMember(user.UserId), cancellationToken).ConfigureAwait(false);
           }
         }
 
-        await DeleteCustomWorkTimeSettingsAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+        await CleanUp(user.UserId, cancellationToken).ConfigureAwait(false);
 
         await _screenshotsDiagnosticsService
           .DeleteScreenshotsForUserAsync(user.UserId.ToString(), cancellationToken).ConfigureAwait(false);

@@ -2,19 +2,12 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.CyveTor.Server.Datasources;
 using Oblatix.CyveTor.Server.LogOn;
-using Oblatix.CyveTor.Server.Users.WindowsUsers;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.DataSources;
-using Oblatix.CyveTor.Shared.Diagnostics;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Users;
-using Oblatix.CyveTor.Shared.Users.Groups;
-using Oblatix.CyveTor.Users;
-using Oblatix.CyveTor.Users.Application;
 
 // ReSharper disable StringLiteralTypo
 
@@ -26,11 +19,9 @@ namespace Oblatix.CyveTor.Server.Users
         {
             using (Profiler.Task(nameof(UserService) + "." + nameof(RenameDuplicateUsernames)))
             {
-                // Owner group entries are left out. Names are grouped case-insensitively, so "Bob"
-                // and "bob" count as duplicates, and only names held by more than one account are
-                // processed.
+                // Names are grouped case-insensitively, so "Bob" and "bob" count as duplicates,
+                // and only names held by more than one account are processed.
                 foreach (var (duplicateUsername, dupeList) in (await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false))
-                         .Where(user => user.User != BuiltInGroups.OwnerGroup)
                          .GroupBy(user => user.Username, StringComparer.OrdinalIgnoreCase)
                          .ToDictionary(g => g.Key, g => g.ToArray())
                          .Where(v => v.Value.Length > 1))
@@ -41,7 +32,7 @@ namespace Oblatix.CyveTor.Server.Users
                     // SingleOrDefault throws if more than one account in the group equals the
                     // Windows user. If none matches, the first account keeps the name.
                     var activeUser = windowsUser != null ?
-                        dupeList.SingleOrDefault(windowsUser.Equals) ?? dupeList[0] :
+                        dupeList.SingleOrDefault(user => user.UserKey == windowsUser.UserKey) ?? dupeList[0] :
                         dupeList[0];
                     var index = 0;
                     foreach (var duplicateUser in dupeList.Where(user => user != activeUser))
@@ -58,7 +49,7 @@ namespace Oblatix.CyveTor.Server.Users
             }
         }
 
-        public async Task<ServerUser> ResetPasswordAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
+        public async Task<ServerUser?> ResetPasswordAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
         {
             using (Profiler.Task(nameof(UserService) + "." + nameof(ResetPasswordAsync)))
             {
@@ -86,7 +77,7 @@ namespace Oblatix.CyveTor.Server.Users
         /// This does the same as ResetPasswordAsync but skips the reset-secret check. It returns
         /// null only when no user matches the type and key.
         /// </summary>
-        public async Task<ServerUser> ResetPasswordHardAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
+        public async Task<ServerUser?> ResetPasswordHardAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
         {
             using (Profiler.Task(nameof(UserService) + "." + nameof(ResetPasswordHardAsync)))
             {

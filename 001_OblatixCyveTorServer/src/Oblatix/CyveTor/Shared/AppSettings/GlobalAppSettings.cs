@@ -27,12 +27,12 @@ public sealed class GlobalAppSettings : IObservable<IGlobalAppSettingsSnapshot>
     public void SetSourceUpdater(ISettingsSource source) => _source = source;
 
     public IGlobalAppSettingsSnapshot GetSnapshot(SettingsScope[]? scopes = null)
-        => new GlobalAppSettingsSnapshot(Merge(GetLayers(scopes ?? SettingsScopes.Global)));
+        => new GlobalAppSettingsSnapshot(Merge(GetLayers(scopes ?? SettingsScopes.Current)));
 
     public IGlobalAppSettingsSnapshot GetSnapshotForGlobalScope() => GetSnapshot(SettingsScopes.Global);
 
     public Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(CancellationToken cancellationToken = default)
-        => GetUpdaterAsync(SettingsScopes.Global, cancellationToken);
+        => GetUpdaterAsync(SettingsScopes.Current, cancellationToken);
 
     public Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken = default)
         => GetUpdaterAsync(SettingsScopes.Global, cancellationToken);

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.KeySystem;
+
+internal enum LicenseValueType
+{
+    None,
+    License
+}
