@@ -9,6 +9,9 @@ public class NotificationService(DocumentDatabase documentDatabase) : IDocumentD
 {
     private const string Collection = "Notifications";
 
+    public Task CreateAsync(Notification notification, CancellationToken cancellationToken)
+        => documentDatabase.SaveAsync(Collection, notification.NotificationId, notification, cancellationToken);
+
     public async Task DeleteAllForUser(int userId, CancellationToken cancellationToken)
     {
         var notifications = new List<Notification>();

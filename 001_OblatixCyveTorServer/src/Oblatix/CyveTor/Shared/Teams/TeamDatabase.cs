@@ -19,6 +19,9 @@ public class TeamDatabase(DocumentDatabase documentDatabase) : IDocumentDatabase
         return teams.OrderBy(a => a.TeamId).ToArray();
     }
 
+    public async Task<Team?> GetAsync(int teamId, CancellationToken cancellationToken)
+        => (await GetAllAsync(cancellationToken).ConfigureAwait(false)).SingleOrDefault(a => a.TeamId == teamId);
+
     public async Task<Team> SaveAsync(Team team, CancellationToken cancellationToken)
     {
         using var _ = await _saveLock.LockAsync(cancellationToken).ConfigureAwait(false);

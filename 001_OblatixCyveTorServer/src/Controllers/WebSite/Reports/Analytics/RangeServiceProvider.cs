@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
+
+public class RangeServiceProvider
+{
+    public RangeService Create() => new();
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Server.LeaveOfAbsence;
+
+public sealed record LeaveType(int Id);

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Reporting.ReportQueries;
+
+public enum GroupByUnit
+{
+    Team = 1
+}
