@@ -84,6 +84,25 @@ public class SetupPagesTests
         Assert.Contains(Path.Combine(Directory.GetCurrentDirectory(), "cyrarel"), _renderer.Text());
     }
 
+    // J7: the add-administrator page makes a server user an administrator, then lists it; an
+    // unusable password is refused with a message.
+    [Fact]
+    public async Task AddAdministratorPageAddsAndListsTheAdministrator()
+    {
+        await _renderer.RenderAsync<AddAdministrator>();
+        await _renderer.RaiseAsync("onchange", new ChangeEventArgs { Value = "admin@example.com" }, "input", "type", "text");
+        await _renderer.RaiseAsync("onchange", new ChangeEventArgs { Value = "short" }, "input", "type", "password");
+        await _renderer.RaiseAsync("onclick", new MouseEventArgs(), "button", "class", "btn btn-green-fill");
+        Assert.Contains("at least 8 characters", _renderer.Text());
+
+        await _renderer.RaiseAsync("onchange", new ChangeEventArgs { Value = "Str0ng-pass" }, "input", "type", "password");
+        await _renderer.RaiseAsync("onclick", new MouseEventArgs(), "button", "class", "btn btn-green-fill");
+        Assert.Equal("http://localhost/" + Urls.Index(), _navigationManager.Uri);
+
+        await _renderer.RenderAsync<AddAdministrator>();
+        Assert.Contains("admin@example.com", _renderer.Text());
+    }
+
     // J9: the port page writes "web.host.portNumber", which the next start listens on.
     [Fact]
     public async Task PortNumberPageWritesThePort()

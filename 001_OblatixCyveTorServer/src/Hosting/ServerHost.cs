@@ -2,6 +2,7 @@ using Autofac;
 using Autofac.Core;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Users;
@@ -70,7 +71,7 @@ public static class ServerHost
     /// The configured database is initialised as the setup wizard does it, before any service reads
     /// it; from then on the settings beyond the settings file are kept in the database.
     /// </summary>
-    private static void InitializeDatabase(IServiceProvider services, GlobalAppSettings appSettings)
+    internal static void InitializeDatabase(IServiceProvider services, GlobalAppSettings appSettings)
     {
         services.GetRequiredService<DatabaseInitializationService>().InitializeAsync().GetAwaiter().GetResult();
         services.GetRequiredService<DocumentDatabaseConfigurator>().EnsureConfigured();
@@ -82,5 +83,5 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    private static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule()];
+    private static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule()];
 }

@@ -1,5 +1,7 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.LeaveOfAbsence;
+using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 using Oblatix.CyveTor.Server.Security;
@@ -48,6 +50,7 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         builder.RegisterType<TranslationCache>().SingleInstance();
         builder.RegisterModule<SecurityModule>();
         builder.RegisterModule<UsersModule>();
+        builder.RegisterModule<LeaveModule>();
         return new AutofacServiceProvider(builder.Build());
     }
 
@@ -81,6 +84,9 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         AddDocumentDatabase<NotificationService>(services);
         AddDocumentDatabase<AssignmentUpdaterFactory>(services);
         AddDocumentDatabase<TagCombinationListDatabase>(services);
+        AddDocumentDatabase<LeaveDatabase>(services);
+        AddDocumentDatabase<LeaveTypeDatabase>(services);
+        AddDocumentDatabase<AnnualLeaveDatabase>(services);
     }
 
     private static void AddDocumentDatabase<T>(IServiceCollection services) where T : class, IDocumentDatabase

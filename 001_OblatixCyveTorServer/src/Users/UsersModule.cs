@@ -2,6 +2,7 @@ using Autofac;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Server.Users.Filtering;
+using Oblatix.CyveTor.Shared.StartupServices;
 
 namespace Oblatix.CyveTor.Server.Users;
 
@@ -14,5 +15,6 @@ public class UsersModule : Module
         builder.RegisterType<VisibleUsersChecker>().SingleInstance();
         builder.RegisterType<TeamMembersChecker>().SingleInstance();
         builder.RegisterType<ScreenshotsDiagnosticsService>().SingleInstance();
+        builder.RegisterType<UserCleanupStartupService>().As<IStartupService>().SingleInstance();
     }
 }

@@ -15,9 +15,15 @@ public class DatabaseSettingsSource(DocumentDatabase documentDatabase) : ISettin
 
     public DynamicSettings Get(SettingsScope scope) => _settings.GetValueOrDefault(GetId(scope), DynamicSettings.Empty);
 
+    /// <summary>
+    /// A scope left without settings, such as a removed user's, loses its document.
+    /// </summary>
     public async Task SaveAsync(SettingsScope scope, DynamicSettings settings, CancellationToken cancellationToken)
     {
-        await documentDatabase.SaveAsync(Collection, GetId(scope), JObject.Parse(settings.Serialize()), cancellationToken).ConfigureAwait(false);
+        if (!settings.GetRootKeys().Any())
+            await documentDatabase.DeleteAsync(Collection, GetId(scope), cancellationToken).ConfigureAwait(false);
+        else
+            await documentDatabase.SaveAsync(Collection, GetId(scope), JObject.Parse(settings.Serialize()), cancellationToken).ConfigureAwait(false);
         _settings[GetId(scope)] = settings;
     }
 

@@ -57,7 +57,11 @@ public sealed record ServerUser
     public ServerUser ResetPassword(string password, string token, string cookieSecret)
         => RemoveResetPassword() with { Password = password, Token = token, CookieSecret = cookieSecret };
 
-    public ServerUser ResetPasswordHard(string password, string token, string cookieSecret) => ResetPassword(password, token, cookieSecret);
+    /// <summary>
+    /// Set by an administrator: a locked user is activated with it.
+    /// </summary>
+    public ServerUser ResetPasswordHard(string password, string token, string cookieSecret)
+        => ResetPassword(password, token, cookieSecret) with { LockSecret = null };
 
     public ServerUser ForgetPassword(string passwordResetSecret, DateTime passwordResetDate)
         => this with { PasswordResetSecret = passwordResetSecret, PasswordResetDate = passwordResetDate };
