@@ -33,7 +33,7 @@ public class ServerStartTests
         Assert.Equal(StartupServicesState.Stopped, app.Services.GetRequiredService<StartupServicesStateAccessor>().State);
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

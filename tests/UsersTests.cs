@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.Hosting;
@@ -37,10 +36,7 @@ public sealed class UsersTests : IAsyncLifetime
         var settingsFile = Path.Combine(folder, "CyraRelSettings.json");
         File.WriteAllText(settingsFile, DynamicSettings.Empty.Update("dataDir", folder).Update("database.provider", "SQLite")
             .Update("web.authentication.type", "CyveTor").Serialize());
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = ServerStartTests.FreePort();
         _app = ServerHost.Build(ServerStartupArguments.Parse(["--port", port.ToString()]),
             new GlobalAppSettings(new SettingsFileUpdater(settingsFile, true)), new FileLoggerWriter(folder));
         await _app.StartAsync();

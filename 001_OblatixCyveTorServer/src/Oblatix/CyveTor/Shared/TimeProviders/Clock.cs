@@ -12,4 +12,6 @@ public static class Clock
     public static DateOnly Today() => DateOnly.FromDateTime(System.GetLocalNow().DateTime);
 
     public static DateTimeOffset Now(this TimeProvider timeProvider) => timeProvider.GetUtcNow();
+
+    public static DateTime GetUtcDateTimeNow(this TimeProvider timeProvider) => timeProvider.GetUtcNow().UtcDateTime;
 }
