@@ -22,63 +22,23 @@ namespace CyveTor.Server.Tests;
 /// Users, sign-in and roles on a running server (SQLite, authentication type CyveTor, no licence:
 /// one seat).
 /// </summary>
-public sealed class UsersTests : IAsyncLifetime
+public sealed class UsersTests : RunningServerTests
 {
-    private const string Password = "Str0ng-pass";
-    private WebApplication _app = null!;
-    private HttpClient _client = null!;
-
-    private T Get<T>() where T : notnull => _app.Services.GetRequiredService<T>();
-
-    public async Task InitializeAsync()
-    {
-        var folder = Directory.CreateTempSubdirectory().FullName;
-        var settingsFile = Path.Combine(folder, "CyraRelSettings.json");
-        File.WriteAllText(settingsFile, DynamicSettings.Empty.Update("dataDir", folder).Update("database.provider", "SQLite")
-            .Update("web.authentication.type", "CyveTor").Serialize());
-        var port = ServerStartTests.FreePort();
-        _app = ServerHost.Build(ServerStartupArguments.Parse(["--port", port.ToString()]),
-            new GlobalAppSettings(new SettingsFileUpdater(settingsFile, true)), new FileLoggerWriter(folder));
-        await _app.StartAsync();
-        _client = new HttpClient { BaseAddress = new Uri($"http://localhost:{port}") };
-    }
-
-    public async Task DisposeAsync()
-    {
-        _client.Dispose();
-        await _app.StopAsync();
-        await _app.DisposeAsync();
-    }
-
-    private Task<HttpResponseMessage> SignInAsync(string username, string password)
-        => _client.PostAsync("/ui-api/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = username, ["password"] = password }));
-
-    private Task<HttpResponseMessage> PostAsync(string url, string name, string value)
-        => _client.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string> { [name] = value }));
-
-    /// <summary>A server user, activated as its activation does it.</summary>
-    private async Task<ServerUser> CreateActivatedUserAsync(string username)
-    {
-        var userService = Get<UserService>();
-        await userService.CreateUserAsync(new CyveTorUser(username, lockSecret: "lock"), CancellationToken.None);
-        return (await userService.UnlockUserAsync(new CyveTorUser(username, password: Password, token: "t", cookieSecret: "c", lockSecret: "lock"), CancellationToken.None))!;
-    }
-
     // J22: unsigned requests get 401; an administrator (added as the wizard does) signs in and may
     // do what its roles grant, but not remove itself (403).
     [Fact]
     public async Task AdministratorSignsInAndGetsTheOperationsOfItsRoles()
     {
-        Assert.Equal(HttpStatusCode.Unauthorized, (await _client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
         Assert.Equal(AddAdministratorResult.Created, await Get<ISecurityService>().AddAdministratorAsync("admin@example.com", Password, false, false, CancellationToken.None));
 
         Assert.Equal(HttpStatusCode.Unauthorized, (await SignInAsync("admin@example.com", "wrong-password")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await SignInAsync("Admin@Example.com", Password)).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await _client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
-        Assert.Equal(HttpStatusCode.Forbidden, (await _client.DeleteAsync("/ui-api/users/1")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await Client.DeleteAsync("/ui-api/users/1")).StatusCode);
 
-        await _client.PostAsync("/ui-api/login/signOut", null);
-        Assert.Equal(HttpStatusCode.Unauthorized, (await _client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
+        await Client.PostAsync("/ui-api/login/signOut", null);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
     }
 
     // J22: a user without roles signs in but is refused what only roles grant; a member of
@@ -88,7 +48,7 @@ public sealed class UsersTests : IAsyncLifetime
     {
         var user = await CreateActivatedUserAsync("user@example.com");
         Assert.Equal(HttpStatusCode.OK, (await SignInAsync("user@example.com", Password)).StatusCode);
-        Assert.Equal(HttpStatusCode.Forbidden, (await _client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await Client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await PostAsync("/ui-api/users", "username", "other@example.com")).StatusCode);
 
         var roles = Get<ServerRoleDatabase>();
@@ -118,7 +78,7 @@ public sealed class UsersTests : IAsyncLifetime
 
         Assert.Equal(AddAdministratorResult.Created, await security.AddAdministratorAsync("admin@example.com", Password, true, false, CancellationToken.None));
         Assert.Equal(HttpStatusCode.OK, (await SignInAsync("admin@example.com", Password)).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await _client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
     }
 
     // J18: without a licence the server has one seat: users beyond it are saved archived, they
@@ -189,7 +149,7 @@ public sealed class UsersTests : IAsyncLifetime
 
         await Get<UserService>().ChangeUserEmailAsync(user.UserId, "new@example.com", CancellationToken.None);
 
-        Assert.Equal(HttpStatusCode.Unauthorized, (await _client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await SignInAsync("old@example.com", Password)).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await SignInAsync("new@example.com", Password)).StatusCode);
     }
@@ -209,7 +169,7 @@ public sealed class UsersTests : IAsyncLifetime
         await Get<ServerRoleDatabase>().AddMembersAsync(new ResourceRoleKey(ResourceKey.Server, ServerRole.ContentEditor.ServerRoleId), CancellationToken.None, user.UserId);
         var team = await Get<TeamDatabase>().SaveAsync(new Team { Name = "Team", Members = [new(admin.UserId), new(user.UserId)] }, CancellationToken.None);
         await Get<LeaveDatabase>().SaveAsync(Leave.CreateNew(user.UserId, 1, new DateOnly(2026, 1, 5), new DateOnly(2026, 1, 6), default, default, null), CancellationToken.None);
-        await Get<NotificationService>().CreateAsync(new Notification("n1", user.UserId, "leave.createdNotification", new Dictionary<string, string>()), CancellationToken.None);
+        await Get<NotificationService>().CreateAsync(new CreateNotification(user.UserId, null, NotificationType.Info, null, "leave.createdNotification", null), CancellationToken.None);
         await documents.SaveAsync("Timelines", "timeline1", new Oblatix.CyveTor.Shared.Timelines.Timeline("timeline1", user.UserId), CancellationToken.None);
         using (var updater = await Get<GlobalAppSettings>().GetUpdaterAsync(SettingsScopes.User(user.UserId)))
         {
@@ -218,7 +178,7 @@ public sealed class UsersTests : IAsyncLifetime
         }
 
         Assert.Equal(HttpStatusCode.OK, (await SignInAsync("admin@example.com", Password)).StatusCode);
-        Assert.Equal(HttpStatusCode.NoContent, (await _client.DeleteAsync($"/ui-api/users/{user.UserId}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, (await Client.DeleteAsync($"/ui-api/users/{user.UserId}")).StatusCode);
 
         Assert.Null(await Get<IUserDatabase>().GetUserAsync(user.UserId, CancellationToken.None));
         Assert.DoesNotContain(user.UserId, (await Get<ServerRoleDatabase>().GetAllAsync(CancellationToken.None)).SelectMany(a => a.Value));

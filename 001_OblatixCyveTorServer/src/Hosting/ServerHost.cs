@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
+using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared;
@@ -36,7 +37,7 @@ public static class ServerHost
 
         builder.Host.UseServiceProviderFactory(new CyveTorServiceProviderFactory());
         builder.Host.ConfigureContainer<ContainerBuilder>(
-            cb => AutofacConfiguratorFactory.Create(appSettings, startupArguments).ConfigureBuilder(cb, HostModules()));
+            cb => AutofacConfiguratorFactory.Create(appSettings, startupArguments).ConfigureBuilder(cb.RegisterUi(), HostModules()));
         builder.WebHost.UseUrls("http://+:" + port);
         builder.Configuration.Sources.Insert(0, new GlobalAppSettingsConfigurationSource(appSettings));
         builder.Logging.AddFileLogger(fileLoggerWriter);
@@ -47,7 +48,7 @@ public static class ServerHost
         builder.Services.AddApplicationInsightsTelemetry();
         builder.Services.Configure<AppInsightsSamplingSettings>(builder.Configuration.GetSection("ApplicationInsights:Sampling"));
         builder.Services.AddServerAuthentication(appSettings.GetSnapshot());
-        builder.Services.AddControllers(options => options.Filters.Add<SecurityExceptionFilter>())
+        builder.Services.AddControllers(options => options.Filters.Add<ExceptionStatusFilter>())
             .AddApplicationPart(MainAssembly.Current)
             .AddNewtonsoftJson();
         builder.Services.AddSingleton<StartupServicesStateAccessor>();
@@ -59,6 +60,7 @@ public static class ServerHost
 
         app.ConfigureAppInsights();
         app.UseRouting();
+        app.UseUi();
         app.UseServerAuthentication();
         app.MapControllers();
 

@@ -1,5 +1,7 @@
+using System.Reflection;
+using Autofac;
+using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.Configuration;
 using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.Ui;
 using Microsoft.AspNetCore.Authorization;
@@ -21,5 +23,25 @@ public static class UiConfigurationExtensions
     public static IApplicationBuilder UseUi(this IApplicationBuilder app)
     {
         return app.UseMiddleware<UiRequestAuthenticationMiddleware>();
+    }
+
+    /// <summary>
+    /// The mediator lives per lifetime scope, so that it resolves a web request's handlers from
+    /// that request's scope.
+    /// </summary>
+    public static ContainerBuilder RegisterUi(this ContainerBuilder builder)
+    {
+        builder.RegisterType<RequestTypeCache>().SingleInstance();
+        builder.RegisterType<Mediator>().As<IMediator>().InstancePerLifetimeScope();
+        return builder.RegisterRequestHandlers(MainAssembly.Current);
+    }
+
+    /// <summary>
+    /// Every request handler of the assembly: the server's own, and a plug-in's when it is loaded.
+    /// </summary>
+    public static ContainerBuilder RegisterRequestHandlers(this ContainerBuilder builder, Assembly assembly)
+    {
+        builder.RegisterAssemblyTypes(assembly).AsClosedTypesOf(typeof(IRequestHandler<,>)).InstancePerLifetimeScope();
+        return builder;
     }
 }

@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.Ui;
 using Microsoft.AspNetCore.Mvc;
 using System.Collections;
+using System.Reflection;
 using System.Text.Json;
 
 namespace Oblatix.CyveTor.Server.Ui;

@@ -49,7 +49,7 @@ public class LeaveNotificationSender(NotificationService notificationService, IU
         };
         foreach (var userId in userIds)
             await notificationService.CreateAsync(
-                    new Notification(Guid.NewGuid().ToString("N"), userId, messageLocalizationKey, keyValues),
+                    new CreateNotification(userId, null, NotificationType.Info, null, messageLocalizationKey, keyValues),
                     cancellationToken)
                 .ConfigureAwait(false);
     }

@@ -1,6 +1,5 @@
 using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.Ui;
-using System.Reactive;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Services;
 

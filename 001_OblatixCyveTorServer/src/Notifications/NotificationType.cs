@@ -1,0 +1,8 @@
+namespace Oblatix.CyveTor.Server.Notifications;
+
+public enum NotificationType
+{
+    Info,
+    Warning,
+    Error,
+}

@@ -1,0 +1,65 @@
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.Security.SecurityTypes;
+using Oblatix.CyveTor.Server.Users;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Startup;
+using Oblatix.CyveTor.Shared.Users;
+
+namespace CyveTor.Server.Tests;
+
+/// <summary>
+/// A running server for each test (SQLite, authentication type CyveTor, no licence: one seat) and
+/// a client that keeps its sign-in cookie.
+/// </summary>
+public abstract class RunningServerTests : IAsyncLifetime
+{
+    protected const string Password = "Str0ng-pass";
+    protected WebApplication App = null!;
+    protected HttpClient Client = null!;
+
+    protected T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();
+
+    public async Task InitializeAsync()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var settingsFile = Path.Combine(folder, "CyraRelSettings.json");
+        File.WriteAllText(settingsFile, DynamicSettings.Empty.Update("dataDir", folder).Update("database.provider", "SQLite")
+            .Update("web.authentication.type", "CyveTor").Serialize());
+        var port = ServerStartTests.FreePort();
+        App = ServerHost.Build(ServerStartupArguments.Parse(["--port", port.ToString()]),
+            new GlobalAppSettings(new SettingsFileUpdater(settingsFile, true)), new FileLoggerWriter(folder));
+        await App.StartAsync();
+        Client = new HttpClient { BaseAddress = new Uri($"http://localhost:{port}") };
+    }
+
+    public async Task DisposeAsync()
+    {
+        Client.Dispose();
+        await App.StopAsync();
+        await App.DisposeAsync();
+    }
+
+    protected Task<HttpResponseMessage> SignInAsync(string username, string password)
+        => Client.PostAsync("/ui-api/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = username, ["password"] = password }));
+
+    /// <summary>An administrator added as the setup wizard does it, then signed in.</summary>
+    protected async Task SignInAsAdministratorAsync()
+    {
+        await Get<ISecurityService>().AddAdministratorAsync("admin@example.com", Password, false, false, CancellationToken.None);
+        (await SignInAsync("admin@example.com", Password)).EnsureSuccessStatusCode();
+    }
+
+    protected Task<HttpResponseMessage> PostAsync(string url, string name, string value)
+        => Client.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string> { [name] = value }));
+
+    /// <summary>A server user, activated as its activation does it.</summary>
+    protected async Task<ServerUser> CreateActivatedUserAsync(string username)
+    {
+        var userService = Get<UserService>();
+        await userService.CreateUserAsync(new CyveTorUser(username, lockSecret: "lock"), CancellationToken.None);
+        return (await userService.UnlockUserAsync(new CyveTorUser(username, password: Password, token: "t", cookieSecret: "c", lockSecret: "lock"), CancellationToken.None))!;
+    }
+}
