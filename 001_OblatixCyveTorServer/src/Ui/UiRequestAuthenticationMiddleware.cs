@@ -39,7 +39,7 @@ public class UiRequestAuthenticationMiddleware
 
     private static string? GetUiRequestName(RouteData routeData)
     {
-        // the /api/ui/{requestName} endpoint
+        // the ui-api/requests/{requestName} endpoint
         if (routeData.Values["controller"] as string == "UiRequests" && routeData.Values["action"] as string == "Post")
         {
             return routeData.Values["requestName"] as string;
