@@ -2,6 +2,9 @@ using Autofac;
 using Autofac.Core;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Client;
+using Oblatix.CyveTor.Server.ClientSettings;
+using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
@@ -37,7 +40,7 @@ public static class ServerHost
 
         builder.Host.UseServiceProviderFactory(new CyveTorServiceProviderFactory());
         builder.Host.ConfigureContainer<ContainerBuilder>(
-            cb => AutofacConfiguratorFactory.Create(appSettings, startupArguments).ConfigureBuilder(cb.RegisterUi(), HostModules()));
+            cb => AutofacConfiguratorFactory.Create(appSettings, startupArguments).ConfigureBuilder(cb.RegisterUi().RegisterClient().RegisterClientSettings(appSettings.GetSnapshot()), HostModules()));
         builder.WebHost.UseUrls("http://+:" + port);
         builder.Configuration.Sources.Insert(0, new GlobalAppSettingsConfigurationSource(appSettings));
         builder.Logging.AddFileLogger(fileLoggerWriter);
@@ -62,6 +65,8 @@ public static class ServerHost
         app.UseRouting();
         app.UseUi();
         app.UseServerAuthentication();
+        app.UseMiddleware<ClientContextMiddleware>();
+        app.UseMiddleware<AddClientSettingsEtagMiddleware>();
         app.MapControllers();
 
         ServerConsole.PrintFooter();
@@ -85,5 +90,5 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    private static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule()];
+    private static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule()];
 }

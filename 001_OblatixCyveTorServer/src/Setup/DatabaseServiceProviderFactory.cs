@@ -1,5 +1,6 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Notifications;
@@ -51,6 +52,7 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         builder.RegisterModule<SecurityModule>();
         builder.RegisterModule<UsersModule>();
         builder.RegisterModule<LeaveModule>();
+        builder.RegisterModule<ClientStatesModule>();
         return new AutofacServiceProvider(builder.Build());
     }
 

@@ -24,9 +24,10 @@ public static class ClientSettingsCacheUpdater
 
         var clientSettings = snapshot.GetClientSettings();
         var serverSettings = GetServerSettingsForClient(snapshot)?.Serialize();
-        // This merged text is only a change detector; it is compared with the previous entry's
-        // value to skip rebuilding.
-        var content = CreateMergedCacheContent(clientSettings.ToJson(), serverSettings).Content;
+        var globalScreenshotsBlur = snapshot.Get<bool?>("screenshots.blur");
+        // This merged text, with the blur setting, is only a change detector; it is compared with
+        // the previous entry's value to skip rebuilding.
+        var content = CreateMergedCacheContent(clientSettings.ToJson(), serverSettings).Content + globalScreenshotsBlur;
 
         // Unchanged settings keep the old entry, so ETags stay stable and clients are not told to
         // refresh.
@@ -39,7 +40,6 @@ public static class ClientSettingsCacheUpdater
 
         Dictionary<int, ClientSettingsCacheContent> userSpecific = null;
         ClientSettingsCacheContent everyoneElse = null;
-        var globalScreenshotsBlur = snapshot.Get<bool?>("screenshots.blur");
 
         // Set profile contents.
         if (clientSettings.Profiles != null)

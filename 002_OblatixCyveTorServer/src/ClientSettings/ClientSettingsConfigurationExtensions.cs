@@ -1,5 +1,7 @@
 using Autofac;
+using Oblatix.CyveTor.Server.Settings.Migrations;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.StartupServices;
 
 namespace Oblatix.CyveTor.Server.ClientSettings;
 
@@ -15,6 +17,8 @@ public static class ClientSettingsConfigurationExtensions
             .RegisterType<ClientSettingsCache>()
             .As<IClientSettingsCache>()
             .SingleInstance();
+        builder.RegisterType<DefaultSettingsMigrationService>().SingleInstance();
+        builder.RegisterType<MigrateDefaultSettingsStartupService>().As<IStartupService>().SingleInstance();
 
         return builder;
     }

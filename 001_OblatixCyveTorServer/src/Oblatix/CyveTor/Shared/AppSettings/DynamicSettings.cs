@@ -53,6 +53,11 @@ public sealed class DynamicSettings
         return new DynamicSettings(root);
     }
 
+    /// <summary>
+    /// Like <see cref="Update"/>, but a null value leaves the settings as they are (the same instance).
+    /// </summary>
+    public DynamicSettings UpdateOrNull(string key, object? value) => value is null ? this : Update(key, value);
+
     public DynamicSettings Remove(string key)
     {
         if (Find(key) is null) return this;
@@ -70,6 +75,8 @@ public sealed class DynamicSettings
         root.Merge(other._root, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace, MergeNullValueHandling = MergeNullValueHandling.Merge });
         return new DynamicSettings(root);
     }
+
+    public DynamicSettings Merge(string json) => Merge(new DynamicSettings(json));
 
     public string Serialize() => _root.ToString(Formatting.Indented);
 

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Helpers;
+
+public static class EnumerableExtensions
+{
+    public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> source) where T : class
+        => source.Where(item => item is not null)!;
+}

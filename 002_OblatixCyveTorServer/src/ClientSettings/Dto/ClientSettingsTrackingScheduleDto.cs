@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Server.ClientSettings.Dto
+{
+    public class ClientSettingsTrackingScheduleDto
+    {
+        public ClientSettingsTrackingScheduleDayDto[] Days { get; set; }
+    }
+}
