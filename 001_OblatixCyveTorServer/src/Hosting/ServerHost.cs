@@ -2,6 +2,7 @@ using Autofac;
 using Autofac.Core;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
@@ -17,6 +18,7 @@ using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Startup;
 using Oblatix.CyveTor.Shared.TimeProviders;
+using Microsoft.FeatureManagement;
 
 namespace Oblatix.CyveTor.Server.Hosting;
 
@@ -51,6 +53,7 @@ public static class ServerHost
         builder.Services.AddControllers(options => options.Filters.Add<ExceptionStatusFilter>())
             .AddApplicationPart(MainAssembly.Current)
             .AddNewtonsoftJson();
+        builder.Services.AddFeatureManagement();
         builder.Services.AddSingleton<StartupServicesStateAccessor>();
         builder.Services.AddHostedService<StartupServicesRunner>();
 
@@ -85,5 +88,5 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    private static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule()];
+    private static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new GeneralSettingsModule()];
 }

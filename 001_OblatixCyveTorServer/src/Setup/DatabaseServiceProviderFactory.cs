@@ -2,6 +2,7 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 using Oblatix.CyveTor.Server.Security;
@@ -15,6 +16,7 @@ using Oblatix.CyveTor.Shared.Databases;
 using Oblatix.CyveTor.Shared.Databases.Sql;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.TimeProviders;
@@ -51,6 +53,7 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         builder.RegisterModule<SecurityModule>();
         builder.RegisterModule<UsersModule>();
         builder.RegisterModule<LeaveModule>();
+        builder.RegisterModule<GeneralSettingsModule>();
         return new AutofacServiceProvider(builder.Build());
     }
 
@@ -87,6 +90,8 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         AddDocumentDatabase<LeaveDatabase>(services);
         AddDocumentDatabase<LeaveTypeDatabase>(services);
         AddDocumentDatabase<AnnualLeaveDatabase>(services);
+        AddDocumentDatabase<ActivityReportDatabase>(services);
+        services.AddSingleton<IActivityReportDatabase>(provider => provider.GetRequiredService<ActivityReportDatabase>());
     }
 
     private static void AddDocumentDatabase<T>(IServiceCollection services) where T : class, IDocumentDatabase

@@ -18,6 +18,19 @@ public static class AppSettingsSnapshotExtensions
         => updater.Update("general.language", language);
 
     /// <summary>
+    /// "general.firstDayOfWeek", Monday by default.
+    /// </summary>
+    public static DayOfWeek GetGeneralFirstDayOfWeek(this IGlobalAppSettingsSnapshot snapshot)
+        => snapshot.Get<DayOfWeek?>("general.firstDayOfWeek") ?? DayOfWeek.Monday;
+
+    /// <summary>
+    /// "environment.environmentId": the server's own environment, whose timelines are its tag
+    /// timelines.
+    /// </summary>
+    public static string? GetEnvironmentEnvironmentId(this IGlobalAppSettingsSnapshot snapshot)
+        => snapshot.Get<string>("environment.environmentId");
+
+    /// <summary>
     /// "web.authentication.type"; without it Windows users sign in on Windows and the server's own
     /// users elsewhere.
     /// </summary>

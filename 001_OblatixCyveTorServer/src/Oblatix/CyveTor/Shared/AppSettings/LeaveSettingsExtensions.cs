@@ -21,4 +21,11 @@ public static class LeaveSettingsExtensions
     /// </summary>
     public static bool GetUsersCanSeeOtherUsersLeaves(this IGlobalAppSettingsSnapshot snapshot)
         => snapshot.Get<bool?>("leave.usersCanSeeOtherUsersLeaves") ?? false;
+
+    /// <summary>
+    /// "leave.annualLeaveAllowanceEnabled": whether users have a yearly leave allowance; off by
+    /// default.
+    /// </summary>
+    public static bool GetAnnualLeaveAllowanceEnabled(this IGlobalAppSettingsSnapshot snapshot)
+        => snapshot.Get<bool?>("leave.annualLeaveAllowanceEnabled") ?? false;
 }

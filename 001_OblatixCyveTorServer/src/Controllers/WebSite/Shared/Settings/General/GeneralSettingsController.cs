@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.General.Models;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -81,4 +82,9 @@ public class GeneralSettingsController : Controller
 
         await updater.CommitAsync(CancellationToken.None);
     }
+
+    [Authorize]
+    [HttpGet("timeZones")]
+    public Task<TimeZoneViewModel[]> GetTimeZones(CancellationToken cancellationToken)
+        => _generalSettingsControllerService.GetTimeZones(cancellationToken);
 }

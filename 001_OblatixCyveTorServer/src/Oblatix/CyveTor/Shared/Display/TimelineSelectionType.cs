@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Shared.Display;
+
+/// <summary>
+/// What a selection on the day view's timeline picks.
+/// </summary>
+public enum TimelineSelectionType
+{
+    Untagged,
+}

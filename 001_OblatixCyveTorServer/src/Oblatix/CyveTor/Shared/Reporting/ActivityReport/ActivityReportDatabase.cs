@@ -1,0 +1,19 @@
+using System.Runtime.CompilerServices;
+using Oblatix.CyveTor.Shared.DocumentDb;
+
+namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+
+/// <summary>
+/// The timeline activity summaries, one document each by publish key.
+/// </summary>
+public class ActivityReportDatabase(DocumentDatabase documentDatabase) : IActivityReportDatabase, IDocumentDatabase
+{
+    private const string Collection = "TimelineActivitySummaries";
+
+    public async IAsyncEnumerable<TimelineActivitySummary> GetTimelineActivitySummaries(string[] publishKeys, [EnumeratorCancellation] CancellationToken cancellationToken)
+    {
+        await foreach (var document in documentDatabase.GetAsync<TimelineActivitySummary>(Collection, DocumentQuery.All, cancellationToken).ConfigureAwait(false))
+            if (publishKeys.Contains(document.Content.TimelinePublishKey))
+                yield return document.Content;
+    }
+}

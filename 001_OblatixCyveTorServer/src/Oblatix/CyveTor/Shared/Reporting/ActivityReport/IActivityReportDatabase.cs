@@ -1,0 +1,12 @@
+namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+
+/// <summary>
+/// The reports read model of the timelines' activities.
+/// </summary>
+public interface IActivityReportDatabase
+{
+    /// <summary>
+    /// The summaries of those of the given timelines that have activities.
+    /// </summary>
+    IAsyncEnumerable<TimelineActivitySummary> GetTimelineActivitySummaries(string[] publishKeys, CancellationToken cancellationToken);
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+
+/// <summary>
+/// What the activity report holds of one timeline, by its publish key.
+/// </summary>
+public sealed record TimelineActivitySummary(string TimelinePublishKey);
