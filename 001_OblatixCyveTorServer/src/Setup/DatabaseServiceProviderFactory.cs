@@ -1,11 +1,10 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
-using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
+using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
-using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling.MsSql;
@@ -16,12 +15,12 @@ using Oblatix.CyveTor.Shared.Databases;
 using Oblatix.CyveTor.Shared.Databases.Sql;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.TimeProviders;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Server.TranslationServices;
-using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web.ScopedTasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -49,10 +48,8 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         builder.Populate(services);
         builder.RegisterType<ScopedTaskRunner>().As<IScopedTaskRunner>().SingleInstance();
         builder.RegisterType<TranslationCache>().SingleInstance();
-        builder.RegisterModule<SecurityModule>();
-        builder.RegisterModule<UsersModule>();
-        builder.RegisterModule<LeaveModule>();
-        builder.RegisterModule<ClientStatesModule>();
+        foreach (var module in ServerHost.HostModules())
+            builder.RegisterModule(module);
         return new AutofacServiceProvider(builder.Build());
     }
 
@@ -89,6 +86,8 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         AddDocumentDatabase<LeaveDatabase>(services);
         AddDocumentDatabase<LeaveTypeDatabase>(services);
         AddDocumentDatabase<AnnualLeaveDatabase>(services);
+        AddDocumentDatabase<ActivityReportDatabase>(services);
+        services.AddSingleton<IActivityReportDatabase>(provider => provider.GetRequiredService<ActivityReportDatabase>());
     }
 
     private static void AddDocumentDatabase<T>(IServiceCollection services) where T : class, IDocumentDatabase
