@@ -1,7 +1,4 @@
 using System.Net;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
-using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.Security;
@@ -11,8 +8,6 @@ using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Users.Filtering;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DocumentDb;
-using Oblatix.CyveTor.Shared.Logging;
-using Oblatix.CyveTor.Shared.Startup;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Users;
 

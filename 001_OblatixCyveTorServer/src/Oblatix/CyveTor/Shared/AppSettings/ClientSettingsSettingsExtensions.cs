@@ -1,5 +1,4 @@
 using Oblatix.CyveTor.Server.ClientSettings;
-using Oblatix.CyveTor.Server.ClientSettings.Dto;
 
 namespace Oblatix.CyveTor.Shared.AppSettings;
 
@@ -13,10 +12,4 @@ public static class ClientSettingsSettingsExtensions
 
     public static void SetClientSettings(this IGlobalAppSettingsUpdater updater, ClientSettings clientSettings)
         => updater.Update("clientSettings", clientSettings);
-
-    /// <summary>
-    /// "deployment": the settings file handed to new desktop clients, null when unset.
-    /// </summary>
-    public static DeploymentFileDto? GetDeploymentContent(this IGlobalAppSettingsSnapshot snapshot)
-        => snapshot.Get<DeploymentFileDto>("deployment");
 }
