@@ -26,8 +26,10 @@ public abstract class RunningServerTests : IAsyncLifetime
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         var settingsFile = Path.Combine(folder, "CyraRelSettings.json");
+        var pluginsDir = Path.Combine(folder, "Plugins");
+        InstallPlugins(pluginsDir);
         File.WriteAllText(settingsFile, DynamicSettings.Empty.Update("dataDir", folder).Update("database.provider", "SQLite")
-            .Update("web.authentication.type", "CyveTor").Serialize());
+            .Update("web.authentication.type", "CyveTor").Update("pluginsDir", pluginsDir).Serialize());
         var port = ServerStartTests.FreePort();
         App = ServerHost.Build(ServerStartupArguments.Parse(["--port", port.ToString()]),
             new GlobalAppSettings(new SettingsFileUpdater(settingsFile, true)), new FileLoggerWriter(folder));
@@ -40,6 +42,11 @@ public abstract class RunningServerTests : IAsyncLifetime
         Client.Dispose();
         await App.StopAsync();
         await App.DisposeAsync();
+    }
+
+    /// <summary>The plug-ins the test's server finds installed; none by default.</summary>
+    protected virtual void InstallPlugins(string pluginsDir)
+    {
     }
 
     protected Task<HttpResponseMessage> SignInAsync(string username, string password)

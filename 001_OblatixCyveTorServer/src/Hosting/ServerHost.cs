@@ -7,6 +7,7 @@ using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
+using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Ui;
@@ -63,6 +64,7 @@ public static class ServerHost
         var app = builder.Build();
         StartupHandler.OnServicesConfigured(app.Services);
         InitializeDatabase(app.Services, appSettings);
+        app.Services.GetRequiredService<PluginLoadService>().LoadPlugins();
 
         app.ConfigureAppInsights();
         app.UseRouting();
@@ -70,6 +72,7 @@ public static class ServerHost
         app.UseServerAuthentication();
         app.UseMiddleware<ClientContextMiddleware>();
         app.UseMiddleware<AddClientSettingsEtagMiddleware>();
+        app.UsePluginStaticFiles();
         app.MapControllers();
 
         ServerConsole.PrintFooter();
@@ -93,5 +96,5 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule()];
+    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule(), new PluginsModule()];
 }

@@ -4,6 +4,11 @@ using Oblatix.CyveTor.Server.Plugins.Scheduler;
 using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 using Oblatix.CyveTor.Server.Plugins.TagSources;
 using Oblatix.CyveTor.Shared.DocumentDb;
+using Oblatix.CyveTor.Server.Notifications;
+using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
+using Oblatix.CyveTor.Shared.StartupServices;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
 
 namespace Oblatix.CyveTor.Server.Plugins;
@@ -16,6 +21,7 @@ public class PluginsModule : Module
     /// </summary>
     protected override void Load(ContainerBuilder builder)
     {
+        builder.RegisterType<PluginManager>().SingleInstance();
         builder.RegisterType<PluginLoadService>();
         builder.RegisterType<PluginStaticFileRootProvider>().SingleInstance();
         builder.RegisterType<PluginFileProvider>().SingleInstance();
@@ -26,10 +32,14 @@ public class PluginsModule : Module
         builder.RegisterType<StartingTagsValidator>().SingleInstance();
         builder.RegisterType<TagSourceRegistry>().SingleInstance();
         builder.RegisterType<TagSourceService>().SingleInstance();
-        builder.RegisterType<PluginSchedulerRegistry>().SingleInstance();
+        builder.RegisterType<PluginSchedulerRegistry>().AsSelf().As<IStartupService>().SingleInstance();
         // Also exposed as IDocumentDatabase so it is resolved together with the other document
         // databases.
         builder.RegisterType<TagCombinationListDatabase>().As<IDocumentDatabase>().AsSelf().SingleInstance();
         builder.RegisterType<TagCombinationPluginStoreObserver>().SingleInstance();
+        builder.RegisterType<PluginControllerActivator>().As<IControllerActivator>().SingleInstance();
+        builder.RegisterType<HttpContextAccessor>().As<IHttpContextAccessor>().SingleInstance();
+        builder.RegisterType<PluginSecretProtector>().As<IE>().SingleInstance();
+        builder.RegisterType<LongRunningTaskRunner>().SingleInstance();
     }
 }

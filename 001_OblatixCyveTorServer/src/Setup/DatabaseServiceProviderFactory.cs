@@ -4,7 +4,6 @@ using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Notifications;
-using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling.MsSql;
@@ -82,7 +81,6 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         services.AddSingleton<ITimelineService>(provider => provider.GetRequiredService<TimelineService>());
         AddDocumentDatabase<NotificationService>(services);
         AddDocumentDatabase<AssignmentUpdaterFactory>(services);
-        AddDocumentDatabase<TagCombinationListDatabase>(services);
         AddDocumentDatabase<LeaveDatabase>(services);
         AddDocumentDatabase<LeaveTypeDatabase>(services);
         AddDocumentDatabase<AnnualLeaveDatabase>(services);

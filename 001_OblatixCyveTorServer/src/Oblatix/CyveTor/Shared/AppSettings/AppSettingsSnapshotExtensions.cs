@@ -9,6 +9,12 @@ public static class AppSettingsSnapshotExtensions
         => Paths.GetAbsolutePath(snapshot.Get<string>("dataDir") ?? "Data");
 
     /// <summary>
+    /// The installed plug-ins' folder ("pluginsDir"), by default "Plugins" beside the executable.
+    /// </summary>
+    public static string PluginsDir(this IGlobalAppSettingsSnapshot snapshot)
+        => Paths.GetAbsolutePath(snapshot.Get<string>("pluginsDir") ?? "Plugins");
+
+    /// <summary>
     /// The display language ("general.language"), English by default.
     /// </summary>
     public static string GetDisplayLanguage(this IGlobalAppSettingsSnapshot snapshot)

@@ -12,7 +12,14 @@ public sealed class GlobalAppSettingsUpdater(
     Func<DynamicSettings, CancellationToken, Task> commit,
     IDisposable lockHandle) : IGlobalAppSettingsUpdater
 {
-    public IGlobalAppSettingsSnapshot Current => new GlobalAppSettingsSnapshot(below.Merge(layer));
+    private PluginsSettings? _plugins;
+
+    public IGlobalAppSettingsSnapshot Current => new GlobalAppSettingsSnapshot(below.Merge(layer), Plugins);
+
+    /// <summary>
+    /// Shared by every <see cref="Current"/>, so plug-in groups changed there are committed.
+    /// </summary>
+    public PluginsSettings Plugins => _plugins ??= new PluginsSettings(this);
 
     public T? Get<T>(string key) => Current.Get<T>(key);
 
@@ -32,7 +39,11 @@ public sealed class GlobalAppSettingsUpdater(
 
     public IEnumerable<string> GetAllRootKeys() => layer.GetRootKeys();
 
-    public Task CommitAsync(CancellationToken cancellationToken = default) => commit(layer, cancellationToken);
+    public Task CommitAsync(CancellationToken cancellationToken = default)
+    {
+        _plugins?.WriteTo(this);
+        return commit(layer, cancellationToken);
+    }
 
     public void Dispose() => lockHandle.Dispose();
 }

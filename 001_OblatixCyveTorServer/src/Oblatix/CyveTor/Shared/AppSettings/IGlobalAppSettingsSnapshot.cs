@@ -8,4 +8,9 @@ public interface IGlobalAppSettingsSnapshot
     T? Get<T>(string key);
 
     DynamicSettings GetDynamicSettings();
+
+    /// <summary>
+    /// The plug-ins' settings groups ("plugins.{name}").
+    /// </summary>
+    PluginsSettings Plugins { get; }
 }

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
+
+public record InstalledPlugin(PluginSpec Spec, string RootDir, PluginState State);

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
+
+public enum PluginState
+{
+    Disabled,
+    Enabled,
+}

@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Shared.Time;
+
+/// <summary>
+/// A duration in whole seconds.
+/// </summary>
+public readonly record struct TimeSpanSeconds(long Seconds)
+{
+    public static TimeSpanSeconds FromSeconds(long seconds) => new(seconds);
+}
