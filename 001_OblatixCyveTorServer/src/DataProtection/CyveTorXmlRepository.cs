@@ -47,10 +47,10 @@ internal class CyveTorXmlRepository : IXmlRepository
             throw new ArgumentNullException(nameof(element));
         }
 
-        // The name becomes the file name, so only letters and digits are allowed, which keeps it
-        // free of path separators and dots.
-        if (string.IsNullOrEmpty(friendlyName) || !friendlyName.All(char.IsLetterOrDigit)) {
-            throw new InvalidOperationException($"{nameof(friendlyName)} must be specified and must only be letter or digit, '{friendlyName}'");
+        // The name becomes the file name, so only letters, digits and the dash of the framework's
+        // "key-<guid>" names are allowed, which keeps it free of path separators and dots.
+        if (string.IsNullOrEmpty(friendlyName) || !friendlyName.All(c => char.IsLetterOrDigit(c) || c == '-')) {
+            throw new InvalidOperationException($"{nameof(friendlyName)} must be specified and must only be letter, digit or dash, '{friendlyName}'");
         }
 
         var dir = GetKeysDirInfo();

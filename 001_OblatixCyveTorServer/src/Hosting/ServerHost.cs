@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
+using Oblatix.CyveTor.Server.DataProtection;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Security;
@@ -53,6 +54,7 @@ public static class ServerHost
         builder.Services.AddApplicationInsightsTelemetry();
         builder.Services.Configure<AppInsightsSamplingSettings>(builder.Configuration.GetSection("ApplicationInsights:Sampling"));
         builder.Services.AddServerAuthentication(appSettings.GetSnapshot());
+        builder.Services.AddServerDataProtection(appSettings, fileLoggerWriter);
         builder.Services.AddControllers(options => options.Filters.Add<ExceptionStatusFilter>())
             .AddApplicationPart(MainAssembly.Current)
             .AddNewtonsoftJson();
@@ -93,5 +95,5 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule()];
+    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule(), new CyraRelModule()];
 }

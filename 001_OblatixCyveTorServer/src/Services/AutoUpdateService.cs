@@ -15,7 +15,7 @@ internal class AutoUpdateService(GlobalAppSettings globalAppSettings, AppSetting
 		{
 			var licenseFile = appSettingsKeyChecker.GetLicenseData(license.License);
 			if (licenseFile == null)
-				throw new InvalidOperationException("Not valid license key.");
+				throw new OperationValidationException("Not valid license key.");
 		}
 		
 		var clientSettingsLicensingDto = new ClientSettingsLicensingDto

@@ -50,8 +50,9 @@ internal record LicenseValue(LicenseValueType Type, string Company, string Surna
 			return new(LicenseValueType.None, null, null);
 		}
 
-		// A value without a tab makes split[1] throw; the format is company, tab, surname.
+		// The format is company, tab, surname; a value without a tab ("trial", "standard") is no
+		// key pair.
 		var split = value.Split('\t');
-		return Create(split[0], split[1]);
+		return split.Length < 2 ? null : Create(split[0], split[1]);
 	}
 }

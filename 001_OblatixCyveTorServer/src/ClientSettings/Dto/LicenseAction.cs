@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Server.ClientSettings.Dto;
+
+public enum LicenseAction
+{
+    Add,
+    None
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.CyveTorInstances;
+
+public enum CyveTorInstanceIdentifierKind
+{
+    WebCat
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.CyveTorInstances;
+
+public record CyveTorInstanceRegistration(bool IsRegistered);

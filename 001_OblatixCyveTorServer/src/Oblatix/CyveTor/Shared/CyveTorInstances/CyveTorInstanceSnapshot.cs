@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.CyveTorInstances;
+
+public record CyveTorInstanceSnapshot(CyveTorInstanceRegistration Registration, CyveTorInstanceIdentifier InstanceIdentifier);
