@@ -51,7 +51,6 @@ public class LongRunningTaskRunner(NotificationService notificationService, ILog
         {
             if (notification.CancelKey is { } cancelKey)
                 _running.TryRemove(new KeyValuePair<string, CancellationTokenSource>(cancelKey, cancellation));
-            cancellation.Dispose();
         }
 
         if (inProgress is not null)
