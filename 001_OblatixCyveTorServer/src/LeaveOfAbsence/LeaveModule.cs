@@ -1,5 +1,6 @@
 using Autofac;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
+using Oblatix.CyveTor.Server.LeaveOfAbsence.AnnualLeaveDays;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.LeaveRequests;
 
 namespace Oblatix.CyveTor.Server.LeaveOfAbsence;
@@ -14,5 +15,6 @@ public class LeaveModule : Module
         builder.RegisterType<LeaveService>().SingleInstance();
         builder.RegisterType<LeaveNotificationSender>().SingleInstance();
         builder.RegisterType<RangeServiceProvider>().SingleInstance();
+        builder.RegisterType<AnnualLeaveReader>().SingleInstance();
     }
 }

@@ -14,4 +14,14 @@ public static class LeaveServiceExtensions
 
         return await leaveService.GetWithUserAsync(leaves, cancellationToken).ConfigureAwait(false);
     }
+
+    /// <summary>
+    /// The leaves the query finds, for display.
+    /// </summary>
+    public static async Task<LeaveWithUser[]> GetWithUserAsync(this LeaveService leaveService, LeaveQuery query, CancellationToken cancellationToken = default)
+    {
+        var leaves = await leaveService.GetAsync(query, cancellationToken).ConfigureAwait(false);
+
+        return await leaveService.GetWithUserAsync(leaves, cancellationToken).ConfigureAwait(false);
+    }
 }

@@ -17,6 +17,10 @@ public sealed record LeaveWithUser(
     decimal ActualDays,
     LeaveOperation[] AllowedOperations)
 {
+    public DateOnly From => Leave.From;
+    public DateOnly To => Leave.To;
+    public DayFractionType DayFractionType => Leave.DayFractionType;
+
     public static LeaveWithUser Create(Leave leave, ServerUser user, LeaveType leaveType, int? approver, string? approvedBy,
         decimal actualDays, LeaveOperation[] allowedOperations, Translation translation)
         => new(leave, user, leaveType, approver, approvedBy, actualDays, allowedOperations);

@@ -77,8 +77,8 @@ public class GetAnnualLeaveSummaryRequestHandler(
             // Only annual-type leaves feed the remaining-allowance calculation. The other leave
             // types count only towards the per-type totals.
             var annualLeaveRemainingByUserId = await annualLeaveReader.GetAnnualLeaveRemainingAsync(
-                request.Year,
-                request.Year,
+                from.Year,
+                from.Year,
                 users.Select(u => u.UserId),
                 leaves.Where(x => x.LeaveTypeId == annualLeaveType.Id),
                 Array.Empty<UserLeaveInterval>(),
@@ -89,7 +89,7 @@ public class GetAnnualLeaveSummaryRequestHandler(
             createAnnualLeaveRemainingForUser = userId =>
                 annualLeaveRemainingByUserId.TryGetValue(userId, out var model) ?
                     YearAnnualLeaveRemainingModel.Create(model) :
-                    YearAnnualLeaveRemainingModel.CreateEmpty(userId, request.Year);
+                    YearAnnualLeaveRemainingModel.CreateEmpty(userId, from.Year);
         }
 
         var items = users.Select(u => new
