@@ -12,6 +12,7 @@ using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.AppSettings.ConfigurationSource;
@@ -57,6 +58,7 @@ public static class ServerHost
             .AddApplicationPart(MainAssembly.Current)
             .AddNewtonsoftJson();
         builder.Services.AddFeatureManagement();
+        builder.Services.AddHttpClient();
         builder.Services.AddSingleton<StartupServicesStateAccessor>();
         builder.Services.AddHostedService<StartupServicesRunner>();
 
@@ -93,5 +95,5 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule()];
+    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule(), new WorkFreeDaysModule()];
 }

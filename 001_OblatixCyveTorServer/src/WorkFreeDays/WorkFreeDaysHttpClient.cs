@@ -1,4 +1,6 @@
 using System.Net.Http.Json;
+using Oblatix.CyveTor.Server.Settings;
+using Oblatix.CyveTor.Shared.AppSettings;
 
 namespace Oblatix.CyveTor.Server.WorkFreeDays;
 
@@ -13,12 +15,19 @@ public record WorkFreeDaysCountry(string Name, string CountryCode)
 public class WorkFreeDaysHttpClient
 {
     private readonly IHttpClientFactory _httpClientFactory;
-    private const string Url = "https://workfreedays.example";
+    private readonly GlobalAppSettings _globalAppSettings;
+    private const string DefaultUrl = "https://workfreedays.example";
 
-    public WorkFreeDaysHttpClient(IHttpClientFactory httpClientFactory)
+    public WorkFreeDaysHttpClient(IHttpClientFactory httpClientFactory, GlobalAppSettings globalAppSettings)
     {
         _httpClientFactory = httpClientFactory;
+        _globalAppSettings = globalAppSettings;
     }
+
+    /// <summary>
+    /// The code's address unless the settings give another.
+    /// </summary>
+    private string Url => _globalAppSettings.GetSnapshot().GetWorkFreeDaysServiceUrl() ?? DefaultUrl;
 
     /// <summary>
     /// Lists the countries the service supports, as name and code pairs.

@@ -1,11 +1,12 @@
 using Autofac;
+using Oblatix.CyveTor.Shared.StartupServices;
 
 namespace Oblatix.CyveTor.Server.WorkFreeDays;
 
 public class WorkFreeDaysModule : Module
 {
     /// <summary>
-    /// All four services are singletons, so they must not hold per-tenant state; tenant selection
+    /// All services are singletons, so they must not hold per-tenant state; tenant selection
     /// happens through context scopes at call time.
     /// </summary>
     protected override void Load(ContainerBuilder builder)
@@ -17,6 +18,8 @@ public class WorkFreeDaysModule : Module
         builder.RegisterType<WorkFreeDaysAutomaticLoadScheduler>()
             .SingleInstance();
         builder.RegisterType<WorkFreeDaysAutomaticLoadService>()
+            .SingleInstance();
+        builder.RegisterType<WorkFreeDaysStartupService>().As<IStartupService>()
             .SingleInstance();
     }
 }

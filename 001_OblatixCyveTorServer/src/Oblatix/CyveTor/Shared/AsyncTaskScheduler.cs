@@ -29,7 +29,9 @@ public sealed class AsyncTaskScheduler
         {
             if (_stopped) return;
             _timer?.Dispose();
-            _timer = new Timer(_ => Start(), null, delay, Timeout.InfiniteTimeSpan);
+            // The runs don't take the caller's ambient context (its user, tenant, settings scopes).
+            using (ExecutionContext.SuppressFlow())
+                _timer = new Timer(_ => Start(), null, delay, Timeout.InfiniteTimeSpan);
         }
     }
 

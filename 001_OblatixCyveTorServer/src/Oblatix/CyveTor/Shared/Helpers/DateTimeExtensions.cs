@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Helpers;
+
+public static class DateTimeExtensions
+{
+    public static DateOnly ToDateOnly(this DateTime dateTime) => DateOnly.FromDateTime(dateTime);
+}
