@@ -14,6 +14,7 @@ using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.AppSettings.ConfigurationSource;
@@ -60,6 +61,7 @@ public static class ServerHost
             .AddApplicationPart(MainAssembly.Current)
             .AddNewtonsoftJson();
         builder.Services.AddFeatureManagement();
+        builder.Services.AddHttpClient();
         builder.Services.AddSingleton<StartupServicesStateAccessor>();
         builder.Services.AddHostedService<StartupServicesRunner>();
 
@@ -98,5 +100,10 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule(), new CyraRelModule(), new PluginsModule()];
+    internal static IEnumerable<IModule> HostModules() =>
+    [
+        new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule(), new CyraRelModule(),
+        new PluginsModule(),
+        new WorkFreeDaysModule(),
+    ];
 }
