@@ -39,7 +39,7 @@ public sealed class PluginsTests : RunningServerTests
     {
         await SignInAsAdministratorAsync();
         var plugins = await Client.GetFromJsonAsync<PluginView[]>("/ui-api/plugins");
-        Assert.Equal(["asana", "freshbooks", "jira", "scoro", "testplugin"], plugins!.Select(a => a.Id));
+        Assert.Equal(["activedirectory", "asana", "freshbooks", "jira", "scoro", "testplugin"], plugins!.Select(a => a.Id));
         Assert.All(plugins!, a => Assert.True(a.State == PluginState.Enabled && a.Loaded));
 
         Assert.Equal("/ui-api/plugins/testplugin/url", await Client.GetStringAsync("/ui-api/plugins/testplugin/url"));

@@ -11,6 +11,7 @@ using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
+using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
@@ -105,5 +106,6 @@ public static class ServerHost
         new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule(), new CyraRelModule(),
         new PluginsModule(),
         new WorkFreeDaysModule(),
+        new TeamsModule(),
     ];
 }

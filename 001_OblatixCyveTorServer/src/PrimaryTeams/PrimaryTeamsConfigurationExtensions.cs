@@ -1,11 +1,12 @@
 using Autofac;
+using Oblatix.CyveTor.Shared.StartupServices;
 
 namespace Oblatix.CyveTor.Server.PrimaryTeams;
 
 public static class PrimaryTeamsConfigurationExtensions
 {
     /// <summary>
-    /// All three are singletons, so the startup service and the observer share one scheduler.
+    /// All are singletons, so the startup service and the observer share one scheduler.
     /// </summary>
     public static ContainerBuilder RegisterPrimaryTeams(this ContainerBuilder builder)
     {
@@ -14,6 +15,8 @@ public static class PrimaryTeamsConfigurationExtensions
         builder.RegisterType<PrimaryTeamUpdater>()
             .SingleInstance();
         builder.RegisterType<PrimaryTeamUpdaterScheduler>()
+            .SingleInstance();
+        builder.RegisterType<PrimaryTeamsStartupService>().As<IStartupService>()
             .SingleInstance();
 
         return builder;

@@ -77,6 +77,7 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         services.AddSingleton<IUserDatabase>(provider => provider.GetRequiredService<UserDatabase>());
         AddDocumentDatabase<ServerRoleDatabase>(services);
         AddDocumentDatabase<TeamDatabase>(services);
+        services.AddSingleton<IObservable<TeamSaved>>(provider => provider.GetRequiredService<TeamDatabase>());
         AddDocumentDatabase<TimelineService>(services);
         services.AddSingleton<ITimelineService>(provider => provider.GetRequiredService<TimelineService>());
         AddDocumentDatabase<NotificationService>(services);

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Oblatix.CyveTor.Server.ActiveDirectory;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Profiling;
@@ -11,15 +12,16 @@ namespace Oblatix.CyveTor.Server.Users;
 public partial class UserService : IUserService
 {
     /// <summary>
-    /// Refreshes the stored name, username and e-mail from the directory, and only when
-    /// authentication is "Windows". With any other type, or a SID that no longer resolves, the user
-    /// is left unchanged.
+    /// Refreshes the stored name, username and e-mail from the directory: on Windows only when
+    /// authentication is "Windows", elsewhere from the directory a plug-in provides. With any other
+    /// type, or a SID that no longer resolves, the user is left unchanged.
     /// </summary>
     public async Task UpdateNameFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken = default)
     {
         using (Profiler.Task("UserService.UpdateNameFromActiveDirectory"))
         {
-            var updatedWindowsUser = _globalAppSettings.GetSnapshot().AuthenticationType() == "Windows" ? _windowsUserFinder.FindBySecurityId(user.UserKey) : null;
+            IUserSource? updatedWindowsUser = !OperatingSystem.IsWindows() ? _activeDirectoryApi().FindBySecurityId(user.UserKey)
+                : _globalAppSettings.GetSnapshot().AuthenticationType() == "Windows" ? _windowsUserFinder.FindBySecurityId(user.UserKey) : null;
 
             if (updatedWindowsUser != null)
             {
@@ -30,7 +32,7 @@ public partial class UserService : IUserService
                     || (user.Username != updatedWindowsUser.Username)
                     || (userDetails != null && userDetails.Email != null && user.Email != userDetails.Email))
                 {
-                    await _userDatabase.SaveAsync(user.Update(updatedWindowsUser.Username, userDetails?.Name ?? user.DisplayName, user.UserKey, userDetails?.Email ?? user.Email), cancellationToken).ConfigureAwait(false);
+                    await _userDatabase.SaveAsync(user.Update(updatedWindowsUser.Username!, userDetails?.Name ?? user.DisplayName, user.UserKey, userDetails?.Email ?? user.Email), cancellationToken).ConfigureAwait(false);
                 }
             }
         }

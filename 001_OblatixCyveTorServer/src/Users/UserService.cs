@@ -1,4 +1,5 @@
 using System.Runtime.Versioning;
+using Oblatix.CyveTor.Server.ActiveDirectory;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Notifications;
@@ -41,6 +42,7 @@ public partial class UserService : IUserService
 	private readonly AssignmentUpdaterFactory _assignmentUpdaterFactory;
 	private readonly TimeProvider _timeProvider;
 	private readonly IServerLicenseReader _licenseReader;
+	private readonly Func<IActiveDirectoryApi> _activeDirectoryApi;
 	public bool CanEditUsers => true;
 	/// <summary>
 	/// One lock instance per service, keyed by user source; it only serializes callers within this
@@ -57,7 +59,7 @@ public partial class UserService : IUserService
 		NotificationService notificationService, IServiceProvider serviceProvider,
 		TagCombinationListDatabase tagCombinationListDatabase,
 		AnnualLeaveDatabase annualLeaveDatabase, AssignmentUpdaterFactory assignmentUpdaterFactory,
-		TimeProvider timeProvider)
+		TimeProvider timeProvider, Func<IActiveDirectoryApi> activeDirectoryApi)
 	{
 		_userDatabase = userDatabase;
 		_serverRoleDatabase = serverRoleDatabase;
@@ -78,6 +80,7 @@ public partial class UserService : IUserService
 		_annualLeaveDatabase = annualLeaveDatabase;
 		_assignmentUpdaterFactory = assignmentUpdaterFactory;
 		_timeProvider = timeProvider;
+		_activeDirectoryApi = activeDirectoryApi;
 		// The license reader is taken from the service provider rather than injected directly, so
 		// a missing registration fails at construction time.
 		_licenseReader = serviceProvider.GetRequiredService<IServerLicenseReader>();

@@ -67,7 +67,7 @@ public class ExternalSourceTeamRefreshService
           var savedTeam = await _teamDatabase.GetAsync(team.TeamId, cancellationToken).ConfigureAwait(false);
           if (savedTeam != null)
           {
-            updatedTeamToYield = await RefreshTeamAsync(team, allUsers, minRefreshAge, cancellationToken).ConfigureAwait(false);
+            updatedTeamToYield = await RefreshTeamAsync(savedTeam, allUsers, minRefreshAge, cancellationToken).ConfigureAwait(false);
           }
         }
       }

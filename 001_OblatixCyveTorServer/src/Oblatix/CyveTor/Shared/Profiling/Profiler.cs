@@ -13,6 +13,12 @@ public static class Profiler
 
     public static IDisposable Task([CallerMemberName] string name = "") => (IDisposable?)Source.StartActivity(name) ?? NoActivity.Instance;
 
+    /// <summary>
+    /// A task that begins a run of its own, such as a timer's (timer runs start without the
+    /// caller's context, so it has no parent task).
+    /// </summary>
+    public static IDisposable NewTask(string name) => Task(name);
+
     private sealed class NoActivity : IDisposable
     {
         public static readonly NoActivity Instance = new();

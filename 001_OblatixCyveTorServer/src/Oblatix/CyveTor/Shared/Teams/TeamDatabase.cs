@@ -1,15 +1,17 @@
+using System.Reactive.Subjects;
 using Oblatix.CyveTor.Shared.AsyncHelpers;
 using Oblatix.CyveTor.Shared.DocumentDb;
 
 namespace Oblatix.CyveTor.Shared.Teams;
 
 /// <summary>
-/// The teams, one document each by team id.
+/// The teams, one document each by team id; each save is published to the observers.
 /// </summary>
-public class TeamDatabase(DocumentDatabase documentDatabase) : IDocumentDatabase
+public class TeamDatabase(DocumentDatabase documentDatabase) : IDocumentDatabase, IObservable<TeamSaved>
 {
     private const string Collection = "Teams";
     private readonly AsyncLock _saveLock = new();
+    private readonly Subject<TeamSaved> _teamSaved = new();
 
     public async Task<Team[]> GetAllAsync(CancellationToken cancellationToken)
     {
@@ -28,6 +30,9 @@ public class TeamDatabase(DocumentDatabase documentDatabase) : IDocumentDatabase
         if (team.TeamId == 0)
             team = team with { TeamId = (await GetAllAsync(cancellationToken).ConfigureAwait(false)).Select(a => a.TeamId).DefaultIfEmpty().Max() + 1 };
         await documentDatabase.SaveAsync(Collection, team.TeamId.ToString(), team, cancellationToken).ConfigureAwait(false);
+        _teamSaved.OnNext(new TeamSaved(team));
         return team;
     }
+
+    public IDisposable Subscribe(IObserver<TeamSaved> observer) => _teamSaved.Subscribe(observer);
 }

@@ -35,6 +35,11 @@ public class PluginManager(GlobalAppSettings appSettings)
     public ILifetimeScope? GetServiceProvider(Assembly assembly)
         => _loaded.Values.Where(a => a.Assembly == assembly).Select(a => a.Services).FirstOrDefault();
 
+    /// <summary>
+    /// The services of every loaded plug-in.
+    /// </summary>
+    public IEnumerable<ILifetimeScope> GetServiceProviders() => _loaded.Values.Select(a => a.Services);
+
     private static InstalledPlugin Read(string dir)
     {
         var spec = JsonConvert.DeserializeObject<PluginSpec>(File.ReadAllText(Path.Combine(dir, SpecFileName)))!;

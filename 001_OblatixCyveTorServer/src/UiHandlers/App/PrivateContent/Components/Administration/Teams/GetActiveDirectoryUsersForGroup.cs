@@ -14,3 +14,18 @@ public record GetActiveDirectoryUsersForGroupRequest(string DomainName, string G
 public record GetActiveDirectoryUsersForGroupResponse(ActiveDirectoryUserModel[] ActiveDirectoryUsers);
 
 public record ActiveDirectoryUserModel(string Name, string Sid);
+
+public class GetActiveDirectoryUsersForGroupRequestHandler(IActiveDirectoryApi activeDirectoryApi)
+    : IRequestHandler<GetActiveDirectoryUsersForGroupRequest, GetActiveDirectoryUsersForGroupResponse>
+{
+    /// <summary>
+    /// The group's users sorted by name; none for an unknown group.
+    /// </summary>
+    public Task<GetActiveDirectoryUsersForGroupResponse> Handle(GetActiveDirectoryUsersForGroupRequest request, CancellationToken cancellationToken)
+    {
+        var users = activeDirectoryApi.GetGroupUsers(request.DomainName, request.GroupSid)
+            .Select(a => new ActiveDirectoryUserModel(a.Name, a.Sid)).OrderBy(a => a.Name).ToArray();
+
+        return Task.FromResult(new GetActiveDirectoryUsersForGroupResponse(users));
+    }
+}

@@ -1,0 +1,11 @@
+using System.Text.Json;
+
+namespace Oblatix.CyveTor.Shared.Json;
+
+public static class DotNetJsonExtensions
+{
+    /// <summary>
+    /// The value as JSON text, written by System.Text.Json.
+    /// </summary>
+    public static string ToDotNetJson(this object? value) => JsonSerializer.Serialize(value);
+}
