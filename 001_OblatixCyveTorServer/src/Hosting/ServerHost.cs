@@ -5,10 +5,12 @@ using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
+using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
@@ -93,5 +95,5 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule()];
+    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule(), new TimelinesModule(), new MyTimelinesModule()];
 }

@@ -4,6 +4,7 @@ using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Notifications;
+using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
@@ -88,6 +89,8 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         AddDocumentDatabase<AnnualLeaveDatabase>(services);
         AddDocumentDatabase<ActivityReportDatabase>(services);
         services.AddSingleton<IActivityReportDatabase>(provider => provider.GetRequiredService<ActivityReportDatabase>());
+        AddDocumentDatabase<TimelineEnvironmentDatabase>(services);
+        AddDocumentDatabase<ScreenshotsDatabase>(services);
     }
 
     private static void AddDocumentDatabase<T>(IServiceCollection services) where T : class, IDocumentDatabase

@@ -10,4 +10,9 @@ public static class HashHelper
     /// </summary>
     public static string GetHashAsBase64String(this string value)
         => Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(value)));
+
+    /// <summary>
+    /// The key of an icon by which the pages fetch it.
+    /// </summary>
+    public static string GetIconHash(this string icon) => icon.GetHashAsBase64String();
 }

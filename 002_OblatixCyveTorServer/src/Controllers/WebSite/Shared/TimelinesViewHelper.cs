@@ -1,46 +1,31 @@
 using Autofac;
 using Autofac.Core;
-using Oblatix.CyveTor.Configuration.Logging;
-using Oblatix.CyveTor.Reporting.Editing.Properties;
-using Oblatix.CyveTor.Reporting.Search;
-using Oblatix.CyveTor.Server.ChangeLogs;
 using Oblatix.CyveTor.Server.Controllers.Api;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Analysis.TimelinesAndDevices;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Timelines;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Timelines.ViewProperties;
-using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Editing;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Personal.DayView;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.EnvironmentDisplay;
 using Oblatix.CyveTor.Server.ProductivityAndCategories;
-using Oblatix.CyveTor.Server.Reports.Personal;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.TranslationServices;
-using Oblatix.CyveTor.Server.Updates;
 using Oblatix.CyveTor.Server.Users;
-using Oblatix.CyveTor.Server.Users.AccountManagement;
-using Oblatix.CyveTor.Server.Users.AccountManagement.SelfCreate;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DayStartShifting;
 using Oblatix.CyveTor.Shared.DeviceInformation;
 using Oblatix.CyveTor.Shared.Extensions;
-using Oblatix.CyveTor.Shared.Licensing.Cloud;
-using Oblatix.CyveTor.Shared.ProductivityAndCategories.Database;
-using Oblatix.CyveTor.Shared.ProductivityAndCategories.Events;
+using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
-using Oblatix.CyveTor.Shared.Reporting.ActivityReport.EditedTimeline;
-using Oblatix.CyveTor.Shared.Reporting.CommonQueries;
 using Oblatix.CyveTor.Shared.Reporting.ProductivityAndCategories;
-using Oblatix.CyveTor.Shared.Reporting.ProductivityAndCategories.SpanGeneration;
 using Oblatix.CyveTor.Shared.Tags;
 using Oblatix.CyveTor.Shared.Tags.Labels;
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
-using Oblatix.CyveTor.Shared.Updates;
 using Oblatix.CyveTor.Shared.Users;
 using Microsoft.AspNetCore.Authorization;
 using System;
@@ -51,7 +36,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using static Oblatix.CyveTor.Server.Controllers.WebSite.Analysis.TimelinesAndDevices.TimelinesController;
 using static Oblatix.CyveTor.Server.Controllers.WebSite.Analysis.TimelinesAndDevices.UserAndEnvironmentsController;
-using static Oblatix.CyveTor.Server.Screenshots.ScreenshotsController;
 
 namespace Oblatix.CyveTor.Server.Controllers.WebSite.Shared;
 
@@ -124,7 +108,7 @@ public class TimelinesViewHelper
         // whose environment is unknown is dropped here, so the later lookups by environment id can
         // rely on the dictionary.
         return timelinesResult.Timelines.Where(t => timelineKeys.Contains(t.TimelineKey) &&
-                                                    environmentByEnvironmentId.ContainsKey(t.EnvironmentId))
+                                                    t.EnvironmentId != null && environmentByEnvironmentId.ContainsKey(t.EnvironmentId))
                               .ToArray();
     }
 
@@ -351,7 +335,7 @@ public class TimelinesViewHelper
         }
 
         var dayStartShift           = _appSettings.GetSnapshot().GetDayStartShift();
-        var archivedUserByUserId = (await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false)).Where(u => u.ActiveStatus == ActiveStatus.Archived)
+        var archivedUserByUserId = (await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false)).Where(u => u.ActiveStatus == UserActiveStatus.Archived)
                                                                                                                   .ToDictionary(u => u.UserId);
         if (!archivedUserByUserId.Any())
         {

@@ -30,6 +30,9 @@ public static class AppSettingsSnapshotExtensions
     public static string? GetEnvironmentEnvironmentId(this IGlobalAppSettingsSnapshot snapshot)
         => snapshot.Get<string>("environment.environmentId");
 
+    public static void SetEnvironmentEnvironmentId(this IGlobalAppSettingsUpdater updater, string environmentId)
+        => updater.Update("environment.environmentId", environmentId);
+
     /// <summary>
     /// "web.authentication.type"; without it Windows users sign in on Windows and the server's own
     /// users elsewhere.

@@ -4,4 +4,6 @@ public static class EnumerableExtensions
 {
     public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> source) where T : class
         => source.Where(item => item is not null)!;
+
+    public static bool IsNullOrEmpty<T>(IEnumerable<T>? source) => source == null || !source.Any();
 }

@@ -1,3 +1,5 @@
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
+
 namespace Oblatix.CyveTor.Shared.Timelines;
 
 /// <summary>
@@ -11,4 +13,22 @@ public sealed record Timeline(string TimelineKey, int UserId)
     public string? EnvironmentId { get; init; }
 
     public string PublishKey { get; init; } = TimelineKey;
+
+    public ChangeLogSchema Schema { get; init; }
+
+    public string? Name { get; init; }
+
+    /// <summary>
+    /// The outside source the timeline's data comes from; null for the server's own data.
+    /// </summary>
+    public string? Source { get; init; }
+
+    public bool Private { get; init; }
+
+    /// <summary>
+    /// The sequence of the last change of the change log.
+    /// </summary>
+    public long LastSequence { get; init; }
+
+    public DateTime UpdatedUtcTime { get; init; }
 }

@@ -16,4 +16,10 @@ public class ActivityReportDatabase(DocumentDatabase documentDatabase) : IActivi
             if (publishKeys.Contains(document.Content.TimelinePublishKey))
                 yield return document.Content;
     }
+
+    public Task SaveTimelineActivitySummaryAsync(TimelineActivitySummary summary, CancellationToken cancellationToken)
+        => documentDatabase.SaveAsync(Collection, summary.TimelinePublishKey, summary, cancellationToken);
+
+    public Task DeleteTimelineActivitySummaryAsync(string publishKey, CancellationToken cancellationToken)
+        => documentDatabase.DeleteAsync(Collection, publishKey, cancellationToken);
 }

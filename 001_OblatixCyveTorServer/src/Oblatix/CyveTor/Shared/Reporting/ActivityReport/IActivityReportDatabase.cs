@@ -9,4 +9,8 @@ public interface IActivityReportDatabase
     /// The summaries of those of the given timelines that have activities.
     /// </summary>
     IAsyncEnumerable<TimelineActivitySummary> GetTimelineActivitySummaries(string[] publishKeys, CancellationToken cancellationToken);
+
+    Task SaveTimelineActivitySummaryAsync(TimelineActivitySummary summary, CancellationToken cancellationToken);
+
+    Task DeleteTimelineActivitySummaryAsync(string publishKey, CancellationToken cancellationToken);
 }

@@ -1,0 +1,23 @@
+using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Timelines.Filtering;
+using Oblatix.CyveTor.Shared.Timelines;
+
+namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
+
+/// <summary>
+/// What the report pages read.
+/// </summary>
+public class AnalyticsService(ITimelineService timelineService, TimelineFilterFactory timelineFilterFactory)
+{
+    /// <summary>
+    /// The timelines of a team's members or of users (no limit for null), of the schemas (all for
+    /// null), which the current user may view, or edit the content of when editing.
+    /// </summary>
+    public async Task<Timeline[]> GetTimelinesAsync(string[]? timelineSchemas, int? teamId, string[]? userIds, CancellationToken cancellationToken, bool editing)
+    {
+        var filter = await timelineFilterFactory.CreateAsync(editing ? Operation.EditContent : Operation.ViewTimelines,
+            TimelineFilterUiFactory.CreateTimelineFilters(teamId, userIds), cancellationToken).ConfigureAwait(false);
+        return (await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))
+            .Where(a => filter(a) && (timelineSchemas == null || timelineSchemas.Contains(a.Schema?.Type.Name))).ToArray();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
+
+public interface IActivityReader
+{
+    IAsyncEnumerable<ActivityReportActivity> GetAsync(GetActivitiesQuery query, CancellationToken cancellationToken);
+}

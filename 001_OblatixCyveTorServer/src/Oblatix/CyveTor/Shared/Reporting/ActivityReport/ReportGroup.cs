@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+
+/// <summary>
+/// A group of a timeline as reports show it: an application, a document, a tag...
+/// </summary>
+public sealed record ReportGroup(string Key, string? Name, string? Color, bool SkipColor, string? Icon16, ReportGroupType ReportGroupType)
+{
+    public bool IsBillable { get; init; }
+}

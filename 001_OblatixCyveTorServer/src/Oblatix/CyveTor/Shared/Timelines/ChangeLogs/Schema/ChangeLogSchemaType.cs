@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
+
+public sealed record ChangeLogSchemaType(string Name);
