@@ -67,7 +67,7 @@ public class ActivityReader : IActivityReader
     private static ReportGroup CreateGroup(EntityValues values, int groupId, ReportGroupType groupType)
     {
         var key = values.Get<string>("key") ?? values.Get<string>("name") ?? groupId.ToString();
-        return new ReportGroup(key, values.Get<string>("name"), values.Get<string>("color"), values.Get<bool>("skipColor"), values.Get<string>("icon16"), groupType)
+        return new ReportGroup(key, values.Get<string>("name"), values.Get<string>("color") ?? TagUtil.DefaultColor, values.Get<bool>("skipColor"), values.Get<string>("icon16"), groupType)
         {
             IsBillable = key == TagLabels.Billable
         };

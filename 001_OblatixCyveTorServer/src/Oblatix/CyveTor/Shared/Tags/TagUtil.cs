@@ -2,7 +2,7 @@ namespace Oblatix.CyveTor.Shared.Tags;
 
 public static class TagUtil
 {
-    private const string DefaultColor = "808080";
+    public const string DefaultColor = "808080";
 
     /// <summary>
     /// A tag combination's name: its tags joined by ", ".
