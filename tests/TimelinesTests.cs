@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Oblatix.CyveTor.Server.Reporting.Activities;
+using Oblatix.CyveTor.Shared.Users;
 
 namespace CyveTor.Server.Tests;
 
@@ -50,11 +51,11 @@ public sealed class TimelinesTests : RunningServerTests
             .GetProperty("items").EnumerateArray().Select(a => a.GetProperty("title").GetString()!).ToArray();
 
     // J38/J39: a user's uploaded day shows in the users/devices/timelines list under its device, and
-    // is new to a page that lists no timelines.
+    // is new to a page that lists no timelines; archived, others see the user only on days with data.
     [Fact]
     public async Task UploadedDayShowsInTheTimelinesList()
     {
-        await CreateActivatedUserAsync("user@example.com");
+        var user = await CreateActivatedUserAsync("user@example.com");
         await SignInAsync("user@example.com", Password);
         var timelineKey = await UploadAsync(Day);
 
@@ -63,6 +64,11 @@ public sealed class TimelinesTests : RunningServerTests
         Assert.Equal(timelineKey, device.GetProperty("timelines")[0].GetProperty("timelineKey").GetString());
         Assert.True(await (await Client.PostAsJsonAsync("/ui-api/timelines/checkForNew", Array.Empty<string>())).Content.ReadFromJsonAsync<bool>());
         Assert.False(await (await Client.PostAsJsonAsync("/ui-api/timelines/checkForNew", new[] { timelineKey })).Content.ReadFromJsonAsync<bool>());
+
+        await Get<IUserDatabase>().SaveAsync(user.Archive(), CancellationToken.None);
+        await SignInAsAdministratorAsync();
+        Assert.Equal(1, (await Client.GetFromJsonAsync<JsonElement>("/ui-api/userAndEnvironments?date=2024-05-06")).GetArrayLength());
+        Assert.Equal(0, (await Client.GetFromJsonAsync<JsonElement>("/ui-api/userAndEnvironments?date=2024-05-07")).GetArrayLength());
     }
 
     // J40: the day is filtered by a word of a name or note; a deleted activity is gone from the
