@@ -6,14 +6,17 @@ using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
+using Oblatix.CyveTor.Server.DataProtection;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
+using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.AppSettings.ConfigurationSource;
@@ -55,16 +58,19 @@ public static class ServerHost
         builder.Services.AddApplicationInsightsTelemetry();
         builder.Services.Configure<AppInsightsSamplingSettings>(builder.Configuration.GetSection("ApplicationInsights:Sampling"));
         builder.Services.AddServerAuthentication(appSettings.GetSnapshot());
+        builder.Services.AddServerDataProtection(appSettings, fileLoggerWriter);
         builder.Services.AddControllers(options => options.Filters.Add<ExceptionStatusFilter>())
             .AddApplicationPart(MainAssembly.Current)
             .AddNewtonsoftJson();
         builder.Services.AddFeatureManagement();
+        builder.Services.AddHttpClient();
         builder.Services.AddSingleton<StartupServicesStateAccessor>();
         builder.Services.AddHostedService<StartupServicesRunner>();
 
         var app = builder.Build();
         StartupHandler.OnServicesConfigured(app.Services);
         InitializeDatabase(app.Services, appSettings);
+        app.Services.GetRequiredService<PluginLoadService>().LoadPlugins();
 
         app.ConfigureAppInsights();
         app.UseRouting();
@@ -72,6 +78,7 @@ public static class ServerHost
         app.UseServerAuthentication();
         app.UseMiddleware<ClientContextMiddleware>();
         app.UseMiddleware<AddClientSettingsEtagMiddleware>();
+        app.UsePluginStaticFiles();
         app.MapControllers();
 
         ServerConsole.PrintFooter();
@@ -95,5 +102,11 @@ public static class ServerHost
     /// <summary>
     /// The modules of the first commit, each as its area compiles.
     /// </summary>
-    internal static IEnumerable<IModule> HostModules() => [new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule(), new TimelinesModule(), new MyTimelinesModule()];
+    internal static IEnumerable<IModule> HostModules() =>
+    [
+        new SecurityModule(), new UsersModule(), new LeaveModule(), new ClientStatesModule(), new GeneralSettingsModule(), new CyraRelModule(),
+        new PluginsModule(),
+        new WorkFreeDaysModule(),
+        new TimelinesModule(), new MyTimelinesModule(),
+    ];
 }

@@ -5,5 +5,5 @@ public static class EnumerableExtensions
     public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> source) where T : class
         => source.Where(item => item is not null)!;
 
-    public static bool IsNullOrEmpty<T>(IEnumerable<T>? source) => source == null || !source.Any();
+    public static bool IsNullOrEmpty<T>(this IEnumerable<T>? source) => source is null || !source.Any();
 }

@@ -5,6 +5,8 @@ public static class StringExtensions
     public static bool EqualsIgnoringCase(this string? value, string? other)
         => string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
 
+    public static bool IsNullOrEmpty(this string? value) => string.IsNullOrEmpty(value);
+
     public static int AsInt32(this string value) => int.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 
     /// <summary>
