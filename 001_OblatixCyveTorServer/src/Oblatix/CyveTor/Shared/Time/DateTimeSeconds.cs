@@ -21,8 +21,6 @@ public readonly record struct DateTimeSeconds : IComparable<DateTimeSeconds>
 
     public string ToString(string format) => DateTime.ToString(format, CultureInfo.InvariantCulture);
 
-    public override string ToString() => ToString("s");
-
     public static bool operator <(DateTimeSeconds a, DateTimeSeconds b) => a.DateTime < b.DateTime;
 
     public static bool operator >(DateTimeSeconds a, DateTimeSeconds b) => a.DateTime > b.DateTime;
