@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.CyveTor.Server.DataProtection;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
@@ -12,6 +13,7 @@ using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Teams;
+using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
@@ -107,5 +109,6 @@ public static class ServerHost
         new PluginsModule(),
         new WorkFreeDaysModule(),
         new TeamsModule(),
+        new TimelinesModule(), new MyTimelinesModule(),
     ];
 }
