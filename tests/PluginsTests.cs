@@ -104,7 +104,8 @@ public sealed class PluginsTests : RunningServerTests
         runner.StartAndForget(6, "Test/fail", "test.running", "test.failed", null, _ => throw new InvalidOperationException());
 
         var notifications = Get<NotificationService>();
-        for (var i = 0; i < 250 && (await notifications.GetForUserAsync(6, false, CancellationToken.None)).Count(a => a.IsRead) == 0; i++) await Task.Delay(20);
+        async Task<bool> MarkedReadAsync(int userId) => (await notifications.GetForUserAsync(userId, false, CancellationToken.None)).Any(a => a.IsRead);
+        for (var i = 0; i < 250 && !(await MarkedReadAsync(5) && await MarkedReadAsync(6)); i++) await Task.Delay(20);
         Assert.Equal([("test.running", NotificationType.Info, true)], (await notifications.GetForUserAsync(5, false, CancellationToken.None)).Select(a => (a.MessageLocalizationKey, a.Type, a.IsRead)));
         Assert.Equal([("test.running", NotificationType.Info, true), ("test.failed", NotificationType.Error, false)],
             (await notifications.GetForUserAsync(6, false, CancellationToken.None)).Select(a => (a.MessageLocalizationKey, a.Type, a.IsRead)));
