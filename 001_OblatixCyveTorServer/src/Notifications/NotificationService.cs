@@ -39,6 +39,12 @@ public class NotificationService(DocumentDatabase documentDatabase) : IDocumentD
                 await documentDatabase.SaveAsync(Collection, notification.NotificationId.ToString(), notification with { IsRead = true }, cancellationToken).ConfigureAwait(false);
     }
 
+    /// <summary>
+    /// Whether any notification with this key is kept, read or not.
+    /// </summary>
+    public async Task<bool> NotificationExistsAsync(string notificationKey, CancellationToken cancellationToken)
+        => (await GetAllAsync(cancellationToken).ConfigureAwait(false)).Any(a => a.NotificationKey == notificationKey);
+
     public async Task DeleteAllForUser(int userId, CancellationToken cancellationToken)
     {
         foreach (var notification in await GetForUserAsync(userId, false, cancellationToken).ConfigureAwait(false))
