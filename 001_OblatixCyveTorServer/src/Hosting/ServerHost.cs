@@ -1,6 +1,7 @@
 using Autofac;
 using Autofac.Core;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.AutoTags;
 using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
@@ -110,5 +111,6 @@ public static class ServerHost
         new WorkFreeDaysModule(),
         new TeamsModule(),
         new TimelinesModule(), new MyTimelinesModule(),
+        new AutoTagsModule(),
     ];
 }

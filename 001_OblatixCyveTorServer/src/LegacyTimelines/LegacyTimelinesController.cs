@@ -35,6 +35,8 @@ public class LegacyTimelinesController(ITimelineService timelineService, Timelin
             var groupLists = resource.GroupLists.ToDictionary(a => a.Id, a => changeLog.Set(EntityTypes.GroupList, LegacyEntityValueFactory.CreateGroupList(a, groups)));
             var activityIds = resource.Activities.Select(a => LegacyEntityValueFactory.CreateActivity(a, true, groups, groupLists)).Where(a => a != null)
                 .Select(a => changeLog.Set(EntityTypes.Activity, a).EntityId).ToArray();
+            if (resource.AutoTagSettings != null)
+                timeline = timeline with { AutoTagSettings = resource.AutoTagSettings };
             timeline = await timelineService.SaveChangeLogAsync(timeline, changeLog, cancellationToken);
             return Ok(new { timeline.TimelineKey, timeline.LastSequence, ActivityIds = activityIds });
         }

@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Shared.AutoTags;
 using Oblatix.CyveTor.Shared.DeviceInformation;
 
 namespace Oblatix.CyveTor.Server.Resources;
@@ -14,4 +15,6 @@ public class TimelineDataResource
     public GroupResource[] Groups { get; set; } = [];
     public GroupListResource[] GroupLists { get; set; } = [];
     public ActivityResource[] Activities { get; set; } = [];
+    /// <summary>An auto-tag timeline's rule sets, which replace the stored ones.</summary>
+    public AutoTagSettings? AutoTagSettings { get; set; }
 }

@@ -7,21 +7,25 @@ using Oblatix.CyveTor.Shared.Tags.Labels;
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 
 namespace Oblatix.CyveTor.Server.Reporting.Activities;
 
 /// <summary>
 /// Reads the activities from the timelines' change logs, each timeline's range once per change of
-/// the timeline: the last sequence refreshes the cache.
+/// the timeline: the last sequence refreshes the cache. An auto-tag timeline's activities are
+/// computed from the owner's other timelines at each read.
 /// </summary>
 public class ActivityReader : IActivityReader
 {
     private readonly ITimelineService _timelineService;
     private readonly ActivityReaderWithCaching<ActivityReportActivity[]> _reader;
+    private readonly Lazy<AutoTagActivityReader> _autoTagActivityReader;
 
-    public ActivityReader(ITimelineService timelineService)
+    public ActivityReader(ITimelineService timelineService, Lazy<AutoTagActivityReader> autoTagActivityReader)
     {
         _timelineService = timelineService;
+        _autoTagActivityReader = autoTagActivityReader;
         _reader = new ActivityReaderWithCaching<ActivityReportActivity[]>(ReadAsync);
     }
 
@@ -30,7 +34,9 @@ public class ActivityReader : IActivityReader
         var general = (GetActivitiesQuery.General)query;
         var timelines = (await _timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false)).Where(a => general.TimelineKeys.Contains(a.TimelineKey));
         foreach (var timeline in timelines)
-        foreach (var activity in await _reader.GetActivitiesAsync(timeline, general.From ?? DateTimeSeconds.MinValue, general.To ?? DateTimeSeconds.MaxValue,
+        foreach (var activity in timeline.Schema?.Type.Name == ChangeLogSchemas.AutoTag.Type.Name
+                     ? await _autoTagActivityReader.Value.GetActivitiesAsync(timeline, general.From ?? DateTimeSeconds.MinValue, general.To ?? DateTimeSeconds.MaxValue, null, cancellationToken).ConfigureAwait(false)
+                     : await _reader.GetActivitiesAsync(timeline, general.From ?? DateTimeSeconds.MinValue, general.To ?? DateTimeSeconds.MaxValue,
                      timeline.LastSequence.ToString(), cancellationToken).ConfigureAwait(false))
             yield return activity;
     }
@@ -73,11 +79,5 @@ public class ActivityReader : IActivityReader
         };
     }
 
-    private static ReportGroupType GetGroupType(string? schemaName) => schemaName switch
-    {
-        "CyveTor/Applications" => ReportGroupType.Application,
-        "CyveTor/Documents" => ReportGroupType.Document,
-        "CyveTor/Tags" or "CyveTor/AutoTags" => ReportGroupType.Tag,
-        _ => ReportGroupType.Activity
-    };
+    private static ReportGroupType GetGroupType(string? schemaName) => ReportGroupTypeMap.GetGroupType(schemaName, null, null);
 }

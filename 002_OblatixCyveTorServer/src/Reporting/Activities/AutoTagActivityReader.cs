@@ -117,7 +117,8 @@ public class AutoTagActivityReader
             t => t.Key,
             t => t.Value.GetDeviceDisplayName(environmentByEnvironmentId.GetValueOrDefault(t.Value.EnvironmentId)));
 
-        // The device-name lookup returns null for keys outside this owner's other timelines.
+        // The device-name lookup returns null for keys outside this owner's other timelines; the
+        // activities get the timeline read.
         var autoTagService = new AutoTagService(
             clientSettings,
             _queryEvaluationService,
@@ -126,6 +127,7 @@ public class AutoTagActivityReader
 
         return autoTagService
             .GetActivities(sourceActivitiesByTimelineKey, tagTimelineKey)
+            .Select(a => a with { Timeline = timeline })
             .ToArray();
     }
 

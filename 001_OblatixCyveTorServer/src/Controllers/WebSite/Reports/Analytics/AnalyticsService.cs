@@ -1,5 +1,7 @@
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
+using Oblatix.CyveTor.Shared.Reporting;
+using Oblatix.CyveTor.Shared.Reporting.ReportQueries;
 using Oblatix.CyveTor.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
@@ -19,5 +21,16 @@ public class AnalyticsService(ITimelineService timelineService, TimelineFilterFa
             TimelineFilterUiFactory.CreateTimelineFilters(teamId, userIds), cancellationToken).ConfigureAwait(false);
         return (await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))
             .Where(a => filter(a) && (timelineSchemas == null || timelineSchemas.Contains(a.Schema?.Type.Name))).ToArray();
+    }
+
+    /// <summary>
+    /// A report of the groups of the type over the timelines of the type's schemas that the current
+    /// user may view.
+    /// </summary>
+    public async Task<ReportQuery> CreateReportQueryAsync(ReportGroupType groupType, CancellationToken cancellationToken = default)
+    {
+        var schemaGroupType = groupType == ReportGroupType.DocumentFolder ? ReportGroupType.Document : groupType;
+        var timelines = await GetTimelinesAsync(null, null, null, cancellationToken, false).ConfigureAwait(false);
+        return new ReportQuery(timelines.Where(a => ReportGroupTypeMap.GetGroupType(a.Schema?.Type.Name, null, null) == schemaGroupType).Select(a => a.TimelineKey).ToArray(), groupType);
     }
 }

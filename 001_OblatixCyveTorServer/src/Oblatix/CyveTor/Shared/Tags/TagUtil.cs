@@ -13,6 +13,11 @@ public static class TagUtil
         => GetDisplayName(tagCombination.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries));
 
     /// <summary>
+    /// The key a tag combination's name is matched by: its tags trimmed, empty ones left out.
+    /// </summary>
+    public static string GetTagCombinationDisplayKeyFromName(string name) => GetTagCombinationDisplayName(name);
+
+    /// <summary>
     /// The colour given, else the first colour of the items that don't skip theirs, else grey.
     /// </summary>
     public static string GetColor<T>(string? color, IEnumerable<T> items, Func<T, string?> getColor, Func<T, bool> skipColor)

@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Shared.AutoTags;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 
 namespace Oblatix.CyveTor.Shared.Timelines;
@@ -31,4 +32,11 @@ public sealed record Timeline(string TimelineKey, int UserId)
     public long LastSequence { get; init; }
 
     public DateTime UpdatedUtcTime { get; init; }
+
+    /// <summary>
+    /// An auto-tag timeline's rule sets, and the user's own part of its settings; null elsewhere.
+    /// </summary>
+    public AutoTagSettings? AutoTagSettings { get; init; }
+
+    public AutoTagPrivateSettings? AutoTagPrivateSettings { get; init; }
 }

@@ -1,3 +1,4 @@
+using System.Security;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared.Users;
 
@@ -17,5 +18,17 @@ public class TagEditingUserHelper(IUserAccessor userAccessor, IUserDatabase user
         var users = await userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false);
         return (await authorizationReader.GetTargetUsersForOperationAsync(AuthorizationUser.Create(user), Operation.EditContent, users, cancellationToken).ConfigureAwait(false))
             .Where(a => a.UserId != user.UserId).ToArray();
+    }
+
+    /// <summary>
+    /// The signed-in user for no id or its own, else the user of the id when the signed-in user
+    /// holds EditContent over it.
+    /// </summary>
+    public async Task<ServerUser> GetUserForTagEditingAsync(int? userId, CancellationToken cancellationToken)
+    {
+        if (userId == null || userId == userAccessor.User.UserId)
+            return userAccessor.User;
+        return (await GetUsersForTagEditingAsync(cancellationToken).ConfigureAwait(false)).SingleOrDefault(a => a.UserId == userId)
+               ?? throw new SecurityException($"The tags of user {userId} may not be edited.");
     }
 }

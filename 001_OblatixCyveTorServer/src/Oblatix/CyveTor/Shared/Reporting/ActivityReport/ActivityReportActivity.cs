@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Shared.AutoTags;
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.TranslationServices;
@@ -7,7 +8,7 @@ namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 /// <summary>
 /// An activity of a timeline as reports read it, with its group or group list.
 /// </summary>
-public sealed record ActivityReportActivity(int ActivityId, Timeline Timeline, string? Name, DateTimeSeconds StartTime, DateTimeSeconds EndTime)
+public sealed record ActivityReportActivity(int ActivityId, Timeline Timeline, string? Name, DateTimeSeconds StartTime, DateTimeSeconds EndTime) : IAutoTagSourceActivity
 {
     public ReportGroup? Group { get; init; }
 

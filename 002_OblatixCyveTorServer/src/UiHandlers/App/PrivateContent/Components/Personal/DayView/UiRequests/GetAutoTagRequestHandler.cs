@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using System;
 using System.Linq;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Personal.DayView;
-using Oblatix.CyveTor.Server.DataTier.Dtos;
 using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Server.TranslationServices;
 using Oblatix.CyveTor.Shared.AutoTags;

@@ -1,4 +1,3 @@
-using Oblatix.CyveTor.Server.Controllers.WebSite.Reports;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Personal.DayView;
 using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Server.TranslationServices;
