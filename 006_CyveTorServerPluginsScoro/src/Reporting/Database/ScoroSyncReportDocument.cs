@@ -29,3 +29,16 @@ public record ScoroUserReportDocument(
 
     public ScoroReportUser FromDocument() => new ScoroReportUser(Username, UserId);
 }
+
+/// <summary>
+/// A sync report as stored, one document each by its id.
+/// </summary>
+public record ScoroSyncReportDocument(int Id, DateTime SentUtcTime, DateTime SyncStartUtcTime, DateTime SyncEndUtcTime,
+    ScoroSyncReportItemDocument[] SyncReportItems)
+{
+    public static ScoroSyncReportDocument ToDocument(ScoroSyncReport report)
+        => new(report.Id, report.SentUtcTime, report.SyncStartUtcTime, report.SyncEndUtcTime, report.SyncReportItems.Select(ScoroSyncReportItemDocument.ToDocument).ToArray());
+
+    public ScoroSyncReport FromDocument()
+        => new(Id, SentUtcTime, SyncStartUtcTime, SyncEndUtcTime, SyncReportItems.Select(a => a.FromDocument()).ToArray());
+}
