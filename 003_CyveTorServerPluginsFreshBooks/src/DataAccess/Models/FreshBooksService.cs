@@ -1,0 +1,3 @@
+namespace CyveTor.Server.Plugins.FreshBooks.DataAccess.Models;
+
+public record FreshBooksService(int Id, string Name);

@@ -1,0 +1,6 @@
+namespace CyveTor.Server.Plugins.FreshBooks.Reporting;
+
+/// <summary>
+/// A server user as the sync reports show it.
+/// </summary>
+public record CyveTorUser(int UserId, string Username);
