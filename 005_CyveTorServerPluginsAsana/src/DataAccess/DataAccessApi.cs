@@ -6,7 +6,6 @@ using CyveTor.Server.Plugins.Asana.DataAccess.Models;
 using CyveTor.Server.Plugins.Asana.Mapping;
 using CyveTor.Server.Plugins.Asana.Settings;
 using Oblatix.CyveTor.Server.Notifications;
-using Oblatix.CyveTor.Server.Notifications.AspNetCore;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Json;
@@ -38,7 +37,7 @@ public class DataAccessApi
 
     public async IAsyncEnumerable<WorkspaceDto> GetWorkspaceDataAsync([EnumeratorCancellation]CancellationToken cancellationToken)
     {
-        var url = "https://app.asana.com/api/1.0/workspaces";
+        var url = $"{_appSettings.GetSnapshot().GetAsanaBaseUrl()}/api/1.0/workspaces";
 
         while (true)
         {
@@ -71,7 +70,7 @@ public class DataAccessApi
         // Throws before any request when no Asana settings exist or no workspace has been
         // selected.
         var workspaceId = settings?.SelectedWorkspaceId ?? throw new ArgumentNullException(nameof(settings.SelectedWorkspaceId));
-        var url = $"https://app.asana.com/api/1.0/workspaces/{workspaceId}/projects";
+        var url = $"{_appSettings.GetSnapshot().GetAsanaBaseUrl()}/api/1.0/workspaces/{workspaceId}/projects";
 
         while (true)
         {
@@ -103,12 +102,13 @@ public class DataAccessApi
         // Both branches start the query with "?&", leaving an empty first parameter.
         // modified_since uses the sortable "s" format, with no time zone suffix. When closedSince
         // is set in the first branch, a trailing "&" follows completed_since.
+        var baseUrl = _appSettings.GetSnapshot().GetAsanaBaseUrl();
         var url = modifiedSince != null
-            ? $"https://app.asana.com/api/1.0/projects/{projectId}/tasks?" +
+            ? $"{baseUrl}/api/1.0/projects/{projectId}/tasks?" +
               $"&opt_fields=name,assignee" +
               $"&modified_since={modifiedSince:s}" +
               (closedSince == null ? "" : $"&completed_since={closedSince:O}&")
-            : $"https://app.asana.com/api/1.0/projects/{projectId}/tasks?" +
+            : $"{baseUrl}/api/1.0/projects/{projectId}/tasks?" +
                "&opt_fields=name,assignee" +
               (closedSince == null ? "" : $"&completed_since={closedSince:O}");
 

@@ -34,6 +34,12 @@ public static class SettingsExtensions
         return snapshot.Plugins.Asana?.Settings;
     }
 
+    /// <summary>
+    /// Where Asana answers ("asana.baseUrl"), e.g. a stand-in on this machine.
+    /// </summary>
+    public static string GetAsanaBaseUrl(this IGlobalAppSettingsSnapshot snapshot) =>
+        snapshot.Get<string>("asana.baseUrl") ?? "https://app.asana.com";
+
     public static void SetAsanaConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IE ie)
     {
         GetOrSetDefaultSettingsGroup(updater.Current, ie).SetConfiguration(configuration, ie);

@@ -1,0 +1,9 @@
+using CyveTor.Server.Plugins.Asana.Settings;
+
+namespace CyveTor.Server.Plugins.Asana.Authentication;
+
+/// <summary>
+/// An OAuth sign-in under way: the app (with the redirect URI sent) and whether the administrator
+/// connects the account that reads the tasks or a user connects their own.
+/// </summary>
+public record AuthenticationSession(Configuration Configuration, bool IsAdmin);

@@ -1,0 +1,3 @@
+namespace CyveTor.Server.Plugins.Asana.Authentication;
+
+public record Credentials(string AccessToken);

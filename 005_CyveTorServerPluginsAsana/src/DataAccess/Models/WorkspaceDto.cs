@@ -1,0 +1,5 @@
+using System.Text.Json.Serialization;
+
+namespace CyveTor.Server.Plugins.Asana.DataAccess.Models;
+
+public record WorkspaceDto([property: JsonPropertyName("gid")] string Id, string Name);
