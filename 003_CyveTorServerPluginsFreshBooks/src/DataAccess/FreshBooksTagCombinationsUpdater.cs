@@ -137,12 +137,6 @@ public class FreshBooksTagCombinationsUpdater
 
     private async Task DoUpdateFreshBooksServicesForLastHourAsync(CancellationToken cancellationToken = default)
     {
-        // As in the full refresh, nothing can be fetched without a refresh token.
-        if (_appSettings.GetSnapshot().GetFreshBooksAdminUser(_ie)?.RefreshToken == null)
-        {
-            return;
-        }
-
         // Builds the lookup of stored combinations from their custom data, so that the changes of
         // the last hour can be merged into what is already saved. ToDictionary throws if two
         // stored entries carry the same project and service pair.
