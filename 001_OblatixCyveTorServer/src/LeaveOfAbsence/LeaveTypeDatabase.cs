@@ -10,7 +10,7 @@ namespace Oblatix.CyveTor.Server.LeaveOfAbsence;
 public class LeaveTypeDatabase(DocumentDatabase documentDatabase, ITenantAccessor tenantAccessor, IMultitenancySettings multitenancySettings) : IDocumentDatabase
 {
     private const string Collection = "LeaveTypes";
-    private static readonly LeaveType AnnualLeaveType = new(1);
+    private static readonly LeaveType AnnualLeaveType = new(1) { Name = "Annual leave" };
 
     public async Task<LeaveType[]> GetAllAsync(CancellationToken cancellationToken)
     {

@@ -15,6 +15,12 @@ public static class WorkFreeDaysSettingsExtensions
         => updater.Update("workFreeDays.days", days);
 
     /// <summary>
+    /// "workFreeDays.additionalWorkDays" by date, work days that would be free; none by default.
+    /// </summary>
+    public static IReadOnlyDictionary<DateOnly, WorkDayWithName> GetAdditionalWorkDays(this IGlobalAppSettingsSnapshot snapshot)
+        => (snapshot.Get<SpecialWorkDaySettings[]>("workFreeDays.additionalWorkDays") ?? []).DistinctBy(a => a.Date).ToDictionary(a => a.Date, WorkDayWithName.Create);
+
+    /// <summary>
     /// "workFreeDays.countryCode", the country whose public holidays are loaded; none by default.
     /// </summary>
     public static string? GetWorkFreeDaysCountryCode(this IGlobalAppSettingsSnapshot snapshot)

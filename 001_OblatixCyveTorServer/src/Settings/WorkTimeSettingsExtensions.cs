@@ -20,6 +20,12 @@ public static class WorkTimeSettingsExtensions
         => snapshot.Get<WorkTimeExpectedWorkHours>("workTime.expectedWorkHours") ?? new(false, 8);
 
     /// <summary>
+    /// "workTime.activeTime"; the tracked applications and documents by default.
+    /// </summary>
+    public static ServerActiveTimeSettings GetWorkTimeActiveTime(this IGlobalAppSettingsSnapshot snapshot)
+        => snapshot.Get<ServerActiveTimeSettings>("workTime.activeTime") ?? new(ActiveTimeSource.CyveTorAppUsage);
+
+    /// <summary>
     /// Seconds from the shifted day start; a time before the shift belongs to the end of the day.
     /// </summary>
     public static int StartTimeSpanToSecondsWithDayStartShift(this TimeSpan timeOfDay, DayStartShift dayStartShift)

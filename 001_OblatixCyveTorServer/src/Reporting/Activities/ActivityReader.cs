@@ -59,6 +59,7 @@ public class ActivityReader : IActivityReader
                     GroupList = groupList,
                     IsBillable = groupList?.Groups.Any(g => g.IsBillable),
                     Notes = a.Values.Get<string>("notes"),
+                    IsActive = a.Values.Get<bool?>("isActive") ?? true,
                 };
             })
             .OrderBy(a => a.StartTime).ToArray();

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared;
@@ -58,7 +59,7 @@ public class ActiveUserReader
         using var _ = Profiler.Task();
 
         // No need to check active users
-        var archivedUserIds = users.Where(a => a.ActiveStatus == CyraRelApi.UserActiveStatus.Archived).Select(a => a.UserId).ToHashSet();
+        var archivedUserIds = users.Where(a => a.ActiveStatus == UserActiveStatus.Archived).Select(a => a.UserId).ToHashSet();
         if (!archivedUserIds.Any())
         {
             // Don't bother with anything else if there are no archived users

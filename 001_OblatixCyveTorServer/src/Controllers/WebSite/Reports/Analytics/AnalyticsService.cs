@@ -1,5 +1,6 @@
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
+using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
@@ -19,5 +20,23 @@ public class AnalyticsService(ITimelineService timelineService, TimelineFilterFa
             TimelineFilterUiFactory.CreateTimelineFilters(teamId, userIds), cancellationToken).ConfigureAwait(false);
         return (await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))
             .Where(a => filter(a) && (timelineSchemas == null || timelineSchemas.Contains(a.Schema?.Type.Name))).ToArray();
+    }
+
+    /// <summary>
+    /// Days of week by name or number, comma-separated ("1,2,3" or "Monday,Tuesday"); null (every
+    /// day) for an empty text.
+    /// </summary>
+    public static DayOfWeek[]? ParseDaysOfWeek(string? daysOfWeek) => string.IsNullOrWhiteSpace(daysOfWeek) ? null
+        : daysOfWeek.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(a => Enum.Parse<DayOfWeek>(a, true)).ToArray();
+
+    /// <summary>
+    /// Hours of day as "from-to" in whole hours ("8-17"); null (the whole day) for an empty text.
+    /// </summary>
+    public static TimeOnlyHoursInterval? ParseHoursOfDays(string? hoursOfDay)
+    {
+        if (string.IsNullOrWhiteSpace(hoursOfDay))
+            return null;
+        var hours = hoursOfDay.Split('-').Select(int.Parse).ToArray();
+        return new TimeOnlyHoursInterval(hours[0], hours[1]);
     }
 }

@@ -15,4 +15,6 @@ public static class ExportSettingsExtensions
     /// </summary>
     public static ExportDateTimeFormat GetExportDateTimeFormat(this IGlobalAppSettingsSnapshot snapshot)
         => snapshot.Get<ExportDateTimeFormat?>("export.dateTimeFormat") ?? ExportDateTimeFormat.Local;
+
+    public static ExportSettings GetExportSettings(this IGlobalAppSettingsSnapshot snapshot) => new(snapshot.GetExportCsvDelimiter());
 }

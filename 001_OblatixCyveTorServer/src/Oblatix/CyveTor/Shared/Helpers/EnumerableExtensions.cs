@@ -6,4 +6,10 @@ public static class EnumerableExtensions
         => source.Where(item => item is not null)!;
 
     public static bool IsNullOrEmpty<T>(this IEnumerable<T>? source) => source is null || !source.Any();
+
+    public static void Each<T>(this IEnumerable<T> source, Action<T> action)
+    {
+        foreach (var item in source)
+            action(item);
+    }
 }

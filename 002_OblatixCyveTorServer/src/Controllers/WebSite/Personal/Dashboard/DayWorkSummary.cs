@@ -1,6 +1,5 @@
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
-using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.TeamReports;
 using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared;

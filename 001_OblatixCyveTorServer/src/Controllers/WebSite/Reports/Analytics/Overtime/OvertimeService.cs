@@ -195,7 +195,7 @@ public class OvertimeService
         // may view feed the overtime figures.
         var filterPredicate = await _timelineFilterFactory.CreateAsync(Operation.ViewTimelines,
                                                                        TimelineFilterUiFactory.CreateTimelineFilters(teamId, userIds),
-                                                                       false, cancellationToken);
+                                                                       cancellationToken);
 
         // A null weekday filter stays null instead of becoming an empty set. The query therefore
         // gets no weekday restriction in that case.

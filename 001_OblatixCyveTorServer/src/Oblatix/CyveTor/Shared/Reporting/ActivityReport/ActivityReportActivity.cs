@@ -20,6 +20,11 @@ public sealed record ActivityReportActivity(int ActivityId, Timeline Timeline, s
     public string? Notes { get; init; }
 
     /// <summary>
+    /// False for time the device recorded as idle.
+    /// </summary>
+    public bool IsActive { get; init; } = true;
+
+    /// <summary>
     /// The timeline's type (translated where a text exists), the group's name and the notes.
     /// </summary>
     public string GetDetailsDescription(ITranslation translation)

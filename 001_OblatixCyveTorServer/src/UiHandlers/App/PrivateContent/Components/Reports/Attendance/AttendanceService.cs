@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Attendance;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork;
 using Oblatix.CyveTor.Server.Security;

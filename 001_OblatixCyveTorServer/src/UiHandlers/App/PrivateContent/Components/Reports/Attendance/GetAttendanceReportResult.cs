@@ -1,4 +1,3 @@
-using Oblatix.CyveTor.Server.Reports;
 using Oblatix.CyveTor.Shared.Mediator;
 
 

@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Attendance;
+
+public enum DayWorkType
+{
+    WorkDay,
+    Weekend,
+    WorkFreeDay,
+    AdditionalWorkDay,
+}

@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Shared.DataExport.File;
+
+/// <summary>
+/// The kind of file a table is exported to.
+/// </summary>
+public enum ExportType
+{
+    Csv,
+}

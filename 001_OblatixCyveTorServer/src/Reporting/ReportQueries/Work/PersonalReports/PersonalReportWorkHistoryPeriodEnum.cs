@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.PersonalReports;
+
+public enum PersonalReportWorkHistoryPeriodEnum
+{
+    Week,
+    Month,
+}
