@@ -137,12 +137,9 @@ public class OvertimeService
 
             var res = await task;
 
-            // With a team filter the report is expected to return exactly one group. Single throws
-            // if it returns none or more than one, which would end the export after the header row
-            // was already yielded.
-            var keyValue = res.Single();
-
-            dictionary.Add(keyValue.Key, keyValue.Value);
+            // One group per team, or per member when grouped by user.
+            foreach (var keyValue in res)
+                dictionary.Add(keyValue.Key, keyValue.Value);
         }
         else
         {

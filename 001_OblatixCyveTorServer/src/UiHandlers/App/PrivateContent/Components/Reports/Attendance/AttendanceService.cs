@@ -98,14 +98,6 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
                 hoursOfDay,
                 teamId), cancellationToken);
 
-            // When grouped by user within a team, only groups whose GroupId is the team id in
-            // string form are kept.
-            if (groupBy == GroupByUnit.User && teamId != null)
-            {
-                results = results.Where(x => x.Key.GroupId == teamId.Value.ToString())
-                    .ToDictionary(x => x.Key, x => x.Value);
-            }
-
             var details = new Dictionary<DayWorkSummaryGroup, AttendanceDetails>();
             var additionalWorkDays = globalAppSettingsSnapshot.GetAdditionalWorkDays();
             // For export, each group gets its own details built from a one-entry result map, so
@@ -183,13 +175,11 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
             var results = new Dictionary<DayWorkSummaryGroup, AttendanceDetails>();
             if (teamId != null)
             {
-                // Single() throws unless exactly one group comes back; with a team id and groupBy
-                // User, one group remains per team member, so this relies on the result holding a
-                // single group.
-                var (key, value) = (await GetAttendanceAndLeaveDetailsAsync(from, to, teamId, userIds, groupBy, daysOfWeek,
+                // One group per team, or per member when grouped by user.
+                foreach (var (key, value) in await GetAttendanceAndLeaveDetailsAsync(from, to, teamId, userIds, groupBy, daysOfWeek,
                         hoursOfDay, attendanceFilter, false, today, true, currentUserId, cancellationToken)
-                    .ConfigureAwait(false)).Single();
-                results.Add(key, value);
+                    .ConfigureAwait(false))
+                    results.Add(key, value);
             }
             else
             {
