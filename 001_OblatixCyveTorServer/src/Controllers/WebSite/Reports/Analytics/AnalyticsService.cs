@@ -2,6 +2,7 @@ using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries;
+using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
@@ -32,5 +33,23 @@ public class AnalyticsService(ITimelineService timelineService, TimelineFilterFa
         var schemaGroupType = groupType == ReportGroupType.DocumentFolder ? ReportGroupType.Document : groupType;
         var timelines = await GetTimelinesAsync(null, null, null, cancellationToken, false).ConfigureAwait(false);
         return new ReportQuery(timelines.Where(a => ReportGroupTypeMap.GetGroupType(a.Schema?.Type.Name, null, null) == schemaGroupType).Select(a => a.TimelineKey).ToArray(), groupType);
+    }
+
+    /// <summary>
+    /// Days of week by name or number, comma-separated ("1,2,3" or "Monday,Tuesday"); null (every
+    /// day) for an empty text.
+    /// </summary>
+    public static DayOfWeek[]? ParseDaysOfWeek(string? daysOfWeek) => string.IsNullOrWhiteSpace(daysOfWeek) ? null
+        : daysOfWeek.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(a => Enum.Parse<DayOfWeek>(a, true)).ToArray();
+
+    /// <summary>
+    /// Hours of day as "from-to" in whole hours ("8-17"); null (the whole day) for an empty text.
+    /// </summary>
+    public static TimeOnlyHoursInterval? ParseHoursOfDays(string? hoursOfDay)
+    {
+        if (string.IsNullOrWhiteSpace(hoursOfDay))
+            return null;
+        var hours = hoursOfDay.Split('-').Select(int.Parse).ToArray();
+        return new TimeOnlyHoursInterval(hours[0], hours[1]);
     }
 }
