@@ -11,7 +11,9 @@ using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Server.Setup;
+using Oblatix.CyveTor.Server.TagCombinationLists;
 using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Ui;
@@ -110,5 +112,6 @@ public static class ServerHost
         new WorkFreeDaysModule(),
         new TeamsModule(),
         new TimelinesModule(), new MyTimelinesModule(),
+        new TagsModule(), new TagCombinationListsModule(),
     ];
 }

@@ -1,4 +1,6 @@
+using System.Reactive.Subjects;
 using Autofac;
+using Oblatix.CyveTor.Shared.StartupServices;
 
 namespace Oblatix.CyveTor.Server.TagCombinationLists;
 
@@ -13,5 +15,8 @@ public class TagCombinationListsModule : Module
         builder.RegisterType<TagCombinationListFileUpdateScheduler>().SingleInstance();
         builder.RegisterType<TagCombinationListFileWatcher>().SingleInstance();
         builder.RegisterType<TagCombinationListCache>().SingleInstance();
+        builder.RegisterType<TagCombinationListStartupService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<Subject<TagCombinationListSourceSettingsChanged>>().As<IObservable<TagCombinationListSourceSettingsChanged>>()
+            .As<IObserver<TagCombinationListSourceSettingsChanged>>().SingleInstance();
     }
 }

@@ -33,4 +33,12 @@ public class TimelineServiceHelper(ITimelineService timelineService, VisibleUser
             throw new SecurityException($"{accessType} of timeline {timelineKey} is not allowed.");
         return timeline;
     }
+
+    /// <summary>
+    /// Whether the current user is the timeline's owner or holds EditContent over the owner, on
+    /// any of the owner's devices.
+    /// </summary>
+    public async Task<bool> HasAccessToTimelineAsync(int ownerId, string? deviceDisplayName, string? environmentId, TimelineAccessType accessType, CancellationToken cancellationToken)
+        => ownerId == userAccessor.User.UserId
+           || await authorizationReader.IsAuthorizedAsync(authorizationTokenAccessor.Token, ownerId, Operation.EditContent, cancellationToken).ConfigureAwait(false);
 }

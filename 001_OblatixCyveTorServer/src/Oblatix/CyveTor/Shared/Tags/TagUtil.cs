@@ -15,6 +15,25 @@ public static class TagUtil
     /// <summary>
     /// The colour given, else the first colour of the items that don't skip theirs, else grey.
     /// </summary>
-    public static string GetColor<T>(string? color, IEnumerable<T> items, Func<T, string?> getColor, Func<T, bool> skipColor)
+    public static string GetColor<T>(this string? color, IEnumerable<T> items, Func<T, string?> getColor, Func<T, bool> skipColor)
         => color ?? items.Where(a => !skipColor(a)).Select(getColor).FirstOrDefault(a => a != null) ?? DefaultColor;
+
+    /// <summary>
+    /// The tags of a tag combination ("a, b, A" gives "a", "b"): trimmed, the first casing of each.
+    /// </summary>
+    public static string[] GetAllSingleTagsInSingleCasingFromTagCombination(this string? tagCombination)
+        => (tagCombination ?? "").Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)
+            .Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
+
+    /// <summary>
+    /// The tags that name work, the labels (<see cref="Labels.TagLabels"/>) left out.
+    /// </summary>
+    public static IEnumerable<string> GetDisplayNameWithoutLabels(this IEnumerable<string> tags)
+        => tags.Where(a => !a.Equals(Labels.TagLabels.Billable, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>
+    /// Whether the tag combination holds the billable label.
+    /// </summary>
+    public static bool IsBillable(this string? tagCombination)
+        => tagCombination.GetAllSingleTagsInSingleCasingFromTagCombination().Contains(Labels.TagLabels.Billable, StringComparer.OrdinalIgnoreCase);
 }

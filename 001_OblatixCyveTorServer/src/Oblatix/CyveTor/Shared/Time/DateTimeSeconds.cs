@@ -28,4 +28,6 @@ public readonly record struct DateTimeSeconds : IComparable<DateTimeSeconds>
     public static bool operator <=(DateTimeSeconds a, DateTimeSeconds b) => a.DateTime <= b.DateTime;
 
     public static bool operator >=(DateTimeSeconds a, DateTimeSeconds b) => a.DateTime >= b.DateTime;
+
+    public static TimeSpanSeconds operator -(DateTimeSeconds a, DateTimeSeconds b) => new((long)(a.DateTime - b.DateTime).TotalSeconds);
 }

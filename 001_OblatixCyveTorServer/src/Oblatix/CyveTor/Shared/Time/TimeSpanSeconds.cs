@@ -6,4 +6,6 @@ namespace Oblatix.CyveTor.Shared.Time;
 public readonly record struct TimeSpanSeconds(long Seconds)
 {
     public static TimeSpanSeconds FromSeconds(long seconds) => new(seconds);
+
+    public double TotalHours => Seconds / 3600d;
 }

@@ -31,4 +31,9 @@ public sealed record Timeline(string TimelineKey, int UserId)
     public long LastSequence { get; init; }
 
     public DateTime UpdatedUtcTime { get; init; }
+
+    /// <summary>
+    /// The last change of the change log; null before the first.
+    /// </summary>
+    public ChangeId? GetLastChangeId() => LastSequence == 0 ? null : new ChangeId(LastSequence);
 }

@@ -31,7 +31,7 @@ public class TagEditorService
     private readonly TimelineServiceHelper _timelineServiceHelper;
     private readonly TimelineLockService _timelineLockService;
     private readonly TagService _tagService;
-    private readonly Shared.Reporting.ActivityReport.ActivityReader.IActivityReader _activityReader;
+    private readonly IActivityReader _activityReader;
     private readonly ReportService _reportService;
     private readonly GroupService _groupService;
     private readonly TeamDatabase _teamDatabase;
@@ -41,7 +41,7 @@ public class TagEditorService
     public TagEditorService(ServerTagTimelineService serverTagTimelineService,
         TimelineEnvironmentDatabase timelineEnvironmentDatabase, TimelineServiceHelper timelineServiceHelper,
         TimelineLockService timelineLockService, TagService tagService,
-        Shared.Reporting.ActivityReport.ActivityReader.IActivityReader activityReader, ReportService reportService,
+        IActivityReader activityReader, ReportService reportService,
         GroupService groupService, TeamDatabase teamDatabase, IUserDatabase userDatabase, IUserAccessor userAccessor)
     {
         _serverTagTimelineService = serverTagTimelineService;

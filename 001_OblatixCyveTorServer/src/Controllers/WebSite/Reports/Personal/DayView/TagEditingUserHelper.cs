@@ -18,4 +18,22 @@ public class TagEditingUserHelper(IUserAccessor userAccessor, IUserDatabase user
         return (await authorizationReader.GetTargetUsersForOperationAsync(AuthorizationUser.Create(user), Operation.EditContent, users, cancellationToken).ConfigureAwait(false))
             .Where(a => a.UserId != user.UserId).ToArray();
     }
+
+    /// <summary>
+    /// Throws <see cref="System.Security.SecurityException"/> unless the user is the signed-in one
+    /// (or null) or one whose tags it may edit.
+    /// </summary>
+    public async Task AssertUserForTagEditingAsync(int? userId, CancellationToken cancellationToken)
+        => await GetUserForTagEditingAsync(userId, cancellationToken).ConfigureAwait(false);
+
+    /// <summary>
+    /// The user whose tags are edited: the signed-in user for null, else one it may edit.
+    /// </summary>
+    public async Task<ServerUser> GetUserForTagEditingAsync(int? userId, CancellationToken cancellationToken)
+    {
+        if (userId == null || userId == userAccessor.User.UserId)
+            return userAccessor.User;
+        return (await GetUsersForTagEditingAsync(cancellationToken).ConfigureAwait(false)).FirstOrDefault(a => a.UserId == userId)
+               ?? throw new System.Security.SecurityException($"Editing tags of user {userId} is not allowed.");
+    }
 }

@@ -15,6 +15,11 @@ public sealed record ActivityReportActivity(int ActivityId, Timeline Timeline, s
 
     public int? GroupListId => GroupList?.GroupListId;
 
+    /// <summary>
+    /// The same group list across users' timelines: its key.
+    /// </summary>
+    public string? CommonGroupListId => GroupList?.Key;
+
     public bool? IsBillable { get; init; }
 
     public string? Notes { get; init; }

@@ -1,14 +1,17 @@
 using System.Runtime.CompilerServices;
 using Oblatix.CyveTor.Shared.DocumentDb;
+using Oblatix.CyveTor.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 
 /// <summary>
 /// The timeline activity summaries, one document each by publish key.
 /// </summary>
-public class ActivityReportDatabase(DocumentDatabase documentDatabase) : IActivityReportDatabase, IDocumentDatabase
+public class ActivityReportDatabase(DocumentDatabase documentDatabase, Lazy<ITimelineService> timelineService) : IActivityReportDatabase, IDocumentDatabase
 {
     private const string Collection = "TimelineActivitySummaries";
+
+    public EntityReportDatabase EntityReportDatabase { get; } = new(timelineService);
 
     public async IAsyncEnumerable<TimelineActivitySummary> GetTimelineActivitySummaries(string[] publishKeys, [EnumeratorCancellation] CancellationToken cancellationToken)
     {

@@ -13,4 +13,9 @@ public interface IActivityReportDatabase
     Task SaveTimelineActivitySummaryAsync(TimelineActivitySummary summary, CancellationToken cancellationToken);
 
     Task DeleteTimelineActivitySummaryAsync(string publishKey, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// The timelines' groups and group lists.
+    /// </summary>
+    EntityReportDatabase EntityReportDatabase { get; }
 }

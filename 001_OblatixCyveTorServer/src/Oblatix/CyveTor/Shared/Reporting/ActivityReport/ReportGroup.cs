@@ -6,4 +6,9 @@ namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 public sealed record ReportGroup(string Key, string? Name, string? Color, bool SkipColor, string? Icon16, ReportGroupType ReportGroupType)
 {
     public bool IsBillable { get; init; }
+
+    /// <summary>
+    /// The same group across users' timelines: its key.
+    /// </summary>
+    public string CommonId => Key;
 }

@@ -1,0 +1,11 @@
+using Oblatix.CyveTor.Shared.Time;
+
+namespace Oblatix.CyveTor.Shared;
+
+public static class JsonHelper
+{
+    /// <summary>
+    /// The time as the pages read it: "yyyy-MM-ddTHH:mm:ss".
+    /// </summary>
+    public static string ToJsonDateTime(DateTimeSeconds time) => time.ToString("s");
+}
