@@ -7,7 +7,7 @@ using Oblatix.CyveTor.Shared.Tags;
 namespace Oblatix.CyveTor.Server.TagCombinationLists;
 
 /// <summary>
-/// The server's tag combination list: its source settings, and its text, one tag combination a line
+/// The server's tag combination list: its source settings (global), and its text, one tag combination a line
 /// ("tag1, tag2"); a line ending in "| user1, user2" is only for those users (by user name), a line
 /// starting with "#" is a comment.
 /// </summary>
@@ -17,7 +17,7 @@ public class TagCombinationListService(GlobalAppSettings appSettings, TagCombina
     private const string ListId = "tagCombinationList";
 
     public TagCombinationListSourceSettings GetSourceSettings()
-        => appSettings.GetSnapshot().GetTagCombinationListSource() is { } document
+        => appSettings.GetSnapshotForGlobalScope().GetTagCombinationListSource() is { } document
             ? new TagCombinationListSourceSettings(document.SourceType, document.SourceFilePath)
             : TagCombinationListSourceSettings.Default;
 
@@ -26,7 +26,7 @@ public class TagCombinationListService(GlobalAppSettings appSettings, TagCombina
     /// </summary>
     public async Task SaveSourceSettingsAsync(TagCombinationListSourceSettings settings, CancellationToken cancellationToken)
     {
-        using (var updater = await appSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false))
+        using (var updater = await appSettings.GetUpdaterForGlobalScopeAsync(cancellationToken).ConfigureAwait(false))
         {
             updater.SetTagCombinationListSource(updater.GetTagCombinationListSource() is { } document
                 ? TagCombinationListSourceSettingsDocument.Update(document, settings.SourceType, settings.SourceFilePath!)
