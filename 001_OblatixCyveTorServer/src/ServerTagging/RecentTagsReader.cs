@@ -1,5 +1,4 @@
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
-using Oblatix.CyveTor.Shared.Tags;
 using Oblatix.CyveTor.Shared.Tags.Validation;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.AddTagDialog;

@@ -7,9 +7,9 @@ using Oblatix.CyveTor.Shared.Tags;
 namespace Oblatix.CyveTor.Server.TagCombinationLists;
 
 /// <summary>
-/// The server's tag combination list: its source settings (global), and its text, one tag combination a line
-/// ("tag1, tag2"); a line ending in "| user1, user2" is only for those users (by user name), a line
-/// starting with "#" is a comment.
+/// The server's tag combination list: its source settings (global scope), and its text, one tag
+/// combination a line ("tag1, tag2"); a line ending in "| user1, user2" is only for those users
+/// (by user name), a line starting with "#" is a comment.
 /// </summary>
 public class TagCombinationListService(GlobalAppSettings appSettings, TagCombinationListDatabase database, TagCombinationListCache cache,
     IObserver<TagCombinationListSourceSettingsChanged> sourceSettingsChanged)
