@@ -3,8 +3,10 @@ namespace Oblatix.CyveTor.Shared.Time;
 /// <summary>
 /// A duration in whole seconds.
 /// </summary>
-public readonly record struct TimeSpanSeconds(long Seconds)
+public readonly record struct TimeSpanSeconds(long Seconds) : IComparable<TimeSpanSeconds>
 {
+    public int CompareTo(TimeSpanSeconds other) => Seconds.CompareTo(other.Seconds);
+
     public static TimeSpanSeconds FromSeconds(long seconds) => new(seconds);
 
     public double TotalHours => Seconds / 3600d;

@@ -1,3 +1,4 @@
+using System.Security;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared.Users;
 
@@ -27,13 +28,14 @@ public class TagEditingUserHelper(IUserAccessor userAccessor, IUserDatabase user
         => await GetUserForTagEditingAsync(userId, cancellationToken).ConfigureAwait(false);
 
     /// <summary>
-    /// The user whose tags are edited: the signed-in user for null, else one it may edit.
+    /// The signed-in user for no id or its own, else the user of the id when the signed-in user
+    /// holds EditContent over it.
     /// </summary>
     public async Task<ServerUser> GetUserForTagEditingAsync(int? userId, CancellationToken cancellationToken)
     {
         if (userId == null || userId == userAccessor.User.UserId)
             return userAccessor.User;
-        return (await GetUsersForTagEditingAsync(cancellationToken).ConfigureAwait(false)).FirstOrDefault(a => a.UserId == userId)
-               ?? throw new System.Security.SecurityException($"Editing tags of user {userId} is not allowed.");
+        return (await GetUsersForTagEditingAsync(cancellationToken).ConfigureAwait(false)).SingleOrDefault(a => a.UserId == userId)
+               ?? throw new SecurityException($"The tags of user {userId} may not be edited.");
     }
 }
