@@ -13,7 +13,9 @@ using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries;
 using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Server.Setup;
+using Oblatix.CyveTor.Server.TagCombinationLists;
 using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Ui;
@@ -112,6 +114,7 @@ public static class ServerHost
         new WorkFreeDaysModule(),
         new TeamsModule(),
         new TimelinesModule(), new MyTimelinesModule(),
+        new TagsModule(), new TagCombinationListsModule(),
         new AutoTagsModule(),
         new WorkTimeReportsModule(),
     ];

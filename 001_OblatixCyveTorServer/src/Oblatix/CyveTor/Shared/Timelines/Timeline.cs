@@ -39,4 +39,9 @@ public sealed record Timeline(string TimelineKey, int UserId)
     public AutoTagSettings? AutoTagSettings { get; init; }
 
     public AutoTagPrivateSettings? AutoTagPrivateSettings { get; init; }
+
+    /// <summary>
+    /// The last change of the change log; null before the first.
+    /// </summary>
+    public ChangeId? GetLastChangeId() => LastSequence == 0 ? null : new ChangeId(LastSequence);
 }

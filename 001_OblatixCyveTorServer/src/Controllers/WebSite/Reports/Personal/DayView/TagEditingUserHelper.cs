@@ -21,6 +21,13 @@ public class TagEditingUserHelper(IUserAccessor userAccessor, IUserDatabase user
     }
 
     /// <summary>
+    /// Throws <see cref="System.Security.SecurityException"/> unless the user is the signed-in one
+    /// (or null) or one whose tags it may edit.
+    /// </summary>
+    public async Task AssertUserForTagEditingAsync(int? userId, CancellationToken cancellationToken)
+        => await GetUserForTagEditingAsync(userId, cancellationToken).ConfigureAwait(false);
+
+    /// <summary>
     /// The signed-in user for no id or its own, else the user of the id when the signed-in user
     /// holds EditContent over it.
     /// </summary>
