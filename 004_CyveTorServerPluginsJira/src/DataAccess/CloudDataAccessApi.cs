@@ -52,9 +52,9 @@ public class CloudDataAccessApi(DataAccessApiSender dataAccessApiSender) : IData
             // which throws.
             if (jiraResponse is null) yield break;
 
-            // The next page link is followed until the response reports the last page; a null link
+            // The next page link's path (from "/rest/" on) is followed until the response reports the last page; a null link
             // also ends the loop.
-            uri = jiraResponse.IsLast ? null : jiraResponse.NextPage;
+            uri = jiraResponse.IsLast ? null : jiraResponse.NextPage?[jiraResponse.NextPage.IndexOf("/rest/", StringComparison.Ordinal)..];
 
             var projects = jiraResponse.Values;
             for (var i = 0; i < projects.Length; i++)
@@ -97,7 +97,7 @@ public class CloudDataAccessApi(DataAccessApiSender dataAccessApiSender) : IData
     public async Task<Worklog> CreateWorkLogAsync(string issueKey, Worklog worklog, int cyveTorUserId, TimeZoneInfo timeZoneInfo, CancellationToken cancellationToken)
     {
         var createWorklogRequestBody = CreateCloudWorklogRequestBody.CreateFromWorklog(worklog, timeZoneInfo);
-        // Creation uses API version 2, while reads, updates and deletes use version 3.
+        // Creation and updates use API version 2 (a text comment), while reads and deletes use version 3.
         var createWorklogResponseJson = await dataAccessApiSender.SendAsync(HttpMethod.Post, "/rest/api/2/issue/" + issueKey + "/worklog", cancellationToken, content: JsonContent.Create(createWorklogRequestBody, options: JsonOptions.Default), cyveTorUserId: cyveTorUserId).ConfigureAwait(false);
         // The not-found check runs before the null check, so a missing issue becomes a
         // NotFoundException instead of a generic HTTP error.
@@ -117,7 +117,7 @@ public class CloudDataAccessApi(DataAccessApiSender dataAccessApiSender) : IData
     public async Task<string?> UpdateWorkLogAsync(string issueKey, int worklogId, Worklog worklog, int cyveTorUserId, TimeZoneInfo jiraSystemTimeZoneInfo, CancellationToken cancellationToken)
     {
         var createWorklogRequestBody = CreateCloudWorklogRequestBody.CreateFromWorklog(worklog, jiraSystemTimeZoneInfo);
-        return await dataAccessApiSender.SendAsync(HttpMethod.Put, $"/rest/api/3/issue/{issueKey}/worklog/{worklogId}", cancellationToken, content: JsonContent.Create(createWorklogRequestBody, options: JsonOptions.Default), cyveTorUserId: cyveTorUserId).ConfigureAwait(false);
+        return await dataAccessApiSender.SendAsync(HttpMethod.Put, $"/rest/api/2/issue/{issueKey}/worklog/{worklogId}", cancellationToken, content: JsonContent.Create(createWorklogRequestBody, options: JsonOptions.Default), cyveTorUserId: cyveTorUserId).ConfigureAwait(false);
     }
 
     public async Task DeleteWorkLogAsync(string issueKey, int worklogId, int cyveTorUserId, CancellationToken cancellationToken)

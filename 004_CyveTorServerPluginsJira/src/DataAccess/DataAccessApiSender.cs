@@ -17,7 +17,7 @@ public class DataAccessApiSender
     /// <summary>
     /// Returned in place of a reply body when the tracker reports that the issue does not exist.
     /// </summary>
-    public static string NotFoundResponse = "notFound";
+    public const string NotFoundResponse = "notFound";
 
     private readonly NotificationService _notificationService;
     private readonly ServerAuthenticationService _serverAuthenticationService;
@@ -46,7 +46,7 @@ public class DataAccessApiSender
         HttpContent? content = null,
         int? cyveTorUserId = null)
     {
-        var configuration = _appSettings.GetSnapshot(null, false).GetJiraConfiguration(_ie);
+        var configuration = _appSettings.GetSnapshot().GetJiraConfiguration(_ie);
 
         if (configuration == null)
             throw new NullReferenceException("Jira configuration not set.");
@@ -72,7 +72,7 @@ public class DataAccessApiSender
         // mode it is appended to ServerUrl, so url must start with the path separator the server
         // expects.
         var requestUrl = configuration.IsCloud
-            ? "https://api.atlassian.com/ex/jira/" + credentials.CloudId + url
+            ? _appSettings.GetSnapshot().GetJiraCloudApiUrl() + "/ex/jira/" + credentials.CloudId + url
             : configuration.ServerUrl + url;
 
         var request = new HttpRequestMessage(method, requestUrl);

@@ -41,7 +41,7 @@ public class DataProvider
         _logger = logger;
     }
 
-    public Task<JiraUser?> GeUserDataAsync(string accessToken, string cloudId, CancellationToken cancellationToken)
+    public Task<JiraUser?> GeUserDataAsync(string accessToken, string cloudId, CancellationToken cancellationToken = default)
     {
         return DataAccessApi().GetUserDataAsync(accessToken, cloudId, cancellationToken);
     }

@@ -111,7 +111,7 @@ public class ServerDataAccessApi : IDataAccessApi
 			$"/rest/api/2/issue/{issueKey}/worklog",
 			cancellationToken,
 			content: body,
-			cyveTorUserIdForLog: cyveTorUserId
+			cyveTorUserId: cyveTorUserId
 		).ConfigureAwait(false);
 		// The sender returns a marker string for a missing resource. It has to be matched before
 		// parsing, otherwise it would surface as a parse failure and not as NotFoundException.
@@ -137,7 +137,7 @@ public class ServerDataAccessApi : IDataAccessApi
 			$"/rest/api/2/issue/{issueKey}/worklog/{worklogId}",
 			cancellationToken,
 			content: body,
-			cyveTorUserIdForLog: cyveTorUserId
+			cyveTorUserId: cyveTorUserId
 		).ConfigureAwait(false);
 	}
 
@@ -150,7 +150,7 @@ public class ServerDataAccessApi : IDataAccessApi
 			HttpMethod.Delete,
 			$"/rest/api/2/issue/{issueKey}/worklog/{worklogId}",
 			cancellationToken,
-			cyveTorUserIdForLog: cyveTorUserId
+			cyveTorUserId: cyveTorUserId
 		).ConfigureAwait(false);
 	}
 

@@ -20,6 +20,7 @@ using Oblatix.CyveTor.Shared.TimeProviders;
 using Oblatix.CyveTor.Shared.Users;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
+using TranslationServices = Oblatix.CyveTor.Server.TranslationServices;
 
 namespace CyveTor.Server.Plugins.Jira.Settings;
 

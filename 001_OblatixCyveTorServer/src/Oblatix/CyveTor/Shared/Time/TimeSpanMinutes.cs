@@ -17,4 +17,10 @@ public readonly record struct TimeSpanMinutes(long Minutes)
     public static bool operator >(TimeSpanMinutes left, TimeSpanMinutes right) => left.Minutes > right.Minutes;
 
     public static bool operator <(TimeSpanMinutes left, TimeSpanMinutes right) => left.Minutes < right.Minutes;
+
+    public static explicit operator int(TimeSpanMinutes minutes) => (int)minutes.Minutes;
+
+    public static bool operator ==(TimeSpanMinutes left, TimeSpanSeconds right) => left.Minutes * 60 == right.Seconds;
+
+    public static bool operator !=(TimeSpanMinutes left, TimeSpanSeconds right) => !(left == right);
 }

@@ -1,0 +1,158 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using CyveTor.Stubs.Jira;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.Plugins.TagSources;
+using Oblatix.CyveTor.Server.Security.SecurityTypes;
+using Oblatix.CyveTor.Shared.AppSettings;
+
+namespace CyveTor.Server.Tests;
+
+/// <summary>
+/// The Jira plug-in on a running server against the Jira stand-in (stubs/Jira) started in-process.
+/// </summary>
+public sealed class JiraTests : RunningServerTests, IAsyncLifetime
+{
+    private const string Admin = "admin@example.com";
+    private const string User = "user@example.com";
+    private WebApplication _stub = null!;
+    private JiraStore _jira = null!;
+    private string _stubUrl = null!;
+
+    protected override void InstallPlugins(string pluginsDir)
+    {
+        var built = Path.Combine(AppContext.BaseDirectory, "Plugins", "jira");
+        foreach (var file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(pluginsDir, "jira", Path.GetRelativePath(built, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+            File.Copy(file, target);
+        }
+    }
+
+    private async Task StartAsync(bool isCloud)
+    {
+        _stubUrl = $"http://localhost:{ServerStartTests.FreePort()}";
+        _stub = JiraStub.Build(["--urls", _stubUrl, Path.Combine(AppContext.BaseDirectory, "jira.json")]);
+        await _stub.StartAsync();
+        _jira = _stub.Services.GetRequiredService<JiraStore>();
+        using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
+        {
+            updater.Update("jira.cloudApiUrl", _stubUrl);
+            updater.Update("jira.cloudAuthUrl", _stubUrl);
+            await updater.CommitAsync();
+        }
+
+        await Get<ISecurityService>().AddAdministratorAsync(Admin, Password, false, false, CancellationToken.None);
+        await SignInAsync(Admin, Password);
+        var saved = await PostAsync("configure", new { isCloud, serverUrl = isCloud ? null : _stubUrl, clientId = "cyvetor-client", clientSecret = "cyvetor-secret" });
+        Assert.Equal("/ui-api/plugins/jira/adminConnect", saved.GetProperty("url").GetString());
+    }
+
+    private async Task<JsonElement> PostAsync(string action, object body)
+    {
+        var response = await Client.PostAsJsonAsync("/ui-api/plugins/jira/" + action, body);
+        response.EnsureSuccessStatusCode();
+        return await response.Content.ReadFromJsonAsync<JsonElement>();
+    }
+
+    /// <summary>The OAuth round trip through the stand-in, signed in there as the Jira account.</summary>
+    private async Task<string> ConnectAsync(string action, string accountId)
+    {
+        await Client.GetAsync($"{_stubUrl}/login?user={accountId}");
+        var response = await Client.GetAsync("/ui-api/plugins/jira/" + action);
+        return response.RequestMessage!.RequestUri!.AbsolutePath;
+    }
+
+    private async Task SaveSettingsAsync(bool syncToJira)
+    {
+        await PostAsync("settings", new { startingTags = "Jira", showResolved = false, assigned = false, syncToJira });
+        for (var i = 0; i < 100 && (await GetTagsAsync()).Length == 0; i++) await Task.Delay(50);
+    }
+
+    private async Task<string[][]> GetTagsAsync()
+        => (await Get<TagSourceService>().GetTagCombinationsAsync(CancellationToken.None).ToArrayAsync()).Select(a => a.Tags).ToArray();
+
+    /// <summary>The administrator connected, settings saved with sync on, and a user connected who uploaded today's tagged time.</summary>
+    private async Task SetUpSyncAsync()
+    {
+        await StartAsync(false);
+        await ConnectAsync("adminConnect", "admin-1");
+        await SaveSettingsAsync(true);
+        await CreateActivatedUserAsync(User);
+        await SignInAsync(User, Password);
+        Assert.Equal("/private/connections", await ConnectAsync("oauth", "user-2"));
+        var day = DateTime.Today.ToString("yyyy-MM-dd");
+        (await Client.PostAsync("/api/legacyTimelines", new StringContent($$"""
+            {"schemaName":"CyveTor/Tags","environment":{"environmentId":"laptop-1"},
+             "groups":[{"id":"t1","displayName":"Jira","displayKey":"Jira"},{"id":"t2","displayName":"WEB-1 Fix the login page","displayKey":"WEB-1 Fix the login page"}],
+             "groupLists":[{"id":"l1","groupIds":["t1","t2"]}],
+             "activities":[{"displayName":"Login","groupListId":"l1","startTime":"{{day}}T09:00:00","endTime":"{{day}}T10:30:00"}]}
+            """, System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+        await SignInAsync(Admin, Password);
+    }
+
+    public new async Task DisposeAsync()
+    {
+        await base.DisposeAsync();
+        if (_stub is not null) await _stub.DisposeAsync();
+    }
+
+    // J59: configured for Jira Server, the administrator connects through the OAuth round trip and
+    // lands on the settings, which show the connected account; the card offers the settings.
+    [Fact]
+    public async Task ServerConfiguredAndAdministratorConnected()
+    {
+        await StartAsync(false);
+        Assert.Equal("/private/administration/connections/jira/settings", await ConnectAsync("adminConnect", "admin-1"));
+        Assert.Contains("admin@example.com", await Client.GetStringAsync("/ui-api/plugins/jira/settings"));
+        Assert.Contains("/private/administration/connections/jira/settings", await Client.GetStringAsync("/ui-api/connections/configuration"));
+    }
+
+    // J59: configured for Jira Cloud, connected and settings saved, the open issues of the
+    // projects are offered as tags after the starting tag.
+    [Fact]
+    public async Task CloudIssuesAreOfferedAsTags()
+    {
+        await StartAsync(true);
+        await ConnectAsync("adminConnect", "admin-1");
+        await SaveSettingsAsync(false);
+        Assert.Equal([["Jira", "WEB-2 New pricing page"], ["Jira", "WEB-1 Fix the login page"]], await GetTagsAsync());
+    }
+
+    // J59: a user's time tagged with an issue is synced to a worklog of the user; a second sync
+    // changes nothing, and the report lists the one run.
+    [Fact]
+    public async Task TaggedTimeIsSyncedToWorklogsOnce()
+    {
+        await SetUpSyncAsync();
+        await PostAsync("sync", new { });
+        var worklog = Assert.Single(_jira.Worklogs.Values);
+        Assert.Equal(("WEB-1", "user-2", 5400, ""), (worklog.IssueKey, worklog.Author.AccountId, worklog.TimeSpentSeconds, worklog.Comment));
+        Assert.Equal(DateTime.Today, worklog.StartedAt.DateTime);
+
+        await PostAsync("sync", new { });
+        Assert.Equal([worklog], _jira.Worklogs.Values);
+        var reports = await Client.GetFromJsonAsync<JsonElement>("/ui-api/plugins/jira/reports");
+        Assert.Equal(1, reports.GetProperty("reports").EnumerateArray().Single().GetProperty("numberOfTags").GetInt32());
+    }
+
+    // J59: the user disconnects (the card is gone); removed, the configuration, tags and reports go.
+    [Fact]
+    public async Task DisconnectAndRemoveClearTheData()
+    {
+        await SetUpSyncAsync();
+        await PostAsync("sync", new { });
+        await SignInAsync(User, Password);
+        Assert.Contains("/ui-api/plugins/jira/disconnect", await Client.GetStringAsync("/ui-api/connections"));
+        await PostAsync("disconnect", new { });
+        Assert.DoesNotContain("/ui-api/plugins/jira/disconnect", await Client.GetStringAsync("/ui-api/connections"));
+
+        await SignInAsync(Admin, Password);
+        await PostAsync("remove", new { });
+        Assert.Null(Get<GlobalAppSettings>().GetSnapshot().Get<object>("plugins.jira"));
+        Assert.Empty(await GetTagsAsync());
+        Assert.Empty((await Client.GetFromJsonAsync<JsonElement>("/ui-api/plugins/jira/reports")).GetProperty("reports").EnumerateArray());
+    }
+}
