@@ -3,7 +3,7 @@
 // API under / (Server) and /ex/jira/{cloudId} (Cloud): myself, user, projects, JQL search, worklogs.
 // It answers from the projects, issues and users of a JSON data file and keeps the worklogs it gets.
 // The account that signs in at /authorize is the one chosen with /login?user=ID (else the first).
-// dotnet run --project stubs/Jira -- --urls http://localhost:5131 $PWD/stubs/Jira/jira.json
+// dotnet run --project stubs/Jira -- --urls http://localhost:5132 $PWD/stubs/Jira/jira.json
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text.Json;
