@@ -13,6 +13,9 @@ public static class DateOnlyExtensions
 
     public static bool IsWeekend(this DateOnly date) => date.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday;
 
+    /// <summary>
+    /// The day's start, of no kind (taken as local time where a kind is needed).
+    /// </summary>
     public static DateTime ToDateTime(this DateOnly date) => date.ToDateTime(TimeOnly.MinValue);
 
     public static DateOnly MonthStart(this DateOnly date) => new(date.Year, date.Month, 1);
