@@ -10,6 +10,7 @@ using Oblatix.CyveTor.Server.DataProtection;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Plugins;
+using Oblatix.CyveTor.Server.ProductivityAndCategories;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Teams;
@@ -110,5 +111,6 @@ public static class ServerHost
         new WorkFreeDaysModule(),
         new TeamsModule(),
         new TimelinesModule(), new MyTimelinesModule(),
+        new ProductivityAndCategoriesModule(),
     ];
 }

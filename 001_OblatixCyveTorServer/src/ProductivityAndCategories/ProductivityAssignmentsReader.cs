@@ -1,9 +1,15 @@
+using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
+
 namespace Oblatix.CyveTor.Server.ProductivityAndCategories;
 
 /// <summary>
-/// The productivity and category assignments. None are kept yet, so neither is defined.
+/// Whether any productivity or category is assigned.
 /// </summary>
-public class ProductivityAssignmentsReader
+public class ProductivityAssignmentsReader(AssignmentUpdaterFactory assignmentUpdaterFactory)
 {
-    public Task<ProductivityAssignments> GetAsync(CancellationToken cancellationToken) => Task.FromResult(new ProductivityAssignments(false, false));
+    public async Task<ProductivityAssignments> GetAsync(CancellationToken cancellationToken)
+    {
+        var assignments = await assignmentUpdaterFactory.GetAllAsync(cancellationToken).ConfigureAwait(false);
+        return new ProductivityAssignments(assignments.Any(a => a.Productivity != null), assignments.Any(a => a.CategoryId != null));
+    }
 }

@@ -29,7 +29,7 @@ public class ServerTagTimelineService(ITimelineService timelineService, Timeline
         return timeline;
     }
 
-    private async Task<string> GetServerEnvironmentIdAsync(CancellationToken cancellationToken)
+    public async Task<string> GetServerEnvironmentIdAsync(CancellationToken cancellationToken)
     {
         if (appSettings.GetSnapshot().GetEnvironmentEnvironmentId() is { } environmentId)
             return environmentId;

@@ -4,6 +4,7 @@ using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Notifications;
+using Oblatix.CyveTor.Server.ProductivityAndCategories;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
@@ -83,6 +84,7 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         services.AddSingleton<ITimelineService>(provider => provider.GetRequiredService<TimelineService>());
         AddDocumentDatabase<NotificationService>(services);
         AddDocumentDatabase<AssignmentUpdaterFactory>(services);
+        AddDocumentDatabase<CategoryDatabase>(services);
         AddDocumentDatabase<LeaveDatabase>(services);
         AddDocumentDatabase<LeaveTypeDatabase>(services);
         AddDocumentDatabase<AnnualLeaveDatabase>(services);

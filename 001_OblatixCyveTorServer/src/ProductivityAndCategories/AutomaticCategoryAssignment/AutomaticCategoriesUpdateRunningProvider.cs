@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Oblatix.CyveTor.Server.ClientEvents;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.Extensions;
 using Oblatix.CyveTor.Shared.Multitenancy;
 using Oblatix.CyveTor.Shared.Users;
 

@@ -1,3 +1,4 @@
+using System.Reactive.Disposables;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -207,8 +208,8 @@ public class CategoriesAutomaticAssignmentScheduler
                 if (user != null)
                 {
                     // The scope from the try block is already disposed, so a fresh one is created
-                    // for the notice.
-                    var tenantScope = await _userContextFactory.CreateAsync(user, cancellationToken).ConfigureAwait(false);
+                    // for the notice, whether or not the run was cancelled.
+                    var tenantScope = await _userContextFactory.CreateAsync(user, CancellationToken.None).ConfigureAwait(false);
                     using (_userContextScopeFactory.Create(tenantScope))
                     {
                         _notificationsSavedObserver.OnNext(new(isRunning: false));
