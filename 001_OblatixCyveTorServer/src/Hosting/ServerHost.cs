@@ -12,6 +12,7 @@ using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries;
+using Oblatix.CyveTor.Server.ProductivityAndCategories;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Server.Setup;
@@ -117,5 +118,6 @@ public static class ServerHost
         new TagsModule(), new TagCombinationListsModule(),
         new AutoTagsModule(),
         new WorkTimeReportsModule(),
+        new ProductivityAndCategoriesModule(),
     ];
 }
