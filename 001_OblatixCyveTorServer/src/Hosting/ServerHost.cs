@@ -20,6 +20,7 @@ using Oblatix.CyveTor.Server.TagCombinationLists;
 using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Ui;
+using Oblatix.CyveTor.Server.UiHandlers;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Server.WorkFreeDays;
@@ -53,7 +54,7 @@ public static class ServerHost
 
         builder.Host.UseServiceProviderFactory(new CyveTorServiceProviderFactory());
         builder.Host.ConfigureContainer<ContainerBuilder>(
-            cb => AutofacConfiguratorFactory.Create(appSettings, startupArguments).ConfigureBuilder(cb.RegisterUi().RegisterClient().RegisterClientSettings(appSettings.GetSnapshot()), HostModules()));
+            cb => AutofacConfiguratorFactory.Create(appSettings, startupArguments).ConfigureBuilder(cb.RegisterUi().RegisterClient().RegisterClientSettings(appSettings.GetSnapshot()).RegisterUiHandlers(), HostModules()));
         builder.WebHost.UseUrls("http://+:" + port);
         builder.Configuration.Sources.Insert(0, new GlobalAppSettingsConfigurationSource(appSettings));
         builder.Logging.AddFileLogger(fileLoggerWriter);
