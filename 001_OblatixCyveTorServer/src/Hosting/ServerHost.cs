@@ -10,6 +10,7 @@ using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.CyveTor.Server.DataProtection;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
+using Oblatix.CyveTor.Server.Mailing;
 using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries;
 using Oblatix.CyveTor.Server.ProductivityAndCategories;
@@ -119,5 +120,6 @@ public static class ServerHost
         new AutoTagsModule(),
         new WorkTimeReportsModule(),
         new ProductivityAndCategoriesModule(),
+        new MailingModule(),
     ];
 }

@@ -113,8 +113,8 @@ public class ReportsEmailSender(
         var fromAddress = settings.GetFromMailAddress();
         var timeZone = settings.GetTimeZoneInfoOrLocal();
 
-        // Maps recipient user ids to e-mail addresses; users without an address are dropped, so
-        // recipients who lack one are not in the map.
+        // Maps recipient user ids to e-mail addresses (a CyveTor user's is its username); users
+        // without an address are dropped, so recipients who lack one are not in the map.
         var usersMap = (await userDatabase.GetUsersAsync(
             cancellationToken,
             reports.Where(
@@ -122,7 +122,7 @@ public class ReportsEmailSender(
             ).SelectMany(
                 a => a.RecipientIds.MustNotBeNull("e.RecipientIds")
             ).Distinct().ToArray()
-        ).ConfigureAwait(false)).Where(a => string.IsNullOrEmpty(a.Email) == false).ToDictionary(a => a.UserId, a => a.Email.MustNotBeNull("u.Email"));
+        ).ConfigureAwait(false)).Select(a => a.UserType == "CyveTor" ? a with { Email = a.Username } : a).Where(a => string.IsNullOrEmpty(a.Email) == false).ToDictionary(a => a.UserId, a => a.Email.MustNotBeNull("u.Email"));
 
         // One entry per report and state key, so each personal recipient of a report keeps its own
         // schedule state.
@@ -147,7 +147,7 @@ public class ReportsEmailSender(
                         viewModel
                     );
 
-                    messagesWithReport.AddRange(new MailMessagesWithMailReport(messages, emailReportToSend, period));
+                    messagesWithReport.Add(new MailMessagesWithMailReport(messages, emailReportToSend, period));
                 }
             }
         }

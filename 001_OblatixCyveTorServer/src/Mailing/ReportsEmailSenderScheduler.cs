@@ -52,7 +52,7 @@ public class ReportsEmailSenderScheduler
         }
         catch (Exception e)
         {
-            _logger.LogError(e, "Error updating primary teams");
+            _logger.LogError(e, "Error sending e-mail reports");
         }
 
         // Any other failure is logged and polling goes on a minute later.

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Oblatix.CyveTor.Server.Mailing.UserAccountMail;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Shared.Users;
@@ -7,22 +8,25 @@ using Oblatix.CyveTor.Shared.Users;
 namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Users;
 
 /// <summary>
-/// The server's own users, for those who edit teams: create one (locked until activated), change
+/// The server's own users, for those who edit teams: create one (locked until activated by the link
+/// of its activation mail), change
 /// its e-mail address, set its password, remove it with everything that refers to it. Each change
 /// to a user also needs that operation on the user.
 /// </summary>
 [Route("ui-api/users")]
 [Authorize]
 public class UsersController(UserService userService, IUserDatabase userDatabase, TokenGenerator tokenGenerator,
-    IAuthorizationTokenAccessor authorizationTokenAccessor, IUserAccessor userAccessor) : Controller
+    IAuthorizationTokenAccessor authorizationTokenAccessor, IUserAccessor userAccessor, UserAccountMail userAccountMail) : Controller
 {
     [HttpPost]
     [Route("")]
     public async Task<IActionResult> Create([FromForm] string username, [FromForm] string? displayName, CancellationToken cancellationToken)
     {
         authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditTeams);
-        var user = await userService.CreateUserAsync(new CyveTorUser(username, displayName, lockSecret: tokenGenerator.Generate()), cancellationToken);
-        return Ok(new { user!.UserId, user.Username, user.ActiveStatus });
+        var lockSecret = tokenGenerator.Generate();
+        var user = await userService.CreateUserAsync(new CyveTorUser(username, displayName, lockSecret: lockSecret), cancellationToken);
+        await userAccountMail.SendActivationMailAsync(user!.UserId, user.Username, lockSecret, cancellationToken);
+        return Ok(new { user.UserId, user.Username, user.ActiveStatus });
     }
 
     [HttpPost]

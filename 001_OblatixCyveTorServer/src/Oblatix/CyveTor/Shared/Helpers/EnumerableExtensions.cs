@@ -7,6 +7,8 @@ public static class EnumerableExtensions
 
     public static bool IsNullOrEmpty<T>(this IEnumerable<T>? source) => source is null || !source.Any();
 
+    public static IEnumerable<T[]> Batch<T>(this IEnumerable<T> source, int size) => source.Chunk(size);
+
     public static void Each<T>(this IEnumerable<T> source, Action<T> action)
     {
         foreach (var item in source)

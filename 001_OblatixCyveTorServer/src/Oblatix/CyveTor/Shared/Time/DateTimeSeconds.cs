@@ -29,5 +29,9 @@ public readonly record struct DateTimeSeconds : IComparable<DateTimeSeconds>
 
     public static bool operator >=(DateTimeSeconds a, DateTimeSeconds b) => a.DateTime >= b.DateTime;
 
+    public static implicit operator DateTimeSeconds(DateTime dateTime) => new(dateTime);
+
+    public static implicit operator DateTime(DateTimeSeconds dateTime) => dateTime.DateTime;
+
     public static TimeSpanSeconds operator -(DateTimeSeconds a, DateTimeSeconds b) => new((long)(a.DateTime - b.DateTime).TotalSeconds);
 }

@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Server.Timesheets.EmailReports;
+
+public enum ScheduleFrequency
+{
+    Daily,
+    Weekly,
+    Monthly,
+    Yearly
+}
