@@ -1,4 +1,5 @@
 using Oblatix.CyveTor.Server.ClientSettings;
+using Oblatix.CyveTor.Server.ClientSettings.Dto;
 
 namespace Oblatix.CyveTor.Shared.AppSettings;
 
@@ -12,4 +13,10 @@ public static class ClientSettingsSettingsExtensions
 
     public static void SetClientSettings(this IGlobalAppSettingsUpdater updater, ClientSettings clientSettings)
         => updater.Update("clientSettings", clientSettings);
+
+    /// <summary>
+    /// "deploymentContent": the settings file handed to new desktop clients; none by default.
+    /// </summary>
+    public static DeploymentFileDto? GetDeploymentContent(this IGlobalAppSettingsSnapshot snapshot)
+        => snapshot.Get<DeploymentFileDto>("deploymentContent");
 }

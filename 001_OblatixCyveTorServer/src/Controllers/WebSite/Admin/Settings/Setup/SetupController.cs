@@ -56,7 +56,7 @@ public class SetupController : Controller
             var settings = _globalAppSettings.GetSnapshot();
             if (settings.AuthenticationType() == (string)AuthenticationType.CyveTor)
             {
-                var users = await _userDatabase.GetAsync(new UserDatabaseQuery.All().WithUserTypeAndKey(UserType.CyveTor, clientUsername.ToLower()), cancellationToken);
+                var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(UserType.CyveTor, clientUsername.ToLower()), cancellationToken);
                 if (users.Length == 0) return ClientValidStatus.Invalid;
                 var user = users.SingleOrDefault(a => a.LockSecret == null);
                 return user == null ? ClientValidStatus.Locked : ClientValidStatus.Valid;
