@@ -41,9 +41,7 @@ public static class JiraStub
         foreach (var path in new[] { "/oauth/token", "/rest/oauth2/latest/token" })
             app.MapPost(path, async (HttpRequest request) =>
             {
-                var form = request.HasFormContentType
-                    ? (await request.ReadFormAsync()).ToDictionary(a => a.Key, a => a.Value.ToString())
-                    : (await request.ReadFromJsonAsync<Dictionary<string, string>>())!;
+                var form = (await request.ReadFormAsync()).ToDictionary(a => a.Key, a => a.Value.ToString());
                 if (form.GetValueOrDefault("client_id") != store.Data.ClientId || form.GetValueOrDefault("client_secret") != store.Data.ClientSecret)
                     return Results.Json(new { error = "invalid_client" }, statusCode: 401);
                 JiraUser? user = null;

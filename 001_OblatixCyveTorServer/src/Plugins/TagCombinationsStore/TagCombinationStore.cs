@@ -11,8 +11,6 @@ namespace Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 public class TagCombinationStore(string pluginId, TagCombinationListDatabase database, IMultitenancySettings multitenancySettings,
     ITenantAccessor tenantAccessor, TagCombinationPluginStoreObserver observer) : ITagCombinationStore
 {
-    public string PluginId => pluginId;
-
     /// <summary>
     /// The user with multitenancy, else null: one list for everyone.
     /// </summary>
