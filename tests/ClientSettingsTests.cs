@@ -30,13 +30,6 @@ public sealed class ClientSettingsTests : RunningServerTests
         return Client.SendAsync(request);
     }
 
-    private async Task ChangeSettingsAsync(Action<IGlobalAppSettingsUpdater> change)
-    {
-        using var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
-        change(updater);
-        await updater.CommitAsync();
-    }
-
     // J34: a client asking for v3 gets the ETag of its user's settings; these are the defaults
     // stored at start (global "forbid" merged with the everyone profile), 304 while unchanged.
     [Fact]
@@ -54,22 +47,25 @@ public sealed class ClientSettingsTests : RunningServerTests
         var content = await response.Content.ReadAsStringAsync();
         Assert.Contains("\"CyveTor/Tags\"", content);
         Assert.Contains("\"forbid\"", content);
+        Assert.Contains("\"blurScreenshots\": false", content);
         Assert.Equal(HttpStatusCode.NotModified, (await GetSettingsAsync(etag)).StatusCode);
     }
 
     // J34: a profile for the user replaces the everyone profile for it, with a new ETag; the day
-    // view reads from it whether the user may delete tracked data.
+    // view reads from it whether the user may delete tracked data. The server's "screenshots.blur"
+    // forces blurred screenshots on every profile.
     [Fact]
     public async Task ProfileForTheUserChangesItsSettingsAndETag()
     {
         var userId = await SignInUserAsync();
         var etag = (await GetSettingsAsync()).Headers.ETag!.Tag;
 
-        await ChangeSettingsAsync(updater =>
+        await UpdateSettingsAsync(updater =>
         {
             var settings = updater.GetClientSettings();
             var own = new ClientSettingsProfile("p", "Own", [userId], """{"tracking":{"allowDeleteTrackedDataAndScreenshots":false}}""", true);
             updater.SetClientSettings(settings with { Profiles = [.. settings.Profiles, own] });
+            updater.Update("screenshots.blur", true);
         });
 
         var response = await GetSettingsAsync(etag);
@@ -79,19 +75,8 @@ public sealed class ClientSettingsTests : RunningServerTests
         Assert.Contains("\"allowDeleteTrackedDataAndScreenshots\": false", content);
         Assert.Contains("\"forbid\"", content);
         Assert.DoesNotContain("CyveTor/Tags", content);
+        Assert.Contains("\"blurScreenshots\": true", content);
         var uiResponse = await Client.PostAsync("/ui-api/requests/GetUserClientSettingsRequest", new StringContent("{}", Encoding.UTF8, "application/json"));
         Assert.Contains("\"allowDeleteTrackedDataAndScreenshots\": false", await uiResponse.Content.ReadAsStringAsync());
-    }
-
-    // J34: the server's "screenshots.blur" forces blurred screenshots on every profile.
-    [Fact]
-    public async Task ServerBlurOverridesTheProfiles()
-    {
-        await SignInUserAsync();
-        Assert.Contains("\"blurScreenshots\": false", await (await GetSettingsAsync()).Content.ReadAsStringAsync());
-
-        await ChangeSettingsAsync(updater => updater.Update("screenshots.blur", true));
-
-        Assert.Contains("\"blurScreenshots\": true", await (await GetSettingsAsync()).Content.ReadAsStringAsync());
     }
 }

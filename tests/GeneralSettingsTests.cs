@@ -21,7 +21,8 @@ public sealed class GeneralSettingsTests : RunningServerTests
     }
 
     // J32: signed-in only; the ETag gives 304 until a saved choice (theme, left menu, a timeline
-    // with data) changes the settings; the choices go to the user's own scope.
+    // with data) changes the settings; the choices go to the user's own scope. The time-zone list
+    // starts with the system default, then the machine's IANA zones.
     [Fact]
     public async Task SettingsCarryETagAndSavedChoices()
     {
@@ -49,13 +50,7 @@ public sealed class GeneralSettingsTests : RunningServerTests
         Assert.True((bool)saved["isOwnTagsTimeline"]!);
         Assert.True((bool)saved["isAnyDataToShow"]!);
         Assert.Null(Get<GlobalAppSettings>().GetSnapshotForGlobalScope().Get<string>("display.theme"));
-    }
 
-    // J32: the time-zone list starts with the system default, then the machine's IANA zones.
-    [Fact]
-    public async Task TimeZonesStartWithTheSystemDefault()
-    {
-        await SignInAsAdministratorAsync();
         var zones = JArray.Parse(await Client.GetStringAsync("/ui-api/generalSettings/timeZones"));
         Assert.Equal(JTokenType.Null, zones[0]["ianaId"]!.Type);
         Assert.Equal("System default", (string?)zones[0]["displayName"]);

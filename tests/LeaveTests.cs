@@ -25,30 +25,16 @@ public sealed class LeaveTests : RunningServerTests
     private ServerUser _admin = null!;
     private ServerUser _user = null!;
 
-    private async Task<JsonElement> SendAsync(string requestName, object body, HttpStatusCode expected = HttpStatusCode.OK)
-    {
-        var response = await Client.PostAsJsonAsync($"/ui-api/requests/{requestName}", body, UiRequestJsonOptions.Default);
-        Assert.Equal(expected, response.StatusCode);
-        var text = await response.Content.ReadAsStringAsync();
-        return text.Length > 0 && expected == HttpStatusCode.OK ? JsonDocument.Parse(text).RootElement : default;
-    }
-
     /// <summary>An administrator (the approver) and a user, both active within the one seat, approval required.</summary>
     private async Task CreateApproverAndUserAsync()
     {
-        var users = Get<IUserDatabase>();
-        await Get<ISecurityService>().AddAdministratorAsync("admin@example.com", Password, false, false, CancellationToken.None);
-        _admin = (await users.GetAllUsersAsync(CancellationToken.None)).Single();
-        await users.SaveAsync(_admin.Archive(), CancellationToken.None);
-        _user = await CreateActivatedUserAsync("user@example.com");
-        await users.SaveAsync(_admin, CancellationToken.None);
-        using var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
-        updater.Update("leave.approvalRequired", true);
-        await updater.CommitAsync();
+        (_admin, _user) = await CreateAdministratorAndUserAsync();
+        await UpdateSettingsAsync(updater => updater.Update("leave.approvalRequired", true));
     }
 
-    private Task<JsonElement> RequestLeaveAsync(string from, string to, HttpStatusCode expected = HttpStatusCode.OK)
-        => SendAsync("CreateLeaveRequest", new { userId = _user.UserId, from, to, leaveTypeId = 1, dayFractionType = "FullDay", approverId = _admin.UserId }, expected);
+    private object LeaveRequest(string from, string to) => new { userId = _user.UserId, from, to, leaveTypeId = 1, dayFractionType = "FullDay", approverId = _admin.UserId };
+
+    private Task<JsonElement> RequestLeaveAsync(string from, string to) => SendAsync("CreateLeaveRequest", LeaveRequest(from, to));
 
     private Task<JsonElement> OperateAsync(JsonElement leave, LeaveOperation operation, string? notes = null)
         => SendAsync("ExecuteLeaveOperationRequest", new { leaveId = leave.GetProperty("id").GetInt32(), operation, approverId = _admin.UserId, approverNotes = notes, timestamp = leave.GetProperty("timestamp") });
@@ -69,7 +55,7 @@ public sealed class LeaveTests : RunningServerTests
         await SignInAsync("user@example.com", Password);
         var leave = await RequestLeaveAsync("2026-03-02", "2026-03-06");
         Assert.Equal("PendingApproval", leave.GetProperty("approvalStatus").GetString());
-        await RequestLeaveAsync("2026-03-06", "2026-03-09", HttpStatusCode.BadRequest);
+        Assert.Equal(HttpStatusCode.BadRequest, (await Client.PostAsJsonAsync("/ui-api/requests/CreateLeaveRequest", LeaveRequest("2026-03-06", "2026-03-09"))).StatusCode);
         Assert.Equal(["leave.createdNotification"], await NotificationKeysAsync(_admin));
 
         await SignInAsync("admin@example.com", Password);
@@ -79,11 +65,7 @@ public sealed class LeaveTests : RunningServerTests
         Assert.Equal(["leave.approvedNotification"], await NotificationKeysAsync(_user));
 
         await Get<DocumentDatabase>().SaveAsync("AnnualLeaves", "1", new AnnualLeave(1, _user.UserId, 2026, 20), CancellationToken.None);
-        using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
-        {
-            updater.Update("leave.annualLeaveAllowanceEnabled", true);
-            await updater.CommitAsync();
-        }
+        await UpdateSettingsAsync(updater => updater.Update("leave.annualLeaveAllowanceEnabled", true));
         var item = (await SendAsync("GetAnnualLeaveSummaryRequest", new { year = 2026 })).GetProperty("items").EnumerateArray()
             .Single(a => a.GetProperty("user").GetProperty("userId").GetInt32() == _user.UserId);
         Assert.Equal(5m, item.GetProperty("totalDays").GetDecimal());
@@ -137,11 +119,7 @@ public sealed class LeaveTests : RunningServerTests
         var port = ServerStartTests.FreePort();
         await using var stub = HolidayServiceStub.Build(["--urls", $"http://localhost:{port}", dataFile]);
         await stub.StartAsync();
-        using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
-        {
-            updater.Update("workFreeDays.serviceUrl", $"http://localhost:{port}");
-            await updater.CommitAsync();
-        }
+        await UpdateSettingsAsync(updater => updater.Update("workFreeDays.serviceUrl", $"http://localhost:{port}"));
 
         await SignInAsAdministratorAsync();
         var countries = await SendAsync("GetWorkFreeDaysCountriesRequest", new { });

@@ -23,14 +23,6 @@ public sealed class LicenseTests : RunningServerTests
     private static string? GetGlobalClientLicense(IGlobalAppSettingsSnapshot snapshot)
         => snapshot.GetClientSettings().DeserializeGlobal().Licensing?.License;
 
-    private async Task SetGlobalClientLicenseAsync(string license)
-    {
-        using var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
-        var clientSettings = updater.GetClientSettings();
-        updater.SetClientSettings(clientSettings with { Global = new DynamicSettings(clientSettings.Global).Update("Licensing", new { License = license }).Serialize() });
-        await updater.CommitAsync();
-    }
-
     // J15: no licence is stored, so none is shown (204); signed-in only.
     [Fact]
     public async Task NoLicenceIsShown()
@@ -75,7 +67,11 @@ public sealed class LicenseTests : RunningServerTests
     [InlineData("trial")]
     public async Task TheSeatLimitArchivesTheSecondUser(string license)
     {
-        await SetGlobalClientLicenseAsync(license);
+        await UpdateSettingsAsync(updater =>
+        {
+            var clientSettings = updater.GetClientSettings();
+            updater.SetClientSettings(clientSettings with { Global = new DynamicSettings(clientSettings.Global).Update("Licensing", new { License = license }).Serialize() });
+        });
         await SignInAsAdministratorAsync();
         Assert.Equal(HttpStatusCode.OK, (await PostJsonAsync("/ui-api/license", new { licenseType = "trial" })).StatusCode);
 
@@ -127,12 +123,11 @@ public sealed class LicenseTests : RunningServerTests
 
         foreach (var apiKey in new[] { "key-1", "key-2" })
         {
-            using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
+            await UpdateSettingsAsync(updater =>
             {
                 updater.Update("multitenancy.enabled", true);
                 updater.Update("automaticCategoryAssignment.apiKey", apiKey);
-                await updater.CommitAsync();
-            }
+            });
 
             Assert.Equal(apiKey, await Get<IWebCatApiKeyProvider>().GenerateApiKey());
         }

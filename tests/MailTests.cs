@@ -35,11 +35,12 @@ public sealed class MailTests : RunningServerTests, IAsyncLifetime
         _relayUrl = $"http://localhost:{ServerStartTests.FreePort()}";
         _relay = MailRelayStub.Build(["--urls", _relayUrl, Directory.CreateTempSubdirectory().FullName]);
         await _relay.StartAsync();
-        using var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
-        updater.Update("mailing.url", _relayUrl + "/mails");
-        foreach (var (key, value) in settings)
-            updater.Update(key, value);
-        await updater.CommitAsync();
+        await UpdateSettingsAsync(updater =>
+        {
+            updater.Update("mailing.url", _relayUrl + "/mails");
+            foreach (var (key, value) in settings)
+                updater.Update(key, value);
+        });
     }
 
     private async Task<JsonElement[]> MailsToAsync(string address)
@@ -134,14 +135,14 @@ public sealed class MailTests : RunningServerTests, IAsyncLifetime
         await SignInAsAdministratorAsync();
         var admin = (await Get<IUserDatabase>().GetAllUsersAsync(CancellationToken.None)).Single();
         var team = await Get<TeamDatabase>().SaveAsync(new Team { Name = "Support", Members = [new(admin.UserId)] }, CancellationToken.None);
-        await Client.PostAsync("/api/legacyTimelines", new StringContent(JsonSerializer.Serialize(new
+        await UploadAsync(JsonSerializer.Serialize(new
         {
             schemaName = "CyveTor/Applications",
             environment = new { environmentId = "desktop-1" },
             groups = new[] { new { id = "g1", displayName = "Editor", displayKey = "editor.exe" } },
             activities = new[] { ("2026-03-12T09:00:00", "2026-03-12T17:00:00"), ("2026-03-13T09:00:00", "2026-03-13T12:00:00") }
                 .Select(a => new { displayName = "report.docx", groupId = "g1", startTime = a.Item1, endTime = a.Item2 }),
-        }), System.Text.Encoding.UTF8, "application/json"));
+        }));
         using (var assignments = await Get<AssignmentUpdaterFactory>().CreateAsync(CancellationToken.None))
         {
             assignments.Add(new Assignment("a1", -1, "editor.exe", Productivity: ProductivityType.Productive));

@@ -1,3 +1,5 @@
+using System.Net.Http.Json;
+using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.Hosting;
@@ -6,6 +8,7 @@ using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Startup;
+using Oblatix.CyveTor.Shared.Ui;
 using Oblatix.CyveTor.Shared.Users;
 
 namespace CyveTor.Server.Tests;
@@ -68,5 +71,40 @@ public abstract class RunningServerTests : IAsyncLifetime
         var userService = Get<UserService>();
         await userService.CreateUserAsync(new CyveTorUser(username, lockSecret: "lock"), CancellationToken.None);
         return (await userService.UnlockUserAsync(new CyveTorUser(username, password: Password, token: "t", cookieSecret: "c", lockSecret: "lock"), CancellationToken.None))!;
+    }
+
+    /// <summary>An administrator (added as the wizard does it) and a user, both active within the one seat.</summary>
+    protected async Task<(ServerUser Admin, ServerUser User)> CreateAdministratorAndUserAsync()
+    {
+        var users = Get<IUserDatabase>();
+        await Get<ISecurityService>().AddAdministratorAsync("admin@example.com", Password, false, false, CancellationToken.None);
+        var admin = (await users.GetAllUsersAsync(CancellationToken.None)).Single();
+        await users.SaveAsync(admin.Archive(), CancellationToken.None);
+        var user = await CreateActivatedUserAsync("user@example.com");
+        await users.SaveAsync(admin, CancellationToken.None);
+        return (admin, user);
+    }
+
+    /// <summary>The global settings changed and committed.</summary>
+    protected async Task UpdateSettingsAsync(Action<IGlobalAppSettingsUpdater> change)
+    {
+        using var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
+        change(updater);
+        await updater.CommitAsync();
+    }
+
+    /// <summary>A UI request sent by name; its JSON answer, default when empty.</summary>
+    protected async Task<JsonElement> SendAsync(string requestName, object request)
+    {
+        var response = (await Client.PostAsJsonAsync($"/ui-api/requests/{requestName}", request, UiRequestJsonOptions.Default)).EnsureSuccessStatusCode();
+        var text = await response.Content.ReadAsStringAsync();
+        return text.Length == 0 ? default : JsonDocument.Parse(text).RootElement;
+    }
+
+    /// <summary>A day of timeline data uploaded as a desktop client does it; its timeline key.</summary>
+    protected async Task<string> UploadAsync(string day)
+    {
+        var response = (await Client.PostAsync("/api/legacyTimelines", new StringContent(day, System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+        return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("timelineKey").GetString()!;
     }
 }

@@ -1,36 +1,23 @@
 using System.Net;
 using System.Net.Sockets;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.Hosting;
-using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.Logging;
-using Oblatix.CyveTor.Shared.Startup;
 
 namespace CyveTor.Server.Tests;
 
-public class ServerStartTests
+public sealed class ServerStartTests : RunningServerTests
 {
     // J1: the main host starts on the configured database (SQLite), runs its startup services and reports their state over HTTP.
     [Fact]
     public async Task ServerStartingStateIsServedOnceTheStartupServicesRan()
     {
-        var folder = Directory.CreateTempSubdirectory().FullName;
-        var settingsFile = Path.Combine(folder, "CyraRelSettings.json");
-        File.WriteAllText(settingsFile, DynamicSettings.Empty.Update("dataDir", folder).Update("database.provider", "SQLite").Serialize());
-        var appSettings = new GlobalAppSettings(new SettingsFileUpdater(settingsFile, true));
-        var port = FreePort();
-        await using var app = ServerHost.Build(ServerStartupArguments.Parse(["--port", port.ToString()]), appSettings, new FileLoggerWriter(folder));
-        await app.StartAsync();
-
-        using var client = new HttpClient { BaseAddress = new Uri($"http://localhost:{port}") };
         string? state = null;
         for (var i = 0; i < 50 && state != "Started"; i++, await Task.Delay(100))
-            state = (string?)JObject.Parse(await client.GetStringAsync("/serverStarting/getState"))["state"];
+            state = (string?)JObject.Parse(await Client.GetStringAsync("/serverStarting/getState"))["state"];
 
         Assert.Equal("Started", state);
-        await app.StopAsync();
-        Assert.Equal(StartupServicesState.Stopped, app.Services.GetRequiredService<StartupServicesStateAccessor>().State);
+        await App.StopAsync();
+        Assert.Equal(StartupServicesState.Stopped, Get<StartupServicesStateAccessor>().State);
     }
 
     internal static int FreePort()

@@ -33,11 +33,7 @@ public sealed class TeamsTests : RunningServerTests
     private async Task StartAsync()
     {
         WriteDirectory([Alice, Bob, Carol], [Alice]);
-        using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
-        {
-            updater.Update("plugins.activedirectory.directoryFile", _directoryFile);
-            await updater.CommitAsync();
-        }
+        await UpdateSettingsAsync(updater => updater.Update("plugins.activedirectory.directoryFile", _directoryFile));
         await SignInAsAdministratorAsync();
     }
 
@@ -56,12 +52,7 @@ public sealed class TeamsTests : RunningServerTests
         }
     }));
 
-    private async Task<T> SendAsync<T>(string requestName, object request)
-    {
-        var response = await Client.PostAsJsonAsync($"/ui-api/requests/{requestName}", request);
-        response.EnsureSuccessStatusCode();
-        return typeof(T) == typeof(HttpResponseMessage) ? (T)(object)response : (await response.Content.ReadFromJsonAsync<T>())!;
-    }
+    private async Task<T> SendAsync<T>(string requestName, object request) => (await SendAsync(requestName, request)).Deserialize<T>(JsonSerializerOptions.Web)!;
 
     private Task<ServerUser> SaveWindowsUserAsync(string sid, string username)
         => Get<IUserDatabase>().SaveAsync(ServerUser.CreateNew("Windows", sid, @"CORP\" + username, username), CancellationToken.None);
@@ -69,7 +60,7 @@ public sealed class TeamsTests : RunningServerTests
     private async Task<Team[]> CreateTeamsAsync(params string[] groupSids)
     {
         foreach (var groupSid in groupSids)
-            await SendAsync<HttpResponseMessage>("CreateActiveDirectoryTeamRequest", new { domainName = "CORP", groupSid });
+            await SendAsync("CreateActiveDirectoryTeamRequest", new { domainName = "CORP", groupSid });
         return await Get<TeamDatabase>().GetAllAsync(CancellationToken.None);
     }
 
@@ -136,11 +127,11 @@ public sealed class TeamsTests : RunningServerTests
         Assert.Equal(teams[0].TeamId, await WaitForPrimaryTeamAsync(alice.UserId, teams[0].TeamId));
         Assert.Equal(teams[0].TeamId, await WaitForPrimaryTeamAsync(bob.UserId, teams[0].TeamId));
 
-        await SendAsync<HttpResponseMessage>("SetPrimaryTeamRequest", new { userId = alice.UserId, teamId = teams[1].TeamId });
+        await SendAsync("SetPrimaryTeamRequest", new { userId = alice.UserId, teamId = teams[1].TeamId });
         Assert.Equal(teams[1].TeamId, (await Get<IUserDatabase>().GetUserAsync(alice.UserId, CancellationToken.None))!.PrimaryTeamId);
-        await SendAsync<HttpResponseMessage>("SetPrimaryTeamRequest", new { userId = bob.UserId, teamId = teams[1].TeamId });
+        await SendAsync("SetPrimaryTeamRequest", new { userId = bob.UserId, teamId = teams[1].TeamId });
         Assert.Equal(teams[0].TeamId, (await Get<IUserDatabase>().GetUserAsync(bob.UserId, CancellationToken.None))!.PrimaryTeamId);
-        await SendAsync<HttpResponseMessage>("SetPrimaryTeamRequest", new { userId = alice.UserId, teamId = (int?)null });
+        await SendAsync("SetPrimaryTeamRequest", new { userId = alice.UserId, teamId = (int?)null });
         Assert.Null((await Get<IUserDatabase>().GetUserAsync(alice.UserId, CancellationToken.None))!.PrimaryTeamId);
     }
 
@@ -164,7 +155,7 @@ public sealed class TeamsTests : RunningServerTests
     {
         await StartAsync();
         var alice = await SaveWindowsUserAsync(Alice, "old");
-        await SendAsync<HttpResponseMessage>("RefreshUserDetailsFromActiveDirectoryRequest", new { userId = alice.UserId });
+        await SendAsync("RefreshUserDetailsFromActiveDirectoryRequest", new { userId = alice.UserId });
         var refreshed = (await Get<IUserDatabase>().GetUserAsync(alice.UserId, CancellationToken.None))!;
         Assert.Equal((@"CORP\alice", "Alice Archer", "alice@corp.example"), (refreshed.Username, refreshed.DisplayName, refreshed.Email));
     }

@@ -2,8 +2,6 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using Oblatix.CyveTor.Server.Notifications;
-using Oblatix.CyveTor.Server.Security;
-using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Services;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Ui;
@@ -41,16 +39,6 @@ public sealed class UiRequestsTests : RunningServerTests
 
         await SendAsync("AddOrRemoveFavoriteLinkRequest", add.Replace("true", "false"));
         Assert.Empty(GetFavoriteLinks(user.UserId));
-    }
-
-    // J31: a signed-in user lacking the request's operation (UiAccess) gets 403.
-    [Fact]
-    public async Task UserWithoutUiAccessIsRefusedRequests()
-    {
-        var user = await CreateActivatedUserAsync("user@example.com");
-        await Get<ServerRoleDatabase>().AddMembersAsync(new ResourceRoleKey(ResourceKey.Server, ServerRole.NoUiPermissions.ServerRoleId), CancellationToken.None, user.UserId);
-        await SignInAsync("user@example.com", Password);
-        Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync("AddOrRemoveFavoriteLinkRequest", """{"url":"/x","add":true,"type":"Page"}""")).StatusCode);
     }
 
     // J36: a user reads its notifications' text with the values put in and marks them read; it

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.Security;
@@ -36,8 +37,8 @@ public sealed class UsersTests : RunningServerTests
         Assert.Equal(HttpStatusCode.Unauthorized, (await Client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
     }
 
-    // J22: a user without roles signs in but is refused what only roles grant; a member of
-    // NoUiPermissions holds nothing, whatever else it holds.
+    // J22/J31: a user without roles signs in but is refused what only roles grant; a member of
+    // NoUiPermissions holds nothing, whatever else it holds, and is refused UI requests too.
     [Fact]
     public async Task UserWithoutRolesIsRefusedTheirOperations()
     {
@@ -47,13 +48,10 @@ public sealed class UsersTests : RunningServerTests
         Assert.Equal(HttpStatusCode.Forbidden, (await PostAsync("/ui-api/users", "username", "other@example.com")).StatusCode);
 
         var roles = Get<ServerRoleDatabase>();
-        var reader = Get<AuthorizationReader>();
-        Assert.True((await reader.CreateAuthorizationTokenAsync(AuthorizationUser.Create(user), CancellationToken.None)).IsAuthorized(Operation.UiAccess));
         await roles.AddMembersAsync(new ResourceRoleKey(ResourceKey.Server, ServerRole.Administrator.ServerRoleId), CancellationToken.None, user.UserId);
         await roles.AddMembersAsync(new ResourceRoleKey(ResourceKey.Server, ServerRole.NoUiPermissions.ServerRoleId), CancellationToken.None, user.UserId);
-        var token = await reader.CreateAuthorizationTokenAsync(AuthorizationUser.Create(user), CancellationToken.None);
-        Assert.False(token.IsAuthorized(Operation.UiAccess));
-        Assert.False(token.IsAuthorized(Operation.EditSettings));
+        Assert.Equal(HttpStatusCode.Forbidden, (await Client.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await Client.PostAsJsonAsync("/ui-api/requests/AddOrRemoveFavoriteLinkRequest", new { url = "/x", add = true, type = "Page" })).StatusCode);
     }
 
     // J7/J22: the administrator rules of the security service: a username must be an e-mail
@@ -154,11 +152,7 @@ public sealed class UsersTests : RunningServerTests
     [Fact]
     public async Task RemovedUserLeavesNoReferences()
     {
-        await Get<ISecurityService>().AddAdministratorAsync("admin@example.com", Password, false, false, CancellationToken.None);
-        var admin = (await Get<IUserDatabase>().GetAllUsersAsync(CancellationToken.None)).Single();
-        await Get<IUserDatabase>().SaveAsync(admin.Archive(), CancellationToken.None);
-        var user = await CreateActivatedUserAsync("user@example.com");
-        await Get<IUserDatabase>().SaveAsync(admin, CancellationToken.None);
+        var (admin, user) = await CreateAdministratorAndUserAsync();
 
         var documents = Get<DocumentDatabase>();
         await Get<ServerRoleDatabase>().AddMembersAsync(new ResourceRoleKey(ResourceKey.Server, ServerRole.ContentEditor.ServerRoleId), CancellationToken.None, user.UserId);
@@ -228,11 +222,7 @@ public sealed class UsersTests : RunningServerTests
         await roles.AddMembersAsync(new ResourceRoleKey(ResourceKey.Server, ServerRole.ContentEditor.ServerRoleId), CancellationToken.None, editor.UserId);
         Assert.Equal([editor.UserId, member.UserId, other.UserId], await VisibleToAsync(editor));
 
-        using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
-        {
-            updater.Update("multitenancy.enabled", true);
-            await updater.CommitAsync();
-        }
+        await UpdateSettingsAsync(updater => updater.Update("multitenancy.enabled", true));
         Assert.Equal([editor.UserId], await VisibleToAsync(editor));
     }
 
