@@ -5,13 +5,11 @@ using CyveTor.Stubs.HolidayService;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.LeaveRequests;
 using Oblatix.CyveTor.Server.Notifications;
-using Oblatix.CyveTor.Server.Security.SecurityTypes;
 using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.StartupServices;
-using Oblatix.CyveTor.Shared.Ui;
 using Oblatix.CyveTor.Shared.Users;
 
 namespace CyveTor.Server.Tests;

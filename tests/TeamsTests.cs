@@ -4,7 +4,6 @@ using System.Text.Json;
 using Autofac.Features.Indexed;
 using Oblatix.CyveTor.Server.Storage.StorageLocations;
 using Oblatix.CyveTor.Server.Teams.ExternalSources;
-using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Users;
 
