@@ -28,8 +28,7 @@ public class TimelineServiceHelper(ITimelineService timelineService, VisibleUser
     {
         var timeline = await timelineService.GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false)
                        ?? throw new NotFoundException($"Timeline {timelineKey} not found.");
-        if (timeline.OwnerId != userAccessor.User.UserId &&
-            !await authorizationReader.IsAuthorizedAsync(authorizationTokenAccessor.Token, timeline.OwnerId, Operation.EditContent, cancellationToken).ConfigureAwait(false))
+        if (!await HasAccessToTimelineAsync(timeline.OwnerId, null, null, accessType, cancellationToken).ConfigureAwait(false))
             throw new SecurityException($"{accessType} of timeline {timelineKey} is not allowed.");
         return timeline;
     }

@@ -1,5 +1,7 @@
+using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
 using Oblatix.CyveTor.Shared.AutoTags.AutoTagFactory.Helpers;
 using Oblatix.CyveTor.Shared.CyveTorGrammar.QueryEvaluation;
+using Oblatix.CyveTor.Shared.Intervals;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Tags;
@@ -24,7 +26,7 @@ public sealed class AutoTagService(
     {
         var taggedTimes = settings.Options.IncludeTaggedTime || tagTimelineKey == null
             ? []
-            : AutoTagIntervals.Merge(sourceActivitiesByTimelineKey.GetValueOrDefault(tagTimelineKey, []).Select(a => (a.StartTime, a.EndTime)));
+            : sourceActivitiesByTimelineKey.GetValueOrDefault(tagTimelineKey, []).Select(a => Interval.Create(a.StartTime, a.EndTime)).Union();
         var activityId = 0;
         foreach (var (autoTag, index) in settings.AutoTagSettings.AutoTags.Select((a, i) => (a, i)))
         {
@@ -34,12 +36,12 @@ public sealed class AutoTagService(
                 return getMatchingTimelineKeys(rule.Timeline)
                     .SelectMany(key => sourceActivitiesByTimelineKey.GetValueOrDefault(key, []))
                     .Where(a => matches(field => GetFieldValues(a, field)));
-            }).Select(a => (a.StartTime, a.EndTime));
+            }).Select(a => Interval.Create(a.StartTime, a.EndTime));
 
             var tags = autoTag.Name.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
             var groupList = new ReportGroupList(index + 1, TagUtil.GetDisplayName(tags), null,
                 tags.Select(t => new ReportGroup(t, t, TagUtil.DefaultColor, false, null, ReportGroupType.Tag)).ToArray(), ReportGroupType.Tag);
-            foreach (var (start, end) in AutoTagIntervals.Subtract(AutoTagIntervals.Merge(times), taggedTimes).Where(a => a.End > a.Start))
+            foreach (var (start, end) in AutoTagIntervals.Subtract(times.Union(), taggedTimes).Where(a => a.End > a.Start))
                 yield return new ActivityReportActivity(++activityId, null!, groupList.Key, start, end) { GroupList = groupList, Notes = autoTag.Notes };
         }
     }

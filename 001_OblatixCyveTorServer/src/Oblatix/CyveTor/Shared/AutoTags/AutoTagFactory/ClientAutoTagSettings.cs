@@ -7,8 +7,6 @@ public sealed class ClientAutoTagSettings(AutoTagSettings autoTagSettings, AutoT
 {
     public AutoTagSettings AutoTagSettings { get; } = autoTagSettings;
 
-    public AutoTagPrivateSettings PrivateSettings { get; } = privateSettings;
-
     public AutoTagServiceOptions Options { get; } = options;
 
     /// <summary>
