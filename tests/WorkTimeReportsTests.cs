@@ -118,10 +118,9 @@ public sealed class WorkTimeReportsTests : RunningServerTests
         Assert.Equal(-9 * 3600, Of(items, _user.DisplayName).GetProperty("overtime").GetProperty("seconds").GetInt64());
         Assert.Equal(2 * 3600 - 3 * 8 * 3600, Of(items, _admin.DisplayName).GetProperty("overtime").GetProperty("seconds").GetInt64());
 
-        var tuesday = (await SendAsync("GetOvertimeDetailsRequest", Range()))[0].GetProperty("value")[1];
-        Assert.Equal(("10:00:00", -3600L), (tuesday.GetProperty("startTime").GetString(), tuesday.GetProperty("overtime").GetProperty("seconds").GetInt64()));
-        var wednesday = (await SendAsync("GetOvertimeDetailsRequest", Range()))[0].GetProperty("value")[2];
-        Assert.Equal("Annual leave", wednesday.GetProperty("leaveType").GetProperty("name").GetString());
+        var days = (await SendAsync("GetOvertimeDetailsRequest", Range()))[0].GetProperty("value");
+        Assert.Equal(("10:00:00", -3600L), (days[1].GetProperty("startTime").GetString(), days[1].GetProperty("overtime").GetProperty("seconds").GetInt64()));
+        Assert.Equal("Annual leave", days[2].GetProperty("leaveType").GetProperty("name").GetString());
 
         var export = await Client.PostAsJsonAsync("/ui-api/requests/OvertimeExportRequest", new { from = "2026-03-09", to = "2026-03-13",
             userIds = new[] { _user.UserId.ToString() }, groupBy = 2, exportType = "Csv" });

@@ -5,8 +5,6 @@ namespace Oblatix.CyveTor.Server.Settings;
 
 public static class WorkTimeSettingsExtensions
 {
-    private const int SecondsInDay = 24 * 60 * 60;
-
     /// <summary>
     /// "workTime.requiredPresence"; off, 9:00 to 17:00 by default.
     /// </summary>
@@ -31,7 +29,7 @@ public static class WorkTimeSettingsExtensions
     public static int StartTimeSpanToSecondsWithDayStartShift(this TimeSpan timeOfDay, DayStartShift dayStartShift)
     {
         var seconds = (int)timeOfDay.TotalSeconds - dayStartShift.Hours * 3600;
-        return seconds < 0 ? seconds + SecondsInDay : seconds;
+        return seconds < 0 ? seconds + TimeOnlySeconds.SecondsInDay : seconds;
     }
 
     /// <summary>
@@ -40,6 +38,6 @@ public static class WorkTimeSettingsExtensions
     public static int EndTimeSpanToSecondsWithDayStartShift(this TimeSpan timeOfDay, DayStartShift dayStartShift)
     {
         var seconds = (int)timeOfDay.TotalSeconds - dayStartShift.Hours * 3600;
-        return seconds <= 0 ? seconds + SecondsInDay : seconds;
+        return seconds <= 0 ? seconds + TimeOnlySeconds.SecondsInDay : seconds;
     }
 }

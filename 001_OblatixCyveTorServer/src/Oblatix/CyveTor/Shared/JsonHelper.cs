@@ -1,4 +1,5 @@
 using Oblatix.CyveTor.Shared.Time;
+using Oblatix.CyveTor.Shared.Time.Json;
 
 namespace Oblatix.CyveTor.Shared;
 
@@ -7,5 +8,5 @@ public static class JsonHelper
     /// <summary>
     /// The time as the pages read it: "yyyy-MM-ddTHH:mm:ss".
     /// </summary>
-    public static string ToJsonDateTime(DateTimeSeconds time) => time.ToString("s");
+    public static string ToJsonDateTime(DateTimeSeconds time) => DateTimeSecondsJson.Serialize(time);
 }

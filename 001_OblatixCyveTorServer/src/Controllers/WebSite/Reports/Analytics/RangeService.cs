@@ -11,14 +11,7 @@ public class RangeService(IReadOnlyDictionary<DateOnly, WorkDayWithName> workFre
     /// <summary>
     /// The work days from one day to another, both included.
     /// </summary>
-    public DateOnly[] GetWorkDays(DateOnly from, DateOnly to)
-    {
-        var workDays = new List<DateOnly>();
-        for (var day = from; day <= to; day = day.AddDays(1))
-            if (IsWorkDay(day))
-                workDays.Add(day);
-        return workDays.ToArray();
-    }
+    public DateOnly[] GetWorkDays(DateOnly from, DateOnly to) => from.Through(to).Where(IsWorkDay).ToArray();
 
     public bool IsWorkDay(DateOnly day) => additionalWorkDays.ContainsKey(day) || !day.IsWeekend() && !workFreeDays.ContainsKey(day);
 
@@ -30,7 +23,7 @@ public class RangeService(IReadOnlyDictionary<DateOnly, WorkDayWithName> workFre
     /// <summary>
     /// Seconds from a start to an end time of day, across midnight when the end is earlier.
     /// </summary>
-    public static int GetDuration(int startSeconds, int endSeconds) => ((endSeconds - startSeconds) % 86400 + 86400) % 86400;
+    public static int GetDuration(int startSeconds, int endSeconds) => (int)(new TimeOnlySeconds(endSeconds) - new TimeOnlySeconds(startSeconds));
 
     public static int? GetDuration(TimeSpan? start, TimeSpan? end)
         => start == null || end == null ? null : GetDuration((int)start.Value.TotalSeconds, (int)end.Value.TotalSeconds);
