@@ -1,4 +1,3 @@
-using Oblatix.CyveTor.Shared.AutoTags.AutoTagFactory.Helpers;
 using Oblatix.CyveTor.Shared.Intervals;
 using Oblatix.CyveTor.Shared.Time;
 
@@ -20,5 +19,15 @@ public static class WorkTimelineTimesExtensions
     /// The intervals ordered, overlapping ones merged.
     /// </summary>
     public static Interval<DateTimeSeconds>[] Union(this IEnumerable<Interval<DateTimeSeconds>> intervals)
-        => AutoTagIntervals.Merge(intervals.Select(a => (a.Start, a.End))).Select(a => Interval.Create(a.Start, a.End)).ToArray();
+    {
+        var result = new List<Interval<DateTimeSeconds>>();
+        foreach (var interval in intervals.OrderBy(a => a.Start))
+        {
+            if (result.Count > 0 && interval.Start <= result[^1].End)
+                result[^1] = result[^1] with { End = interval.End > result[^1].End ? interval.End : result[^1].End };
+            else
+                result.Add(interval);
+        }
+        return result.ToArray();
+    }
 }
