@@ -42,14 +42,14 @@ public sealed class AsanaTests : RunningServerTests, IAsyncLifetime
             [
                 new("2100", "Example Ltd", [
                     new("3100", "Website", [
-                        new("4100", "New home page", Bob.Gid, today, null),
-                        new("4101", "Contact form", null, today, null),
-                        new("4102", "Old banner", "1100", today.AddDays(-3), today.AddDays(-3)),
-                        new("4103", "Older banner", null, today.AddDays(-40), today.AddDays(-40))
+                        new("4100", "New home page", Bob.Gid, null),
+                        new("4101", "Contact form", null, null),
+                        new("4102", "Old banner", "1100", today.AddDays(-3)),
+                        new("4103", "Older banner", null, today.AddDays(-40))
                     ]),
-                    new("3101", "Mobile app", [new("4200", "Sign-in screen", "1100", today, null)])
+                    new("3101", "Mobile app", [new("4200", "Sign-in screen", "1100", null)])
                 ]),
-                new("2101", "Private", [new("3200", "Garden", [new("4300", "Plant trees", null, today, null)])])
+                new("2101", "Private", [new("3200", "Garden", [new("4300", "Plant trees", null, null)])])
             ], 2), JsonSerializerOptions.Web));
         var port = ServerStartTests.FreePort();
         _stubUrl = $"http://localhost:{port}";

@@ -116,9 +116,10 @@ public sealed class ScoroTests : RunningServerTests
     }
 
     // J62: tagged time becomes the user's time entries: Design changed to 1 h, Build created,
-    // Review (no time left) deleted; the other user's entry stays.
+    // Review (no time left) deleted; the other user's entry stays. The sync report lists the run,
+    // its 3 changes and the missing task as its one error.
     [Fact]
-    public async Task TaggedTimeIsSyncedToTimeEntries()
+    public async Task TaggedTimeIsSyncedToTimeEntriesAndReported()
     {
         await using var scoro = await StartScoroAsync();
         await SyncTaggedDayAsync();
@@ -128,14 +129,6 @@ public sealed class ScoroTests : RunningServerTests
         var entries = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("data").EnumerateArray()
             .Select(a => (a.GetProperty("event_id").GetInt32(), a.GetProperty("user_id").GetInt32(), a.GetProperty("duration").GetString())).Order();
         Assert.Equal([(11, 7, "01:00:00"), (11, 8, "00:20:00"), (12, 7, "00:30:00")], entries);
-    }
-
-    // J62: the sync report lists the run, its 3 changes and the missing task as its one error.
-    [Fact]
-    public async Task SyncReportListsTheRunWithTheMissingTask()
-    {
-        await using var scoro = await StartScoroAsync();
-        await SyncTaggedDayAsync();
 
         var report = (await Client.GetFromJsonAsync<JsonElement>("/ui-api/plugins/scoro/reports")).GetProperty("reports").EnumerateArray().Single();
         Assert.Equal((4, 1), (report.GetProperty("numberOfTags").GetInt32(), report.GetProperty("numberOfErrors").GetInt32()));

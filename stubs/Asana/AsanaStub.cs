@@ -1,7 +1,7 @@
 // Stand-in for Asana (app.asana.com) as the asana plug-in calls it: the OAuth authorize/token pair
 // (/-/oauth_authorize, /-/oauth_token) and the API's workspaces, projects and tasks (/api/1.0, a
 // Bearer token it issued), paged with limit/offset and next_page.uri, tasks filtered by
-// completed_since and modified_since; answering from a JSON data file:
+// completed_since; answering from a JSON data file:
 // dotnet run --project stubs/Asana -- --urls http://localhost:5131 $PWD/stubs/Asana/asana.json
 // GET /-/login?email=... signs the browser in to the stand-in as that user (else the first one).
 using System.Collections.Concurrent;
@@ -65,15 +65,14 @@ public static class AsanaStub
             data.Workspaces.FirstOrDefault(a => a.Gid == gid) is { } workspace
                 ? Page(request, workspace.Projects.Select(a => new { a.Gid, a.Name }))
                 : Results.NotFound());
-        api.MapGet("/projects/{gid}/tasks", (string gid, string? completed_since, string? modified_since, HttpRequest request) =>
+        api.MapGet("/projects/{gid}/tasks", (string gid, string? completed_since, HttpRequest request) =>
         {
             var project = data.Workspaces.SelectMany(a => a.Projects).FirstOrDefault(a => a.Gid == gid);
             if (project is null) return Results.NotFound();
-            var completedSince = ParseTime(completed_since);
-            var modifiedSince = ParseTime(modified_since);
+            var completedSince = completed_since is null ? (DateTime?)null
+                : DateTime.Parse(completed_since, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
             return Page(request, project.Tasks
                 .Where(a => completedSince is null || a.CompletedAt is null || a.CompletedAt >= completedSince)
-                .Where(a => modifiedSince is null || a.ModifiedAt >= modifiedSince)
                 .Select(a => new { a.Gid, a.Name, Assignee = a.Assignee is null ? null : new { Gid = a.Assignee } }));
         });
         return app;
@@ -93,11 +92,6 @@ public static class AsanaStub
             return Results.Json(new { data = all.Skip(offset).Take(limit), next_page = next }, JsonSerializerOptions.Web);
         }
     }
-
-    /// <summary>"now", a date or a date and time (UTC when no zone is given).</summary>
-    private static DateTime? ParseTime(string? value) => value is null ? null
-        : value == "now" ? DateTime.UtcNow
-        : DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
 }
 
 /// <summary>
@@ -113,4 +107,4 @@ public record AsanaWorkspace(string Gid, string Name, AsanaProject[] Projects);
 public record AsanaProject(string Gid, string Name, AsanaTask[] Tasks);
 
 /// <summary>A task; Assignee is a user's gid, CompletedAt null while it is open.</summary>
-public record AsanaTask(string Gid, string Name, string? Assignee, DateTime ModifiedAt, DateTime? CompletedAt);
+public record AsanaTask(string Gid, string Name, string? Assignee, DateTime? CompletedAt);

@@ -19,12 +19,10 @@ public static class ScoroStub
     public static WebApplication Build(string[] args)
     {
         var data = JsonNode.Parse(File.ReadAllText(args[^1]))!.AsObject();
-        var tokens = new HashSet<string>();
         var app = WebApplication.CreateBuilder(args[..^1]).Build();
 
-        // The company's API key or a token from a user's sign-in.
-        bool SignedIn(JsonObject body) => Text(body["company_account_id"]) == Text(data["company_account_id"])
-            && (Text(body["apiKey"]) is { } key && key == Text(data["api_key"]) || Text(body["user_token"]) is { } token && tokens.Contains(token));
+        // The company's API key.
+        bool SignedIn(JsonObject body) => Text(body["company_account_id"]) == Text(data["company_account_id"]) && Text(body["apiKey"]) == Text(data["api_key"]);
 
         app.MapPost("/api/v2/userAuth/modify", (JsonObject body) =>
         {
@@ -33,9 +31,7 @@ public static class ScoroStub
                 var user = data["users"]!.AsArray().FirstOrDefault(a => Text(a!["username"]) == Text(body["username"]) && Text(a!["password"]) == Text(body["password"]));
                 if (user is null || Text(body["company_account_id"]) != Text(data["company_account_id"]))
                     return Answer(401, null);
-                var token = Guid.NewGuid().ToString("N");
-                tokens.Add(token);
-                return Answer(200, new JsonObject { ["token"] = token, ["user_id"] = user["user_id"]!.DeepClone() });
+                return Answer(200, new JsonObject { ["token"] = Guid.NewGuid().ToString("N"), ["user_id"] = user["user_id"]!.DeepClone() });
             }
         });
 

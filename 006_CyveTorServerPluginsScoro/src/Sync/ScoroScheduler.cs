@@ -1,6 +1,7 @@
 using CyveTor.Server.Plugins.Scoro.DataAccess;
 using Microsoft.Extensions.Logging;
 using Oblatix.CyveTor.Server.Plugins.Scheduler;
+using Oblatix.CyveTor.Shared;
 
 namespace CyveTor.Server.Plugins.Scoro.Sync;
 
@@ -10,28 +11,23 @@ namespace CyveTor.Server.Plugins.Scoro.Sync;
 public class ScoroScheduler(ScoroTagCombinationsUpdater tagCombinationsUpdater, SyncService syncService, ILogger<ScoroScheduler> logger) : IPluginScheduler
 {
     private static readonly TimeSpan Period = TimeSpan.FromHours(1);
-    private Timer? _timer;
-    private Task _running = Task.CompletedTask;
 
-    public void Schedule() => _timer ??= new Timer(_ => _running = RunAsync(), null, Period, Period);
-
-    public async Task Stop()
-    {
-        if (_timer is not null)
-            await _timer.DisposeAsync().ConfigureAwait(false);
-        await _running.ConfigureAwait(false);
-    }
-
-    private async Task RunAsync()
+    private readonly AsyncTaskScheduler _scheduler = new(async cancellationToken =>
     {
         try
         {
-            await tagCombinationsUpdater.UpdateScoroTasksAsync(CancellationToken.None).ConfigureAwait(false);
-            await syncService.SyncAsync(CancellationToken.None).ConfigureAwait(false);
+            await tagCombinationsUpdater.UpdateScoroTasksAsync(cancellationToken).ConfigureAwait(false);
+            await syncService.SyncAsync(cancellationToken).ConfigureAwait(false);
         }
-        catch (Exception e)
+        catch (Exception e) when (!cancellationToken.IsCancellationRequested)
         {
             logger.LogError(e, "Scoro tasks refresh or sync failed");
         }
-    }
+
+        return Period;
+    });
+
+    public void Schedule() => _scheduler.Schedule(Period);
+
+    public Task Stop() => _scheduler.StopAsync();
 }
