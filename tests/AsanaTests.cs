@@ -55,9 +55,7 @@ public sealed class AsanaTests : RunningServerTests, IAsyncLifetime
         _stubUrl = $"http://localhost:{port}";
         _stub = AsanaStub.Build(["--urls", _stubUrl, dataFile]);
         await _stub.StartAsync();
-        using var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
-        updater.Update("asana.baseUrl", _stubUrl);
-        await updater.CommitAsync();
+        await UpdateSettingsAsync(a => a.Update("asana.baseUrl", _stubUrl));
     }
 
     private async Task<ActionView> PostAsync(string action, object body)

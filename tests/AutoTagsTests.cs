@@ -35,20 +35,6 @@ public sealed class AutoTagsTests : RunningServerTests
              "query":"notes contains \"ticket\"","createdUtc":"2024-05-03T00:00:00Z"}]}]}}
         """;
 
-    private async Task<string> UploadAsync(string data)
-    {
-        var response = await Client.PostAsync("/api/legacyTimelines", new StringContent(data, System.Text.Encoding.UTF8, "application/json"));
-        response.EnsureSuccessStatusCode();
-        return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("timelineKey").GetString()!;
-    }
-
-    private async Task<JsonElement> SendAsync(string requestName, object request)
-    {
-        var response = await Client.PostAsJsonAsync($"/ui-api/requests/{requestName}", request);
-        response.EnsureSuccessStatusCode();
-        return await response.Content.ReadFromJsonAsync<JsonElement>();
-    }
-
     private static string[] Names(JsonElement items) => items.EnumerateArray().Select(a => a.GetProperty("name").GetString()!).ToArray();
 
     // J45: the uploaded rule sets are listed newest rule first, one is opened with the others'

@@ -36,11 +36,12 @@ public sealed class CategoriesTests : RunningServerTests
         var port = ServerStartTests.FreePort();
         var standIn = CategorisationStub.Build(["--urls", $"http://localhost:{port}", tableFile]);
         await standIn.StartAsync();
-        using var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
-        updater.Update("automaticCategoryAssignment.serviceUrl", $"http://localhost:{port}");
-        foreach (var (key, value) in settings)
-            updater.Update(key, value);
-        await updater.CommitAsync();
+        await UpdateSettingsAsync(a =>
+        {
+            a.Update("automaticCategoryAssignment.serviceUrl", $"http://localhost:{port}");
+            foreach (var (key, value) in settings)
+                a.Update(key, value);
+        });
         return standIn;
     }
 

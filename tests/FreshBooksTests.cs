@@ -40,11 +40,7 @@ public sealed class FreshBooksTests : RunningServerTests, IAsyncLifetime
         _stub = FreshBooksStub.Build(["--urls", $"http://localhost:{port}", dataFile]);
         await _stub.StartAsync();
         _stubClient = new HttpClient { BaseAddress = new Uri($"http://localhost:{port}") };
-        using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
-        {
-            updater.Update("plugins.freshBooks.ApiUrl", $"http://localhost:{port}");
-            await updater.CommitAsync();
-        }
+        await UpdateSettingsAsync(a => a.Update("plugins.freshBooks.ApiUrl", $"http://localhost:{port}"));
 
         await SignInAsAdministratorAsync();
         Assert.DoesNotContain("/ui-api/plugins/freshbooks/oauth", await Client.GetStringAsync("/ui-api/connections/configuration"));

@@ -37,12 +37,11 @@ public sealed class JiraTests : RunningServerTests, IAsyncLifetime
         _stub = JiraStub.Build(["--urls", _stubUrl, Path.Combine(AppContext.BaseDirectory, "jira.json")]);
         await _stub.StartAsync();
         _jira = _stub.Services.GetRequiredService<JiraStore>();
-        using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
+        await UpdateSettingsAsync(a =>
         {
-            updater.Update("jira.cloudApiUrl", _stubUrl);
-            updater.Update("jira.cloudAuthUrl", _stubUrl);
-            await updater.CommitAsync();
-        }
+            a.Update("jira.cloudApiUrl", _stubUrl);
+            a.Update("jira.cloudAuthUrl", _stubUrl);
+        });
 
         await Get<ISecurityService>().AddAdministratorAsync(Admin, Password, false, false, CancellationToken.None);
         await SignInAsync(Admin, Password);

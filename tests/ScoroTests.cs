@@ -40,9 +40,7 @@ public sealed class ScoroTests : RunningServerTests
         _scoroPort = ServerStartTests.FreePort();
         var scoro = ScoroStub.Build(["--urls", $"http://localhost:{_scoroPort}", dataFile]);
         await scoro.StartAsync();
-        using var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
-        updater.Update("plugins.scoro.serviceUrl", $"http://localhost:{_scoroPort}");
-        await updater.CommitAsync();
+        await UpdateSettingsAsync(a => a.Update("plugins.scoro.serviceUrl", $"http://localhost:{_scoroPort}"));
         return scoro;
     }
 

@@ -19,11 +19,7 @@ public sealed class TagsTests : RunningServerTests
          "activities":[{"displayName":"Project A, Billable","groupListId":"l1","startTime":"2024-05-06T13:00:00","endTime":"2024-05-06T15:00:00","textData":"<TagActivityTextData><Notes>design</Notes></TagActivityTextData>"}]}
         """;
 
-    private async Task<string> UploadAsync()
-    {
-        var response = await Client.PostAsync("/api/legacyTimelines", new StringContent(TagDay, System.Text.Encoding.UTF8, "application/json"));
-        return (await response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<JsonElement>()).GetProperty("timelineKey").GetString()!;
-    }
+    private Task<string> UploadAsync() => UploadAsync(TagDay);
 
     /// <summary>The administrator signed in with the tag day merged into its server tag timeline.</summary>
     private async Task AdministratorWithTagsAsync()
@@ -33,12 +29,6 @@ public sealed class TagsTests : RunningServerTests
     }
 
     private async Task MergeAsync(string timelineKey) => (await Client.PostAsync($"/ui-api/myTimelines/{timelineKey}/merge", null)).EnsureSuccessStatusCode();
-
-    private async Task<JsonElement> SendAsync(string requestName, object request)
-    {
-        var response = (await Client.PostAsJsonAsync($"/ui-api/requests/{requestName}", request)).EnsureSuccessStatusCode();
-        return response.Content.Headers.ContentLength == 0 ? default : await response.Content.ReadFromJsonAsync<JsonElement>();
-    }
 
     private async Task<(string Name, double Hours, string? Color)[]> GetTagsAsync(int? userId = null)
         => (await SendAsync("GetTagEditorTagsRequest", new { userId })).GetProperty("tags").EnumerateArray()

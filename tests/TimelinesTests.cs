@@ -28,20 +28,6 @@ public sealed class TimelinesTests : RunningServerTests
          "activities":[{"displayName":"Project A, Billable","groupListId":"l1","startTime":"2024-05-06T13:00:00","endTime":"2024-05-06T15:00:00"}]}
         """;
 
-    private async Task<string> UploadAsync(string day)
-    {
-        var response = await Client.PostAsync("/api/legacyTimelines", new StringContent(day, System.Text.Encoding.UTF8, "application/json"));
-        response.EnsureSuccessStatusCode();
-        return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("timelineKey").GetString()!;
-    }
-
-    private async Task<JsonElement> SendAsync(string requestName, object request)
-    {
-        var response = await Client.PostAsJsonAsync($"/ui-api/requests/{requestName}", request);
-        response.EnsureSuccessStatusCode();
-        return response.Content.Headers.ContentLength == 0 ? default : await response.Content.ReadFromJsonAsync<JsonElement>();
-    }
-
     private async Task<string[]> FilterAsync(string timelineKey, string filter)
         => (await SendAsync("FilterTimelineActivitiesRequest", new { timelineKey, date = "2024-05-06", filter }))
             .GetProperty("activityIds").EnumerateArray().Select(a => a.GetString()!).ToArray();

@@ -32,17 +32,10 @@ public sealed class WorkTimeReportsTests : RunningServerTests
         activities = activities.Select(a => new { displayName = "report.docx", groupId = "g1", startTime = a.Start, endTime = a.End }),
     });
 
-    private async Task<JsonElement> SendAsync(string requestName, object body)
-    {
-        var response = await Client.PostAsJsonAsync($"/ui-api/requests/{requestName}", body, UiRequestJsonOptions.Default);
-        response.EnsureSuccessStatusCode();
-        return await response.Content.ReadFromJsonAsync<JsonElement>();
-    }
-
     private async Task UploadAsync(string username, string day)
     {
         await SignInAsync(username, Password);
-        (await Client.PostAsync("/api/legacyTimelines", new StringContent(day, System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+        await UploadAsync(day);
     }
 
     /// <summary>
@@ -51,18 +44,12 @@ public sealed class WorkTimeReportsTests : RunningServerTests
     /// </summary>
     private async Task CreateWeekAsync()
     {
-        var users = Get<IUserDatabase>();
-        await Get<ISecurityService>().AddAdministratorAsync("admin@example.com", Password, false, false, CancellationToken.None);
-        _admin = (await users.GetAllUsersAsync(CancellationToken.None)).Single();
-        await users.SaveAsync(_admin.Archive(), CancellationToken.None);
-        _user = await CreateActivatedUserAsync("user@example.com");
-        await users.SaveAsync(_admin, CancellationToken.None);
-        using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
+        (_admin, _user) = await CreateAdministratorAndUserAsync();
+        await UpdateSettingsAsync(a =>
         {
-            updater.Update("workTime.expectedWorkHours", new WorkTimeExpectedWorkHours(true, 8));
-            updater.Update("workTime.requiredPresence", new WorkTimeRequiredPresence(true, new TimeOnly(9, 0), new TimeOnly(17, 0)));
-            await updater.CommitAsync();
-        }
+            a.Update("workTime.expectedWorkHours", new WorkTimeExpectedWorkHours(true, 8));
+            a.Update("workTime.requiredPresence", new WorkTimeRequiredPresence(true, new TimeOnly(9, 0), new TimeOnly(17, 0)));
+        });
         Client.DefaultRequestHeaders.Add("Client-Time", "2026-03-13T15:00:00.0000000+00:00");
 
         await UploadAsync("user@example.com", Day("laptop-1", ("2026-03-09T09:00:00", "2026-03-09T17:00:00"), ("2026-03-10T10:00:00", "2026-03-10T17:00:00"),
