@@ -25,15 +25,12 @@ public static class MailRelayStub
                 return Results.BadRequest("A mail needs recipients.");
             var id = $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{Guid.NewGuid():N}";
             await File.WriteAllTextAsync(Path.Combine(folder, id + ".json"), mail.GetRawText());
-            return Results.Accepted($"/mails/{id}", new { id });
+            return Results.Accepted(null, new { id });
         });
         app.MapGet("/mails", (string? to) => Directory.GetFiles(folder, "*.json").Order()
             .Select(file => new { id = Path.GetFileNameWithoutExtension(file), mail = JsonDocument.Parse(File.ReadAllText(file)).RootElement })
             .Where(a => to == null || a.mail.GetProperty("recipients").EnumerateArray()
                 .Any(r => r.GetProperty("to").EnumerateArray().Any(t => string.Equals(t.GetProperty("email").GetString(), to, StringComparison.OrdinalIgnoreCase)))));
-        app.MapGet("/mails/{id}", (string id) => File.Exists(Path.Combine(folder, id + ".json"))
-            ? Results.Text(File.ReadAllText(Path.Combine(folder, id + ".json")), "application/json")
-            : Results.NotFound());
         return app;
     }
 }

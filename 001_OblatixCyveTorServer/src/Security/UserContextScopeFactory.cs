@@ -1,3 +1,4 @@
+using System.Reactive.Disposables;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Multitenancy;
 using Oblatix.CyveTor.Shared.Users;
@@ -16,7 +17,7 @@ public class UserContextScopeFactory : IUserContextScopeFactory, IUserAccessor, 
     {
         var (previous, previousScopes) = (Current.Value, SettingsScopes.Current);
         (Current.Value, SettingsScopes.Current) = (userContext, userContext.SettingsScopes);
-        return new Scope(() => (Current.Value, SettingsScopes.Current) = (previous, previousScopes));
+        return Disposable.Create(() => (Current.Value, SettingsScopes.Current) = (previous, previousScopes));
     }
 
     public bool HasValue => Current.Value is not null;
@@ -26,9 +27,4 @@ public class UserContextScopeFactory : IUserContextScopeFactory, IUserAccessor, 
     public AuthorizationToken Token => Current.Value?.Token ?? AuthorizationToken.NotSet;
 
     public ServerUser Tenant => User;
-
-    private sealed class Scope(Action dispose) : IDisposable
-    {
-        public void Dispose() => dispose();
-    }
 }

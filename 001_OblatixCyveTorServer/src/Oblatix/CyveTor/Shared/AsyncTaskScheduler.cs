@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Reactive.Disposables;
 
 namespace Oblatix.CyveTor.Shared;
 
@@ -41,7 +42,7 @@ public sealed class AsyncTaskScheduler
     public async Task<IDisposable> PauseAsync()
     {
         await _runLock.WaitAsync().ConfigureAwait(false);
-        return new Resumer(_runLock);
+        return Disposable.Create(() => _runLock.Release());
     }
 
     /// <summary>
@@ -103,15 +104,5 @@ public sealed class AsyncTaskScheduler
         }
 
         if (next is { } delay) Schedule(delay);
-    }
-
-    private sealed class Resumer(SemaphoreSlim runLock) : IDisposable
-    {
-        private int _disposed;
-
-        public void Dispose()
-        {
-            if (Interlocked.Exchange(ref _disposed, 1) == 0) runLock.Release();
-        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Reactive.Disposables;
 using System.Runtime.CompilerServices;
 
 namespace Oblatix.CyveTor.Shared.Profiling;
@@ -11,20 +12,11 @@ public static class Profiler
 {
     private static readonly ActivitySource Source = new("CyveTor");
 
-    public static IDisposable Task([CallerMemberName] string name = "") => (IDisposable?)Source.StartActivity(name) ?? NoActivity.Instance;
+    public static IDisposable Task([CallerMemberName] string name = "") => (IDisposable?)Source.StartActivity(name) ?? Disposable.Empty;
 
     /// <summary>
     /// A task that begins a run of its own, such as a timer's (timer runs start without the
     /// caller's context, so it has no parent task).
     /// </summary>
     public static IDisposable NewTask(string name) => Task(name);
-
-    private sealed class NoActivity : IDisposable
-    {
-        public static readonly NoActivity Instance = new();
-
-        public void Dispose()
-        {
-        }
-    }
 }
