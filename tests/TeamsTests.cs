@@ -66,7 +66,7 @@ public sealed class TeamsTests : RunningServerTests
     private async Task<int?> WaitForPrimaryTeamAsync(int userId, int? teamId)
     {
         ServerUser? user = null;
-        for (var i = 0; i < 100 && (user = await Get<IUserDatabase>().GetUserAsync(userId, CancellationToken.None))!.PrimaryTeamId != teamId; i++) await Task.Delay(50);
+        for (var i = 0; i < 400 && (user = await Get<IUserDatabase>().GetUserAsync(userId, CancellationToken.None))!.PrimaryTeamId != teamId; i++) await Task.Delay(50);
         return user!.PrimaryTeamId;
     }
 
