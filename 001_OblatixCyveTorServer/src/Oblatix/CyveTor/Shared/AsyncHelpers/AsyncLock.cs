@@ -1,3 +1,5 @@
+using System.Reactive.Disposables;
+
 namespace Oblatix.CyveTor.Shared.AsyncHelpers;
 
 /// <summary>
@@ -10,16 +12,6 @@ public sealed class AsyncLock
     public async Task<IDisposable> LockAsync(CancellationToken cancellationToken = default)
     {
         await _semaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
-        return new Releaser(_semaphore);
-    }
-
-    private sealed class Releaser(SemaphoreSlim semaphore) : IDisposable
-    {
-        private int _released;
-
-        public void Dispose()
-        {
-            if (Interlocked.Exchange(ref _released, 1) == 0) semaphore.Release();
-        }
+        return Disposable.Create(() => _semaphore.Release());
     }
 }

@@ -1,3 +1,5 @@
+using System.Reactive.Disposables;
+
 namespace Oblatix.CyveTor.Shared.AsyncHelpers;
 
 /// <summary>
@@ -20,7 +22,7 @@ public sealed class AsyncLockWithKey(bool useCheckedLocking)
         try
         {
             var handle = await keyLock.LockAsync(cancellationToken).ConfigureAwait(false);
-            return new Releaser(() => { handle.Dispose(); Leave(key); });
+            return Disposable.Create(() => { handle.Dispose(); Leave(key); });
         }
         catch
         {
@@ -36,16 +38,6 @@ public sealed class AsyncLockWithKey(bool useCheckedLocking)
             var (keyLock, users) = _locks[key];
             if (users > 1 || !useCheckedLocking) _locks[key] = (keyLock, users - 1);
             else _locks.Remove(key);
-        }
-    }
-
-    private sealed class Releaser(Action release) : IDisposable
-    {
-        private int _released;
-
-        public void Dispose()
-        {
-            if (Interlocked.Exchange(ref _released, 1) == 0) release();
         }
     }
 }
