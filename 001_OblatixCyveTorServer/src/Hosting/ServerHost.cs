@@ -45,7 +45,8 @@ public static class ServerHost
 {
     public static WebApplication Build(ServerStartupArguments startupArguments, GlobalAppSettings appSettings, FileLoggerWriter fileLoggerWriter)
     {
-        var port = startupArguments.Port ?? new WebHostConfiguration(appSettings.GetSnapshot()).PortNumber.ToString();
+        var webHostConfiguration = new WebHostConfiguration(appSettings.GetSnapshot());
+        var port = startupArguments.Port ?? webHostConfiguration.PortNumber.ToString();
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions
         {
             Args = startupArguments.CommandLineArguments,
@@ -56,7 +57,12 @@ public static class ServerHost
         builder.Host.UseServiceProviderFactory(new CyveTorServiceProviderFactory());
         builder.Host.ConfigureContainer<ContainerBuilder>(
             cb => AutofacConfiguratorFactory.Create(appSettings, startupArguments).ConfigureBuilder(cb.RegisterUi().RegisterClient().RegisterClientSettings(appSettings.GetSnapshot()).RegisterUiHandlers(), HostModules()));
-        builder.WebHost.UseUrls("http://+:" + port);
+        // On Windows the server listens through HTTP.sys, whose HTTPS certificate is the one the
+        // setup wizard binds to the port; it reports to the service manager when run as a service.
+        builder.Host.UseWindowsService();
+        if (OperatingSystem.IsWindows())
+            builder.WebHost.UseHttpSys();
+        builder.WebHost.UseUrls(webHostConfiguration.Protocol + "://+:" + port);
         builder.Configuration.Sources.Insert(0, new GlobalAppSettingsConfigurationSource(appSettings));
         builder.Logging.AddFileLogger(fileLoggerWriter);
 
@@ -90,7 +96,7 @@ public static class ServerHost
         app.MapControllers();
 
         ServerConsole.PrintFooter();
-        app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"Listening on: http://localhost:{port}"));
+        app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"Listening on: {webHostConfiguration.Protocol}://localhost:{port}"));
         return app;
     }
 
