@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Services;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Ui;
+using Oblatix.CyveTor.Shared.Users;
 
 namespace CyveTor.Server.Tests;
 
@@ -39,6 +40,24 @@ public sealed class UiRequestsTests : RunningServerTests
 
         await SendAsync("AddOrRemoveFavoriteLinkRequest", add.Replace("true", "false"));
         Assert.Empty(GetFavoriteLinks(user.UserId));
+    }
+
+    // J31/J52: requests that don't fit give answers: a body that doesn't fit its request (a date in
+    // another form) 400, the code's own argument check (a user without a username) 400, a leave
+    // changed since it was read 409.
+    [Fact]
+    public async Task RequestErrorsGetTheirAnswers()
+    {
+        await SignInAsAdministratorAsync();
+        var adminId = (await Get<IUserDatabase>().GetAllUsersAsync(CancellationToken.None)).Single().UserId;
+        Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync("CreateLeaveRequest",
+            $$"""{"userId":{{adminId}},"from":"10.3.2025","to":"2025-03-10","leaveTypeId":1,"dayFractionType":"FullDay"}""")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync("/ui-api/users", "displayName", "Bob")).StatusCode);
+
+        var leave = await SendAsync("CreateLeaveRequest", new { userId = adminId, from = "2025-03-10", to = "2025-03-10", leaveTypeId = 1, dayFractionType = "FullDay" });
+        var update = new { leaveId = leave.GetProperty("id").GetInt32(), from = "2025-03-11", to = "2025-03-11", leaveTypeId = 1, dayFractionType = "FullDay", timestamp = leave.GetProperty("timestamp") };
+        await SendAsync("UpdateLeaveRequest", update);
+        Assert.Equal(HttpStatusCode.Conflict, (await Client.PostAsJsonAsync("/ui-api/requests/UpdateLeaveRequest", update)).StatusCode);
     }
 
     // J36: a user reads its notifications' text with the values put in and marks them read; it

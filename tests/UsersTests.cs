@@ -147,6 +147,22 @@ public sealed class UsersTests : RunningServerTests
         Assert.Equal(HttpStatusCode.OK, (await SignInAsync("new@example.com", Password)).StatusCode);
     }
 
+    // J22/J25: an administrator may not make a second account for an address in other capitals, nor
+    // set a password that breaks the password rule; an e-mail in capitals signs in as any other.
+    [Fact]
+    public async Task AdministratorsUserChangesKeepTheUserRules()
+    {
+        var (_, user) = await CreateAdministratorAndUserAsync();
+        Assert.Equal(HttpStatusCode.OK, (await SignInAsync("admin@example.com", Password)).StatusCode);
+
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync("/ui-api/users", "username", "User@Example.com")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync($"/ui-api/users/{user.UserId}/password", "password", "abc")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync($"/ui-api/users/{user.UserId}/password", "password", "")).StatusCode);
+
+        Assert.Equal(HttpStatusCode.NoContent, (await PostAsync($"/ui-api/users/{user.UserId}/email", "email", "Eve.Lind@Example.org")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await SignInAsync("Eve.Lind@Example.org", Password)).StatusCode);
+    }
+
     // J27: an administrator removes a user with what refers to it: roles, team membership, leaves,
     // notifications, timelines, personal settings.
     [Fact]

@@ -56,9 +56,18 @@ public class UiRequestsController : ControllerBase
     }
 
     // An empty JSON "null" body deserializes to null and is rejected here rather than being passed
-    // to the mediator.
-    var request = await JsonSerializer.DeserializeAsync(Request.Body, type, UiRequestJsonOptions.Default, cancellationToken)
-      ?? throw new ArgumentValidationException($"Request '{requestName}' cannot be null.");
+    // to the mediator; a body that doesn't fit the request (broken JSON, an unknown enum name, a
+    // date in another form) is refused as invalid input too.
+    object request;
+    try
+    {
+      request = await JsonSerializer.DeserializeAsync(Request.Body, type, UiRequestJsonOptions.Default, cancellationToken)
+        ?? throw new ArgumentValidationException($"Request '{requestName}' cannot be null.");
+    }
+    catch (JsonException e)
+    {
+      return BadRequest(e.Message);
+    }
 
     // The cast assumes the mediator always returns a Task of object, even for handlers declared
     // with a concrete response type.

@@ -65,7 +65,7 @@ public partial class UserService : IUserService
 
         user1 = user1.UserType switch
         {
-            "CyveTor" => user1.Update(email, user1.Name, email, null),
+            "CyveTor" => user1.Update(email, user1.Name, new CyveTorUser(email).UserKey, null),
             "Windows" => user1.Update(user1.Username, user1.DisplayName, user1.UserKey, email),
             _ => throw new UserNotFoundException()
         };

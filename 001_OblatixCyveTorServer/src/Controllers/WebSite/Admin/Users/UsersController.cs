@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Oblatix.CyveTor.Server.Mailing.UserAccountMail;
+using Oblatix.CyveTor.Server.PasswordPolicy;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Shared.Users;
@@ -16,7 +17,8 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Users;
 [Route("ui-api/users")]
 [Authorize]
 public class UsersController(UserService userService, IUserDatabase userDatabase, TokenGenerator tokenGenerator,
-    IAuthorizationTokenAccessor authorizationTokenAccessor, IUserAccessor userAccessor, UserAccountMail userAccountMail) : Controller
+    IAuthorizationTokenAccessor authorizationTokenAccessor, IUserAccessor userAccessor, UserAccountMail userAccountMail,
+    PasswordValidator passwordValidator) : Controller
 {
     [HttpPost]
     [Route("")]
@@ -24,7 +26,11 @@ public class UsersController(UserService userService, IUserDatabase userDatabase
     {
         authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditTeams);
         var lockSecret = tokenGenerator.Generate();
-        var user = await userService.CreateUserAsync(new CyveTorUser(username, displayName, lockSecret: lockSecret), cancellationToken);
+        var cyveTorUser = new CyveTorUser(username, displayName, lockSecret: lockSecret);
+        // As the wizard's add-administrator, an address that has an account, in any capitals, is refused.
+        if (!string.IsNullOrEmpty(username) && await userService.GetAsync(cyveTorUser, cancellationToken) != null)
+            return BadRequest($"User {username} already exists.");
+        var user = await userService.CreateUserAsync(cyveTorUser, cancellationToken);
         await userAccountMail.SendActivationMailAsync(user!.UserId, user.Username, lockSecret, cancellationToken);
         return Ok(new { user.UserId, user.Username, user.ActiveStatus });
     }
@@ -43,6 +49,9 @@ public class UsersController(UserService userService, IUserDatabase userDatabase
     public async Task<IActionResult> SetPassword(int userId, [FromForm] string password, CancellationToken cancellationToken)
     {
         var user = await AssertAllowedAsync(userId, ServerUserOperation.ResetPassword, cancellationToken);
+        var validation = passwordValidator.Validate(password, [user.Username]);
+        if (!validation.Success)
+            return BadRequest(validation.Message);
         await userService.ResetPasswordHardAsync(new CyveTorUser(user.Username, password: password, token: tokenGenerator.Generate(), cookieSecret: tokenGenerator.Generate()), cancellationToken);
         return NoContent();
     }
