@@ -70,6 +70,13 @@ public sealed class TeamsTests : RunningServerTests
         return user!.PrimaryTeamId;
     }
 
+    private async Task<int[]> WaitForMembersAsync(int teamId, params int[] userIds)
+    {
+        Team? team = null;
+        for (var i = 0; i < 400 && !(team = await Get<TeamDatabase>().GetAsync(teamId, CancellationToken.None))!.Members.Select(a => a.UserId).SequenceEqual(userIds); i++) await Task.Delay(50);
+        return team!.Members.Select(a => a.UserId).ToArray();
+    }
+
     private sealed record DomainList(string[] Domains);
 
     private sealed record Group(string Name, string Sid, string DomainName);
@@ -114,6 +121,38 @@ public sealed class TeamsTests : RunningServerTests
         Assert.Equal([new TeamMember(bob.UserId)], (await Get<TeamDatabase>().GetAsync(team.TeamId, CancellationToken.None))!.Members);
     }
 
+    // J29: a user's save refreshes the teams of groups at once: a user the directory put in a
+    // group after the team was made joins it when the directory refresh saves them, and leaves it
+    // on the next save once the group drops them.
+    [Fact]
+    public async Task SavedUserJoinsAndLeavesTheTeamsOfTheirGroups()
+    {
+        await StartAsync();
+        WriteDirectory([Bob], [Alice]);
+        var alice = await SaveWindowsUserAsync(Alice, "old");
+        var team = (await CreateTeamsAsync(Developers)).Single();
+        Assert.Empty(team.Members);
+
+        WriteDirectory([Alice, Bob], [Alice]);
+        await SendAsync("RefreshUserDetailsFromActiveDirectoryRequest", new { userId = alice.UserId });
+        Assert.Equal([alice.UserId], await WaitForMembersAsync(team.TeamId, alice.UserId));
+
+        WriteDirectory([Bob], [Alice]);
+        await Get<IUserDatabase>().SaveAsync(alice, CancellationToken.None);
+        Assert.Empty(await WaitForMembersAsync(team.TeamId));
+    }
+
+    // J29: members whose user is gone or marked as deleted are dropped from the teams a second
+    // after a team's save.
+    [Fact]
+    public async Task MembersWithoutAUserAreDroppedFromTheTeams()
+    {
+        var alice = await SaveWindowsUserAsync(Alice, "alice");
+        var bob = await Get<IUserDatabase>().SaveAsync((await SaveWindowsUserAsync(Bob, "bob")).Delete(), CancellationToken.None);
+        var team = await Get<TeamDatabase>().SaveAsync(new Team { Name = "Sales", Members = [new(alice.UserId), new(bob.UserId), new(99, "device")] }, CancellationToken.None);
+        Assert.Equal([alice.UserId], await WaitForMembersAsync(team.TeamId, alice.UserId));
+    }
+
     // J28: an administrator sets a user's primary team to a team of theirs and clears it; a team
     // the user is not in is refused. Saved teams give their members one (the lowest) at once.
     [Fact]
@@ -144,6 +183,7 @@ public sealed class TeamsTests : RunningServerTests
         var teams = await CreateTeamsAsync(Developers, Support);
         Assert.Equal(teams[0].TeamId, await WaitForPrimaryTeamAsync(alice.UserId, teams[0].TeamId));
 
+        WriteDirectory([Bob, Carol], [Alice]);
         await Get<TeamDatabase>().SaveAsync(teams[0].RemoveMember(alice.UserId), CancellationToken.None);
         Assert.Equal(teams[1].TeamId, await WaitForPrimaryTeamAsync(alice.UserId, teams[1].TeamId));
     }

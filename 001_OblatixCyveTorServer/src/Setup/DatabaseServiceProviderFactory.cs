@@ -77,6 +77,7 @@ public class DatabaseServiceProviderFactory(GlobalAppSettings appSettings, ILogg
         services.AddSingleton<DatabaseSetupService>();
         AddDocumentDatabase<UserDatabase>(services);
         services.AddSingleton<IUserDatabase>(provider => provider.GetRequiredService<UserDatabase>());
+        services.AddSingleton<IObservable<UserSaved>>(provider => provider.GetRequiredService<UserDatabase>());
         AddDocumentDatabase<ServerRoleDatabase>(services);
         AddDocumentDatabase<TeamDatabase>(services);
         services.AddSingleton<IObservable<TeamSaved>>(provider => provider.GetRequiredService<TeamDatabase>());

@@ -14,12 +14,17 @@ public static class TeamsConfigurationExtensions
     /// </summary>
     public static ContainerBuilder RegisterTeams( this ContainerBuilder builder )
     {
+        builder.RegisterType<TeamGarbageCollector>().SingleInstance();
+        builder.RegisterType<TeamGarbageCollectorScheduler>().SingleInstance();
+        builder.RegisterType<TeamGarbageCollectorTeamSavedObserver>().SingleInstance();
         builder.RegisterType<TeamMembersChecker>().SingleInstance();
         builder.RegisterType<TeamSourceRegistry>().SingleInstance();
         builder.RegisterType<ExternalSourceTeamRefreshScheduler>().SingleInstance();
         builder.RegisterType<ExternalSourceTeamRefreshService>().SingleInstance();
         builder.RegisterType<ActiveDirectoryExternalSourceTeamReader>().As<IExternalSourceTeamReader>().SingleInstance();
+        builder.RegisterType<ExternalSourceTeamUserSavedObserver>().SingleInstance();
         builder.RegisterType<ExternalSourceTeamRefreshStartupService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<TeamsStartupService>().As<IStartupService>().SingleInstance();
         // Each [ServiceProvider] class is the name provider of its resource type.
         builder.RegisterAssemblyTypes(typeof(TeamResourceNameProvider).Assembly).Where(a => a.IsDefined(typeof(ServiceProviderAttribute)))
             .Keyed<IResourceNameProvider>(a => a.GetCustomAttribute<ServiceProviderAttribute>()!.ResourceType).SingleInstance();

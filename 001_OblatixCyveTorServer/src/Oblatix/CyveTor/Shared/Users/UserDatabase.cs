@@ -1,3 +1,4 @@
+using System.Reactive.Subjects;
 using Oblatix.CyveTor.Shared.AsyncHelpers;
 using Oblatix.CyveTor.Shared.DocumentDb;
 
@@ -6,10 +7,11 @@ namespace Oblatix.CyveTor.Shared.Users;
 /// <summary>
 /// The users, one document each by user id.
 /// </summary>
-public class UserDatabase(DocumentDatabase documentDatabase) : IUserDatabase, IDocumentDatabase
+public class UserDatabase(DocumentDatabase documentDatabase) : IUserDatabase, IDocumentDatabase, IObservable<UserSaved>
 {
     private const string Collection = "Users";
     private readonly AsyncLock _saveLock = new();
+    private readonly Subject<UserSaved> _userSaved = new();
 
     public async Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken)
     {
@@ -30,6 +32,7 @@ public class UserDatabase(DocumentDatabase documentDatabase) : IUserDatabase, ID
             user = user with { UserId = users.Select(a => a.UserId).DefaultIfEmpty().Max() + 1 };
         }
         await documentDatabase.SaveAsync(Collection, user.UserId.ToString(), user, cancellationToken).ConfigureAwait(false);
+        _userSaved.OnNext(new UserSaved(user));
         return user;
     }
 
@@ -43,4 +46,6 @@ public class UserDatabase(DocumentDatabase documentDatabase) : IUserDatabase, ID
 
     public async Task<ServerUser?> GetUserAsync(int userId, CancellationToken cancellationToken)
         => (await GetAsync(UserDatabaseQuery.All.WithUserId(userId), cancellationToken).ConfigureAwait(false)).SingleOrDefault();
+
+    public IDisposable Subscribe(IObserver<UserSaved> observer) => _userSaved.Subscribe(observer);
 }
