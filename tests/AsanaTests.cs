@@ -173,8 +173,10 @@ public sealed class AsanaTests : RunningServerTests, IAsyncLifetime
         Assert.DoesNotContain(Api + "remove", await Client.GetStringAsync("/ui-api/connections/configuration"));
     }
 
-    // A changed app is saved only after the warning, and then drops users' accounts; settings
-    // need a starting tag; a user may not configure, and an unknown sign-in state is refused.
+    // A changed app is saved only after the warning, and then drops users' accounts; the form's app
+    // is tested through OAuth unsaved (back to the form; a wrong secret fails, the saved account
+    // stays); settings need a starting tag; a user may not configure, and an unknown sign-in state
+    // is refused.
     [Fact]
     public async Task ConfigurationChangesSettingsAndSignInsAreChecked()
     {
@@ -183,6 +185,11 @@ public sealed class AsanaTests : RunningServerTests, IAsyncLifetime
         Assert.Equal(HttpStatusCode.Forbidden, (await Client.PostAsJsonAsync(Api + "configure", new { clientId = "x", clientSecret = "y" })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await Client.GetAsync(Api + "redirect?code=c&state=unknown")).StatusCode);
         await SignInAsync("admin@example.com", Password);
+
+        var tested = await Client.GetAsync((await PostAsync("testconnection", new { clientId = "app-1", clientSecret = "secret-1" })).Url);
+        Assert.Equal("/private/administration/connections/asana/configure", tested.RequestMessage!.RequestUri!.AbsolutePath);
+        Assert.False((await Client.GetAsync((await PostAsync("testconnection", new { clientId = "app-1", clientSecret = "secret-2" })).Url)).IsSuccessStatusCode);
+        Assert.Contains("\"Username\":\"admin@example.com\"", Secret("AuthenticatedAdminUser"));
 
         var changed = await PostAsync("configure", new { clientId = "app-1", clientSecret = "secret-2" });
         Assert.Equal((Api + "edit", "Client ID and/or Client secret changed. All user data will be deleted. Are you sure?"), (changed.Url, changed.Warning));

@@ -30,7 +30,7 @@ public sealed class AutoTagsTests : RunningServerTests
         {"schemaName":"CyveTor/AutoTags","environment":{"environmentId":"laptop-1"},
          "autoTagSettings":{"autoTags":[
            {"id":"a1","name":"Project A, Billable","rules":[{"timeline":{"schemaName":"CyveTor/Applications"},
-             "query":"group = editor.exe and not name contains draft","createdUtc":"2024-05-01T00:00:00Z"}]},
+             "query":"group = editor.exe and device = laptop and not name contains draft","createdUtc":"2024-05-01T00:00:00Z"}]},
            {"id":"a2","name":"Research","notes":"reading","rules":[{"timeline":{"schemaName":"CyveTor/Applications"},
              "query":"notes contains \"ticket\"","createdUtc":"2024-05-03T00:00:00Z"}]}]}}
         """;
@@ -83,22 +83,29 @@ public sealed class AutoTagsTests : RunningServerTests
         Assert.Equal("Project A", tags[1].GetProperty("applyToTheseAutoTags")[0].GetString());
     }
 
-    // J45: the group picker lists the applications by time, and the computer-usage keys by name.
+    // J45: the group picker lists the applications by time (30 + 40 minutes as 4200 s, not 4199),
+    // and the computer-usage keys by name.
     [Fact]
     public async Task GroupPickerListsGroupsByTime()
     {
         await SignInAsAdministratorAsync();
         await UploadAsync(Day);
+        await UploadAsync("""
+            {"schemaName":"CyveTor/Applications","environment":{"environmentId":"laptop-1"},"groups":[{"id":"g3","displayName":"Player","displayKey":"player.exe"}],
+             "activities":[{"displayName":"a","groupId":"g3","startTime":"2024-05-07T09:00:00","endTime":"2024-05-07T09:30:00"},
+                           {"displayName":"b","groupId":"g3","startTime":"2024-05-07T09:30:00","endTime":"2024-05-07T10:10:00"}]}
+            """);
 
         var groups = (await SendAsync("GetGroupsForAutoTagRuleGroupPickerRequest", new { timelineSchemaName = "CyveTor/Applications" })).GetProperty("groups");
-        Assert.Equal(["editor.exe", "browser.exe"], groups.EnumerateArray().Select(a => a.GetProperty("key").GetString()));
-        Assert.Equal(7200, groups[0].GetProperty("totalTime").GetProperty("seconds").GetInt64());
+        Assert.Equal(["editor.exe", "player.exe", "browser.exe"], groups.EnumerateArray().Select(a => a.GetProperty("key").GetString()));
+        Assert.Equal([7200L, 4200L, 1800L], groups.EnumerateArray().Select(a => a.GetProperty("totalTime").GetProperty("seconds").GetInt64()));
         var usage = (await SendAsync("GetGroupsForAutoTagRuleGroupPickerRequest", new { timelineSchemaName = "CyveTor/ComputerUsage" })).GetProperty("groups");
         Assert.Equal(["Active", "Away", "Power off", "Session locked"], usage.EnumerateArray().Select(a => a.GetProperty("displayName").GetString()));
     }
 
     // J45: reading the auto-tag timeline gives each rule set's tags over the time its rules match,
-    // less the time tagged by hand.
+    // less the time tagged by hand; the device keeps its name through uploads that name none, and
+    // "Billable" makes the activities billable as hand tags.
     [Fact]
     public async Task AutoTagTimelineIsReadFromTheOwnersTimelines()
     {
@@ -112,6 +119,7 @@ public sealed class AutoTagsTests : RunningServerTests
             activities.Select(a => $"{a.Name} {a.StartTime.ToString("HH:mm")}-{a.EndTime.ToString("HH:mm")}"));
         Assert.All(activities, a => Assert.Equal(autoTagKey, a.Timeline.TimelineKey));
         Assert.Equal(["Project A", "Billable"], activities[0].GroupList!.Groups.Select(a => a.Key));
+        Assert.Equal([true, true, false], activities.Select(a => a.IsBillable));
         Assert.Equal("reading", activities[2].Notes);
     }
 

@@ -5,13 +5,14 @@ using Microsoft.AspNetCore.Mvc;
 using Oblatix.CyveTor.Server.Plugins.Connections;
 using Oblatix.CyveTor.Server.Plugins.Connections.Forms;
 using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.Multitenancy;
 
 namespace CyveTor.Server.Plugins.Asana;
 
 /// <summary>
-/// The actions Asana's forms and cards name: the app's configuration, the administrator's and a
-/// user's OAuth connect with its redirect, the settings, disconnect and remove.
+/// The actions Asana's forms and cards name: the app's configuration and its test, the
+/// administrator's and a user's OAuth connect with its redirect, the settings, disconnect and remove.
 /// </summary>
 [Authorize]
 [Route("ui-api/plugins/asana")]
@@ -45,6 +46,18 @@ public class AsanaController(
         return settingsService.EditConfigurationFormAsync(configuration, cancellationToken);
     }
 
+    /// <summary>
+    /// Signs in to Asana with the app of the form, not saved; the redirect only checks that tokens
+    /// are given.
+    /// </summary>
+    [HttpPost("testconnection")]
+    public ConnectionAction TestConnection([FromBody] Configuration configuration)
+    {
+        authorizationTokenAccessor.Token.AssertAuthorized(Operation.ConfigurePlugins);
+        configuration = configuration with { RedirectUri = Request.GetAbsoluteUrl(connectionUrls.RedirectUriEndpoint()) };
+        return new ConnectionAction("test", authenticationSessionService.StartSession(new AuthenticationSession(configuration, true, true)), ConnectionActionType.Redirect);
+    }
+
     [HttpGet("adminConnect")]
     public IActionResult AdminConnect()
     {
@@ -57,9 +70,9 @@ public class AsanaController(
     public IActionResult UserConnect() => Redirect(settingsService.GetOAuthUri(false));
 
     /// <summary>
-    /// Where Asana sends the browser back: the code is exchanged for the account's tokens, kept as
-    /// the administrator's (then on to the settings) or the user's. 409 when another user already
-    /// connected that account.
+    /// Where Asana sends the browser back: the code is exchanged for the account's tokens, only
+    /// checked for a test (then back to the configuration), else kept as the administrator's (then
+    /// on to the settings) or the user's. 409 when another user already connected that account.
     /// </summary>
     [HttpGet("redirect")]
     public async Task<IActionResult> OAuthRedirect(string code, string state)
@@ -69,6 +82,8 @@ public class AsanaController(
             return BadRequest();
 
         var tokens = await serverAuthenticationService.GetTokensAsync(session, code);
+        if (session.IsTest)
+            return Redirect(connectionUrls.ConnectionsConfigurationForm("configure"));
         if (session.IsAdmin)
         {
             await settingsService.SaveAdminAccessTokenAsync(tokens);

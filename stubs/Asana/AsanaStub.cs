@@ -2,7 +2,7 @@
 // (/-/oauth_authorize, /-/oauth_token) and the API's workspaces, projects and tasks (/api/1.0, a
 // Bearer token it issued), paged with limit/offset and next_page.uri, tasks filtered by
 // completed_since; answering from a JSON data file:
-// dotnet run --project stubs/Asana -- --urls http://localhost:5131 $PWD/stubs/Asana/asana.json
+// dotnet run --project stubs/Asana -- --urls http://localhost:5132 $PWD/stubs/Asana/asana.json
 // GET /-/login?email=... signs the browser in to the stand-in as that user (else the first one).
 using System.Collections.Concurrent;
 using System.Globalization;

@@ -2,7 +2,7 @@
 // CategoriesAutomaticAssignmentService calls (POST categorise with an X-Api-Key header and the
 // applications' and web sites' keys; answers the category of each one it knows), answering from a
 // JSON table of keys (application names, or a web site's host) and their categories:
-// dotnet run --project stubs/Categorisation -- --urls http://localhost:5131 $PWD/stubs/Categorisation/categories.json
+// dotnet run --project stubs/Categorisation -- --urls http://localhost:5134 $PWD/stubs/Categorisation/categories.json
 using System.Text.Json;
 
 namespace CyveTor.Stubs.Categorisation;

@@ -22,7 +22,8 @@ public class LegacyTimelinesController(ITimelineService timelineService, Timelin
     public async Task<IActionResult> Upload([FromBody] TimelineDataResource resource, CancellationToken cancellationToken)
     {
         var userId = userAccessor.User.UserId;
-        await timelineEnvironmentDatabase.SaveAsync(new TimelineEnvironment(resource.Environment, resource.DeviceDisplayName ?? resource.Environment.DeviceSystemName), cancellationToken);
+        if (resource.DeviceDisplayName != null || resource.Environment.DeviceSystemName != null || await timelineEnvironmentDatabase.GetAsync(resource.Environment.EnvironmentId, cancellationToken) == null)
+            await timelineEnvironmentDatabase.SaveAsync(new TimelineEnvironment(resource.Environment, resource.DeviceDisplayName ?? resource.Environment.DeviceSystemName), cancellationToken);
         var timeline = (await timelineService.GetTimelinesAsync(cancellationToken))
                        .FirstOrDefault(a => a.OwnerId == userId && a.EnvironmentId == resource.Environment.EnvironmentId && a.Schema?.Type.Name == resource.SchemaName)
                        ?? new Timeline(Guid.NewGuid().ToString("N"), userId) { EnvironmentId = resource.Environment.EnvironmentId, Schema = new ChangeLogSchema(new(resource.SchemaName)) };

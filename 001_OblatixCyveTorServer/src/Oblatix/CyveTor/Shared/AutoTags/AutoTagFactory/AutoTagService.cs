@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Shared.Intervals;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Tags;
+using Oblatix.CyveTor.Shared.Tags.Labels;
 
 namespace Oblatix.CyveTor.Shared.AutoTags.AutoTagFactory;
 
@@ -40,9 +41,9 @@ public sealed class AutoTagService(
 
             var tags = autoTag.Name.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
             var groupList = new ReportGroupList(index + 1, TagUtil.GetDisplayName(tags), null,
-                tags.Select(t => new ReportGroup(t, t, TagUtil.DefaultColor, false, null, ReportGroupType.Tag)).ToArray(), ReportGroupType.Tag);
+                tags.Select(t => new ReportGroup(t, t, TagUtil.DefaultColor, false, null, ReportGroupType.Tag) { IsBillable = t == TagLabels.Billable }).ToArray(), ReportGroupType.Tag);
             foreach (var (start, end) in AutoTagIntervals.Subtract(times.Union(), taggedTimes).Where(a => a.End > a.Start))
-                yield return new ActivityReportActivity(++activityId, null!, groupList.Key, start, end) { GroupList = groupList, Notes = autoTag.Notes };
+                yield return new ActivityReportActivity(++activityId, null!, groupList.Key, start, end) { GroupList = groupList, IsBillable = groupList.Groups.Any(g => g.IsBillable), Notes = autoTag.Notes };
         }
     }
 

@@ -75,7 +75,7 @@ public class GetGroupsForAutoTagRuleGroupPickerRequestHandler(
                     group.IconHash,
                     group.Color,
                     group.TotalHours is not 0
-                        ? TimeSpanSeconds.FromSeconds((long)(group.TotalHours * 3600))
+                        ? TimeSpanSeconds.FromSeconds((long)Math.Round(group.TotalHours * 3600))
                         : null
                 )
             )
