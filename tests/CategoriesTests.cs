@@ -2,9 +2,11 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using CyveTor.Stubs.Categorisation;
+using Oblatix.CyveTor.Server.ProductivityAndCategories;
 using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignment;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Databases.Sql;
 using Oblatix.CyveTor.Shared.StartupServices;
 using Oblatix.CyveTor.Shared.Users;
 
@@ -32,7 +34,7 @@ public sealed class CategoriesTests : RunningServerTests
     private async Task<WebApplication> StartStandInAsync(params (string Key, object Value)[] settings)
     {
         var tableFile = Path.GetTempFileName();
-        File.WriteAllText(tableFile, """{"categories":{"editor.exe":"Office","example.com":"News"}}""");
+        File.WriteAllText(tableFile, """{"categories":{"editor.exe":"Office","code.exe":"Software development","example.com":"News"}}""");
         var port = ServerStartTests.FreePort();
         var standIn = CategorisationStub.Build(["--urls", $"http://localhost:{port}", tableFile]);
         await standIn.StartAsync();
@@ -95,6 +97,39 @@ public sealed class CategoriesTests : RunningServerTests
         Assert.Single(await CategoriesTimelineActivitiesAsync("Office"));
         Assert.Single(await CategoriesTimelineActivitiesAsync("News"));
         Assert.Equal(2, (await CategoriesTimelineActivitiesAsync("")).Length);
+    }
+
+    // J56: two tenants' runs at the same moment keep each other's categories: each name once, and
+    // the administrator's applications and web sites under their own.
+    [Fact]
+    public async Task RunsOfTwoTenantsAtOnceKeepEachOthersCategories()
+    {
+        var (admin, user) = await CreateAdministratorAndUserAsync();
+        await using var standIn = await StartStandInAsync(("multitenancy.enabled", true), ("automaticCategoryAssignment.apiKey", "key-1"));
+        await SignInAsync("user@example.com", Password);
+        await UploadAsync(Applications.Replace("game.exe", "code.exe"));
+        await SignInAsync("admin@example.com", Password);
+        foreach (var day in new[] { Applications, WebSites })
+            await UploadAsync(day);
+
+        Task runs;
+        // The core database (the first registered) takes no writes for a second, so that both runs
+        // read the categories before either saves.
+        await using (var connection = await Get<IEnumerable<SqlDatabase>>().First().OpenConnectionAsync())
+        await using (await connection.BeginTransactionAsync())
+        {
+            runs = Task.WhenAll(new[] { admin, user }.Select(async tenant =>
+            {
+                using (Get<IUserContextScopeFactory>().Create(await Get<UserContextFactory>().CreateAsync(tenant, CancellationToken.None)))
+                    await Get<CategoriesAutomaticAssignmentService>().StartAutomaticCategoriesAssignmentAsync(CancellationToken.None);
+            }));
+            await Task.Delay(TimeSpan.FromSeconds(1));
+        }
+        await runs;
+
+        Assert.Equal(["News", "Office", "Software development"], (await Get<CategoryDatabase>().GetAllAsync(CancellationToken.None)).Select(a => a.Name).Order());
+        Assert.Single(await CategoriesTimelineActivitiesAsync("News"));
+        Assert.Single(await CategoriesTimelineActivitiesAsync("Office"));
     }
 
     // J56: a server of its own has no categorisation key, so a run assigns nothing, but its

@@ -88,11 +88,14 @@ public sealed class WorkTimeReportsTests : RunningServerTests
         Assert.Equal(["Name,Date,Status", $"{_user.DisplayName},2026-03-09,Active", $"{_user.DisplayName},2026-03-10,Active", $"{_user.DisplayName},2026-03-11,Annual leave",
             $"{_user.DisplayName},2026-03-12,Absent", $"{_user.DisplayName},2026-03-13,Active"], rows);
 
-        // A team's export grouped by user has every member's rows.
+        // A team's export grouped by user has every member's rows, each with only its own leave.
         var team = await Get<TeamDatabase>().SaveAsync(new Team { Name = "Sales", Members = [new TeamMember(_user.UserId), new TeamMember(_admin.UserId)] }, CancellationToken.None);
         export = await Client.PostAsJsonAsync("/ui-api/requests/AttendanceExportUserDetailsRequest", new { from = "2026-03-09", to = "2026-03-13",
             teamId = team.TeamId, groupBy = 2, daysOfWeek = "", hoursOfDay = "", attendanceFilter = "0", exportType = "csv" });
-        Assert.Equal(11, (await export.Content.ReadAsStringAsync()).Split("\r\n", StringSplitOptions.RemoveEmptyEntries).Length);
+        rows = (await export.Content.ReadAsStringAsync()).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal(11, rows.Length);
+        Assert.Contains($"{_user.DisplayName},2026-03-11,Annual leave", rows);
+        Assert.Contains($"{_admin.DisplayName},2026-03-11,Absent", rows);
     }
 
     // J47: overtime counts the finished days against 8 expected hours (none on leave); details and

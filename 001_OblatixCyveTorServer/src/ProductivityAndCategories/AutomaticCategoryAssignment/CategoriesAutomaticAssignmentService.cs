@@ -3,6 +3,7 @@ using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignme
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.AsyncHelpers;
 using Oblatix.CyveTor.Shared.Json;
 using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
@@ -29,6 +30,8 @@ public class CategoriesAutomaticAssignmentService(
 {
     /// <summary>The assigning user of assignments made without multitenancy.</summary>
     public const int NoTenantUserId = -1;
+
+    private readonly AsyncLock _lock = new();
 
     public async Task StartAutomaticCategoriesAssignmentAsync(CancellationToken cancellationToken)
     {
@@ -62,6 +65,9 @@ public class CategoriesAutomaticAssignmentService(
         response.EnsureSuccessStatusCode();
         var categoryNamesByGroupKey = await response.Content.ReadFromJsonAsync<Dictionary<string, string>>(JsonOptions.Default, cancellationToken).ConfigureAwait(false) ?? [];
 
+        // The tenants share the categories, and their runs go at once: new ones get their ids
+        // under the lock, so no run saves over another's.
+        using var _ = await _lock.LockAsync(cancellationToken).ConfigureAwait(false);
         var categories = await categoryDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false);
         foreach (var groupKey in groupKeys.Where(categoryNamesByGroupKey.ContainsKey))
         {

@@ -11,6 +11,7 @@ using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
 using Oblatix.CyveTor.Server.TranslationServices;
+using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.StartEnd;
 using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DataExport;
@@ -101,7 +102,8 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
             var details = new Dictionary<DayWorkSummaryGroup, AttendanceDetails>();
             var additionalWorkDays = globalAppSettingsSnapshot.GetAdditionalWorkDays();
             // For export, each group gets its own details built from a one-entry result map, so
-            // rows keep their group name; the single-user flag is forced true.
+            // rows keep their group name; the single-user flag is forced true, and each group gets
+            // only its own user's leaves (none for a team or everyone).
             if (exporting)
             {
                 foreach (var (by, cb) in results)
@@ -114,7 +116,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
                             expectedUserWorkSeconds,
                             attendanceFilterValue,
                             rangeService,
-                            leaves,
+                            leaves.Where(a => StartEndReport.GroupIdFromKey(by.GroupId, (int)groupBy) == a.User.UserId).ToArray(),
                             true,
                             globalAppSettingsSnapshot.GetWorkFreeDays(),
                             additionalWorkDays,
