@@ -56,7 +56,12 @@ public sealed class CategoriesTests : RunningServerTests
         foreach (var day in new[] { Applications, WebSites })
             (await Client.PostAsync("/api/legacyTimelines", new StringContent(day, System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
         var states = new List<bool>();
-        using var subscription = Get<IObservable<AutomaticCategoriesUpdateRunningChanged>>().Subscribe(a => states.Add(a.IsRunning));
+        var stopped = new TaskCompletionSource();
+        using var subscription = Get<IObservable<AutomaticCategoriesUpdateRunningChanged>>().Subscribe(a =>
+        {
+            states.Add(a.IsRunning);
+            if (!a.IsRunning) stopped.TrySetResult();
+        });
         using var eventStream = await Client.GetAsync("/ui-api/clientEvents", HttpCompletionOption.ResponseHeadersRead);
         using var events = new StreamReader(await eventStream.Content.ReadAsStreamAsync());
 
@@ -64,6 +69,8 @@ public sealed class CategoriesTests : RunningServerTests
         using (asTenant ? Get<IUserContextScopeFactory>().Create(await Get<UserContextFactory>().CreateAsync(admin, CancellationToken.None)) : null)
             Get<CategoriesAutomaticAssignmentScheduler>().Schedule(TimeSpan.Zero);
         var received = new[] { await events.ReadLineAsync() ?? "", await events.ReadLineAsync() ?? "", await events.ReadLineAsync() ?? "" };
+        // The clients may be told of the run's end before this subscription, the second one, hears of it.
+        await stopped.Task;
         Assert.False(Get<AutomaticCategoriesUpdateRunningProvider>().IsAutomaticCategoriesUpdateRunning);
         return (states, received);
     }

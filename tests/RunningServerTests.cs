@@ -37,6 +37,9 @@ public abstract class RunningServerTests : IAsyncLifetime
         App = ServerHost.Build(ServerStartupArguments.Parse(["--port", port.ToString()]),
             new GlobalAppSettings(new SettingsFileUpdater(settingsFile, true)), new FileLoggerWriter(folder));
         await App.StartAsync();
+        // As a client waits for getState: the startup services have started before a test begins.
+        while (Get<StartupServicesStateAccessor>().State == StartupServicesState.Starting)
+            await Task.Delay(50);
         Client = new HttpClient { BaseAddress = new Uri($"http://localhost:{port}") };
     }
 
