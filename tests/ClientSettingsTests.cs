@@ -16,7 +16,6 @@ public sealed class ClientSettingsTests : RunningServerTests
     /// <summary>A user signed in once the startup services (the default settings) have run.</summary>
     private async Task<int> SignInUserAsync()
     {
-        for (var i = 0; i < 250 && Get<StartupServicesStateAccessor>().State == StartupServicesState.Starting; i++) await Task.Delay(20);
         Assert.Equal(StartupServicesState.Started, Get<StartupServicesStateAccessor>().State);
         var user = await CreateActivatedUserAsync("user@example.com");
         (await SignInAsync("user@example.com", Password)).EnsureSuccessStatusCode();
