@@ -13,10 +13,15 @@ public sealed class ClientSetupTests : RunningServerTests
 {
     // J14: with no deployment file set there is none to show; the download is the server's
     // address with overriding forbidden; checkUser tells valid, locked and unknown users apart.
+    // A user who may not create setups gets neither.
     [Fact]
     public async Task DeploymentFileIsDownloadedAndClientUsersChecked()
     {
-        await SignInAsAdministratorAsync();
+        await CreateAdministratorAndUserAsync();
+        await SignInAsync("user@example.com", Password);
+        Assert.Equal(HttpStatusCode.Forbidden, (await Client.PostAsync("/ui-api/setup", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await Client.GetAsync("/ui-api/setup/checkUser?clientUsername=user@example.com")).StatusCode);
+        (await SignInAsync("admin@example.com", Password)).EnsureSuccessStatusCode();
         Assert.Equal(HttpStatusCode.NoContent, (await Client.GetAsync("/ui-api/setup")).StatusCode);
 
         var response = await Client.PostAsync("/ui-api/setup", null);

@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
+using Microsoft.Extensions.FileProviders;
 using Oblatix.CyveTor.Server.Notifications;
+using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Plugins.TagSources;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
@@ -49,6 +51,20 @@ public sealed class PluginsTests : RunningServerTests
 
         Assert.Contains("/ui-api/plugins/testplugin/disconnect", await Client.GetStringAsync("/ui-api/connections"));
         Assert.Contains("/private/administration/connections/testplugin/settings", await Client.GetStringAsync("/ui-api/connections/configuration"));
+    }
+
+    // An index.html without a base tag is served unchanged under a path base, its length the bytes
+    // served.
+    [Fact]
+    public void IndexFileKeepsItsContentWithoutABaseTag()
+    {
+        const string served = "<html>Café</html>";
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "index.html"), served);
+        var index = new IndexFileInfo(new PhysicalFileProvider(folder).GetFileInfo("index.html"), "/app/p/");
+        var bytes = new MemoryStream();
+        index.CreateReadStream().CopyTo(bytes);
+        Assert.Equal((served, bytes.Length), (System.Text.Encoding.UTF8.GetString(bytes.ToArray()), index.Length));
     }
 
     // J58: a plug-in's saved tag combinations are offered as external tags after its starting

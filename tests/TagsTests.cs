@@ -77,6 +77,13 @@ public sealed class TagsTests : RunningServerTests
             (await notifications.GetForUserAsync(administrator.UserId, false, CancellationToken.None)).Select(a => (a.MessageLocalizationKey, a.IsRead)));
         Assert.Equal([("Project C", 2, "808080")], await GetTagsAsync());
         Assert.Equal([("Project C", 2, "808080")], await GetTagsAsync(user.UserId));
+
+        // A user's id (0: the caller) with team 0 renames that user's tags alone.
+        await SendAsync("UpdateTagEditorTagRequest", new { updateType = "GroupList", operation = "Rename", userId = 0, teamId = 0, commonId = "Project C", value = "Project D" });
+        for (var i = 0; i < 250 && (await notifications.GetForUserAsync(administrator.UserId, false, CancellationToken.None)).Count(a => a.IsRead) < 2; i++)
+            await Task.Delay(20);
+        Assert.Equal([("Project D", 2, "808080")], await GetTagsAsync());
+        Assert.Equal([("Project C", 2, "808080")], await GetTagsAsync(user.UserId));
     }
 
     // J43: the add-tag dialog offers the user's recent tag combinations with their notes.

@@ -230,7 +230,7 @@ public class LeaveService
             savedLeave = await _leaveDatabase.SaveAsync(leave, cancellationToken).ConfigureAwait(false);
         }
 
-        await _leaveNotificationSender.SendLeaveCreatedNotificationsAsync(leave, _userAccessor.User.UserId, cancellationToken);
+        await _leaveNotificationSender.SendLeaveCreatedNotificationsAsync(savedLeave, _userAccessor.User.UserId, cancellationToken);
 
         return savedLeave;
     }

@@ -25,10 +25,8 @@ public class IndexFileInfo : IFileInfo
         _pathBase = pathBase;
 
         OriginalFileInfo = originalFileInfo;
-        // One character of the original href is removed and the path base inserted, so "/" swapped
-        // for "/app/p/" adds 6; this counts characters, so it matches the byte length only for
-        // single-byte UTF-8 text.
-        Length = originalFileInfo.Length + pathBase.Length - 1;
+        // The length of the rewritten content in UTF-8 bytes, as it is served.
+        Length = Encoding.UTF8.GetByteCount(UpdatePathBase(ReadOriginalFileContent()));
         // The rewritten content is built when read, so the time this wrapper was created is used
         // as its modification time.
         LastModified = Clock.System.Now();
@@ -56,6 +54,10 @@ public class IndexFileInfo : IFileInfo
     {
         const string pathBaseTag = "<base href=\"";
         int index = content.IndexOf(pathBaseTag, StringComparison.Ordinal) + pathBaseTag.Length;
+
+        // A file without a base tag is served unchanged.
+        if (index < pathBaseTag.Length)
+            return content;
 
         // Assumes the href holds exactly one character, normally "/", which is the one dropped.
         return content.Remove(index, 1).Insert(index, _pathBase);

@@ -74,8 +74,8 @@ public class UiRequestsController : ControllerBase
     var result = await (Task<object?>)_mediator.SendAsync(request, cancellationToken);
 
 
-    // Unit marks a handler with no payload, so an empty 200 is returned.
-    if (result is Unit)
+    // Unit or null marks a handler with no payload, so an empty 200 is returned.
+    if (result is Unit or null)
     {
       return Ok();
     }

@@ -70,12 +70,12 @@ public class WindowsUserFinder : IWindowsUserFinder
         try
         {
             using var context = new PrincipalContext(contextType);
-            var principal = UserPrincipal.FindByIdentity(context, securityIdentifier);
+            using var principal = UserPrincipal.FindByIdentity(context, securityIdentifier);
             if (principal != null)
             {
                 // Falls back to the principal's Name when DisplayName is empty. EmailAddress may
                 // be null.
-                return new UserDetails(principal.DisplayName ?? principal.Name, principal.EmailAddress);
+                return new UserDetails(string.IsNullOrEmpty(principal.DisplayName) ? principal.Name : principal.DisplayName, principal.EmailAddress);
             }
         }
         catch (Exception e)

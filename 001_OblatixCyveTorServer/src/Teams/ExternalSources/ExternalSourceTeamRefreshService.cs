@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AsyncHelpers;
@@ -15,7 +16,7 @@ public class ExternalSourceTeamRefreshService
   private readonly TeamDatabase _teamDatabase;
   private readonly TeamSourceRegistry _teamSourceRegistry;
 
-  private readonly Dictionary<int, DateTime> _lastRefreshUtcTimeByTeamId = new();
+  private readonly ConcurrentDictionary<int, DateTime> _lastRefreshUtcTimeByTeamId = new();
   private readonly AsyncLockWithKey _teamRefreshLock = new(true);
 
   public ExternalSourceTeamRefreshService(

@@ -16,7 +16,7 @@ internal class LocalWebCatApiKeyProvider : IWebCatApiKeyProvider
     private readonly CyveTorInstance _cyveTorInstance;
     private readonly WebCatApiKeyGenerator _webCatApiKeyGenerator;
     /// <summary>
-    /// One MD5 instance is shared by every call to this provider.
+    /// One MD5 instance is shared by every call to this provider, one call at a time.
     /// </summary>
     private readonly HashAlgorithm _hashAlgorithm = MD5.Create();
 
@@ -40,8 +40,9 @@ internal class LocalWebCatApiKeyProvider : IWebCatApiKeyProvider
         {
             // Non-WebCat identifiers become the Base64 MD5 of their UTF-8 value; the same
             // identifier always yields the same key.
-            return Convert.ToBase64String(_hashAlgorithm
-                .ComputeHash(Encoding.UTF8.GetBytes(instanceSnapshot.InstanceIdentifier.Value)));
+            lock (_hashAlgorithm)
+                return Convert.ToBase64String(_hashAlgorithm
+                    .ComputeHash(Encoding.UTF8.GetBytes(instanceSnapshot.InstanceIdentifier.Value)));
         }
 
         return await _webCatApiKeyGenerator.GenerateApiKey();

@@ -50,6 +50,7 @@ public class SetupController : Controller
     [Authorize]
     public async Task<object> CheckUser(string clientUsername, string clientPassword, bool updateClientPassword, CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
         try
         {
             if (string.IsNullOrEmpty(clientUsername)) return ClientValidStatus.Invalid;
@@ -86,6 +87,7 @@ public class SetupController : Controller
     [Authorize]
     public object Post(CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
         Response.ContentType = MediaTypes.ApplicationJson;
         Response.Headers.Append("Content-Disposition", "attachment; filename=CyveTorTrackerSettings.json");
         var settings = _globalAppSettings.GetSnapshot().GetDeploymentContent();

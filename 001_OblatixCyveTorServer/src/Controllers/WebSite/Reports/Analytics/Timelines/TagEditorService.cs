@@ -202,7 +202,7 @@ public class TagEditorService
     {
         // Comment: userId is null and teamId is 0 together mean every user. Archived users are
         // included so their tags can still be edited. A null or 0 userId with a non-zero team
-        // falls through to the team branch below.
+        // falls through to the team branch below; a user's id with team 0 means that user alone.
         if (userId is null && teamId is 0)
         {
             var users = await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = true }, cancellationToken).ConfigureAwait(false);
@@ -210,7 +210,7 @@ public class TagEditorService
             return users.Select(a => a.UserId);
         }
 
-        if (teamId != null)
+        if (teamId is not null and not 0)
         {
             var team = await _teamDatabase.GetAsync(teamId.Value, cancellationToken);
 
@@ -223,7 +223,7 @@ public class TagEditorService
         }
         
         // Comment: A userId of 0 means the calling user. This line is reached only when teamId is
-        // null, and a null userId here throws on .Value.
+        // null or 0, and a null userId here throws on .Value.
         return new[] { userId is 0 ? _userAccessor.User.UserId : userId.Value };
     }
 
