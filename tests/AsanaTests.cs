@@ -142,14 +142,15 @@ public sealed class AsanaTests : RunningServerTests, IAsyncLifetime
             ["Work", "Asana", "Mobile app", "Sign-in screen"]], await GetOfferedTagsAsync());
     }
 
-    // J60: a user connects their own Asana account through OAuth and disconnects it; the
-    // administrator's account stays.
+    // J60: a user connects their own Asana account through OAuth (again: still theirs, no conflict)
+    // and disconnects it; the administrator's account stays.
     [Fact]
     public async Task UserConnectsAndDisconnects()
     {
         await ConnectAdministratorAsync();
         var bob = await ConnectBobAsync();
         Assert.Equal((Bob.Gid, Bob.Email), (AsanaValue("AsanaUser.Id", bob.UserId), AsanaValue("AsanaUser.Email", bob.UserId)));
+        Assert.Equal("/private/connections", (await Client.GetAsync(Api + "oauth")).RequestMessage!.RequestUri!.AbsolutePath);
         Assert.Contains(Api + "disconnect", await Client.GetStringAsync("/ui-api/connections"));
 
         (await Client.PostAsync(Api + "disconnect", null)).EnsureSuccessStatusCode();

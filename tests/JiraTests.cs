@@ -59,7 +59,7 @@ public sealed class JiraTests : RunningServerTests, IAsyncLifetime
     /// <summary>The OAuth round trip through the stand-in, signed in there as the Jira account.</summary>
     private async Task<string> ConnectAsync(string action, string accountId)
     {
-        await Client.GetAsync($"{_stubUrl}/login?user={accountId}");
+        await Client.GetAsync($"{_stubUrl}/login?user={Uri.EscapeDataString(accountId)}");
         var response = await Client.GetAsync("/ui-api/plugins/jira/" + action);
         return response.RequestMessage!.RequestUri!.AbsolutePath;
     }
@@ -74,14 +74,14 @@ public sealed class JiraTests : RunningServerTests, IAsyncLifetime
         => (await Get<TagSourceService>().GetTagCombinationsAsync(CancellationToken.None).ToArrayAsync()).Select(a => a.Tags).ToArray();
 
     /// <summary>The administrator connected, settings saved with sync on, and a user connected who uploaded today's tagged time.</summary>
-    private async Task SetUpSyncAsync()
+    private async Task SetUpSyncAsync(bool isCloud, string accountId)
     {
-        await StartAsync(false);
+        await StartAsync(isCloud);
         await ConnectAsync("adminConnect", "admin-1");
         await SaveSettingsAsync(true);
         await CreateActivatedUserAsync(User);
         await SignInAsync(User, Password);
-        Assert.Equal("/private/connections", await ConnectAsync("oauth", "user-2"));
+        Assert.Equal("/private/connections", await ConnectAsync("oauth", accountId));
         var day = DateTime.Today.ToString("yyyy-MM-dd");
         (await Client.PostAsync("/api/legacyTimelines", new StringContent($$"""
             {"schemaName":"CyveTor/Tags","environment":{"environmentId":"laptop-1"},
@@ -91,6 +91,12 @@ public sealed class JiraTests : RunningServerTests, IAsyncLifetime
             """, System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
         await SignInAsync(Admin, Password);
     }
+
+    /// <summary>A worklog Jira holds already, as the plug-in writes them (Cloud: with CyveTor's property).</summary>
+    private StoredWorklog AddWorklog(string accountId, DateTimeOffset started, string comment, bool cyveTorProperty)
+        => _jira.Write(new StoredWorklog(Interlocked.Increment(ref _jira.LastWorklogId), "WEB-1", _jira.Data.Users.Single(a => a.AccountId == accountId)),
+            JsonSerializer.SerializeToElement(new { comment, started = started.ToString("yyyy-MM-dd'T'HH:mm:ss.fffzzz", System.Globalization.CultureInfo.InvariantCulture), timeSpentSeconds = 3600,
+                properties = cyveTorProperty ? new[] { new { key = "CyveTor", value = new { source = "CyveTor" } } } : null }));
 
     public new async Task DisposeAsync()
     {
@@ -120,15 +126,15 @@ public sealed class JiraTests : RunningServerTests, IAsyncLifetime
         Assert.Equal([["Jira", "WEB-2 New pricing page"], ["Jira", "WEB-1 Fix the login page"]], await GetTagsAsync());
     }
 
-    // J59: a user's time tagged with an issue is synced to a worklog of the user; a second sync
-    // changes nothing, and the report lists the one run.
+    // J59: a user's time tagged with an issue is synced to a worklog of the user (a Jira Server
+    // user key with a '+'); a second sync changes nothing, and the report lists the one run.
     [Fact]
     public async Task TaggedTimeIsSyncedToWorklogsOnce()
     {
-        await SetUpSyncAsync();
+        await SetUpSyncAsync(false, "dev+3");
         await PostAsync("sync", new { });
         var worklog = Assert.Single(_jira.Worklogs.Values);
-        Assert.Equal(("WEB-1", "user-2", 5400, ""), (worklog.IssueKey, worklog.Author.AccountId, worklog.TimeSpentSeconds, worklog.Comment));
+        Assert.Equal(("WEB-1", "dev+3", 5400, ""), (worklog.IssueKey, worklog.Author.AccountId, worklog.TimeSpentSeconds, worklog.Comment));
         Assert.Equal(DateTime.Today, worklog.StartedAt.DateTime);
 
         await PostAsync("sync", new { });
@@ -137,11 +143,35 @@ public sealed class JiraTests : RunningServerTests, IAsyncLifetime
         Assert.Equal(1, reports.GetProperty("reports").EnumerateArray().Single().GetProperty("numberOfTags").GetInt32());
     }
 
+    // On Jira Server a worklog added with the " [CyveTor]" mark but not yet recorded (the run
+    // stopped in between) is taken over by the next sync, not left beside a second one.
+    [Fact]
+    public async Task ServerWorklogAddedButNotRecordedIsTakenOver()
+    {
+        await SetUpSyncAsync(false, "dev+3");
+        AddWorklog("dev+3", new DateTimeOffset(DateTime.Today), " [CyveTor]", false);
+        await PostAsync("sync", new { });
+        var worklog = Assert.Single(_jira.Worklogs.Values);
+        Assert.Equal((5400, ""), (worklog.TimeSpentSeconds, worklog.Comment));
+    }
+
+    // On Jira Cloud the worklogs read a day before the synced days (here: sync turned on today)
+    // are left as they are, not deleted for having no time of the synced days.
+    [Fact]
+    public async Task CloudSyncLeavesWorklogsBeforeTheSyncedDays()
+    {
+        await SetUpSyncAsync(true, "user-2");
+        var yesterday = AddWorklog("user-2", new DateTimeOffset(DateTime.Today.AddDays(-1).AddHours(12)), "", true);
+        await PostAsync("sync", new { });
+        Assert.Equal([yesterday.Id, yesterday.Id + 1], _jira.Worklogs.Keys.Order());
+        Assert.Equal(5400, _jira.Worklogs[yesterday.Id + 1].TimeSpentSeconds);
+    }
+
     // J59: the user disconnects (the card is gone); removed, the configuration, tags and reports go.
     [Fact]
     public async Task DisconnectAndRemoveClearTheData()
     {
-        await SetUpSyncAsync();
+        await SetUpSyncAsync(false, "user-2");
         await PostAsync("sync", new { });
         await SignInAsync(User, Password);
         Assert.Contains("/ui-api/plugins/jira/disconnect", await Client.GetStringAsync("/ui-api/connections"));

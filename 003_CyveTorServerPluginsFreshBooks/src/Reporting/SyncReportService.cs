@@ -201,7 +201,7 @@ namespace CyveTor.Server.Plugins.FreshBooks.Reporting
                         $"Sync time: {report.SyncUtcTime}, " +
                         $"User: CyveTorUsers: {cyveTorUserId};" + "Tag: " + report.Tag + ", " + $"ProjectId: {report.ProjectId}, " +
                         $"ServiceId: {report.ServiceId}, " +
-                        $"Date: {report.Date}",
+                        $"Date: {report.Date}, " +
                     $"Old Duration: {report.OldDuration}," +
                     $"New Duration: {report.NewDuration},");
             }
@@ -211,7 +211,7 @@ namespace CyveTor.Server.Plugins.FreshBooks.Reporting
                         $"Sync time: {report.SyncUtcTime}, " +
                         $"User: CyveTorUsers: {cyveTorUserId};" + "Tag: " + report.Tag + ", " + $"ProjectId: {report.ProjectId}, " +
                         $"ServiceId: {report.ServiceId}, " +
-                        $"Date: {report.Date}",
+                        $"Date: {report.Date}, " +
                     $"Old Duration: {report.OldDuration}," +
                     $"New Duration: {report.NewDuration}," +
                     $"Exception: {report.Exception}");

@@ -41,7 +41,7 @@ public class ServerDataAccessApi : IDataAccessApi
 	{
 		// https://developer.atlassian.com/server/jira/platform/rest-apis/#user-find-user
 		var jsonString = await _dataAccessApiSender
-			.SendAsync(HttpMethod.Get, $"/rest/api/2/user?key={userId}", cancellationToken)
+			.SendAsync(HttpMethod.Get, $"/rest/api/2/user?key={Uri.EscapeDataString(userId)}", cancellationToken)
 			.ConfigureAwait(false);
 		if (jsonString == null)
 		{
@@ -75,13 +75,13 @@ public class ServerDataAccessApi : IDataAccessApi
 
 	public async IAsyncEnumerable<Worklog> GetWorkLogsAsync(DateOnly from, DateOnly to, string issueKey, [EnumeratorCancellation] CancellationToken cancellationToken)
 	{
-		// The date range is sent as Unix milliseconds of each day's DateTime, so both bounds are
-		// whatever instant ToDateTime gives for that date.
+		// The date range is sent as Unix milliseconds: from the start of the first day to the start
+		// of the day after the last, so the last day's work logs are included.
 		var jsonString = await _dataAccessApiSender.SendAsync(
 			HttpMethod.Get,
 			$"/rest/api/2/issue/{issueKey}/worklog?" +
 			$"startedAfter={from.ToDateTime().ToUnixTimeMilliseconds()}&" +
-			$"startedBefore={to.ToDateTime().ToUnixTimeMilliseconds()}&expand=properties",
+			$"startedBefore={to.AddDays(1).ToDateTime().ToUnixTimeMilliseconds()}&expand=properties",
 			cancellationToken
 		).ConfigureAwait(false);
 

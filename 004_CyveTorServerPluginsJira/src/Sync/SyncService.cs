@@ -211,8 +211,10 @@ public class SyncService
                 _logger.LogInformation("Jira sync, no issues found with worklogs");
             }
             
+            // The worklogs are read over a range widened by a day; those dated outside the synced
+            // days have no local time to match, so they are left out rather than deleted.
             var allWorklogs = await _dataProvider.GetWorklogsAsync(fromDate, today, issueKeys, cancellationToken)
-                .ToArrayAsync(cancellationToken).ConfigureAwait(false);
+                .Where(t => t.Started.ToDateOnly() >= fromDate && t.Started.ToDateOnly() <= today).ToArrayAsync(cancellationToken).ConfigureAwait(false);
             // If several server users map to the same account id, only the first one is used for
             // that account.
             var cyveTorUserIdsByAccountIds = jiraUserByServerUserId
@@ -225,9 +227,11 @@ public class SyncService
             if (!isCloud)
             {
                 var cyveTorTimeEntriesIds = await _syncedTimeEntriesProvider.GetSyncedTimeEntryIdsAsync(fromDate, today, cancellationToken).ConfigureAwait(false);
-                // On a non-cloud tracker, only worklogs whose ids are recorded as synced are kept.
+                // On a non-cloud tracker, only worklogs whose ids are recorded as synced are kept, and
+                // those of the synced users still marked " [CyveTor]" (added, but not yet recorded).
                 // Every other worklog is left out of the updates.
-                allWorklogs = allWorklogs.Where(t => cyveTorTimeEntriesIds.Contains(t.Id!.Value)).ToArray();
+                allWorklogs = allWorklogs.Where(t => cyveTorTimeEntriesIds.Contains(t.Id!.Value)
+                    || t.Comment?.EndsWith(" [CyveTor]") == true && t.Author != null && cyveTorUserIdsByAccountIds.ContainsKey(t.Author.JiraUserId)).ToArray();
                 //Jira Server doesn't support external ids, so we need to update the time entry comment with the CyveTor tag
                 var notFullySynced = allWorklogs.Where(x => x.Comment?.EndsWith(" [CyveTor]") == true).ToArray();
                 if (notFullySynced.Length != 0)

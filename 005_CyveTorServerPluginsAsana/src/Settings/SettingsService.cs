@@ -404,8 +404,10 @@ public class SettingsService(
             return false;
         }
 
-        // Reads each user's own settings scope. The cost grows with the number of users.
+        // Reads each other user's own settings scope (the current user's own link is no duplicate).
+        // The cost grows with the number of users.
         return (await userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false))
+            .Where(user => user.UserId != userAccessor.User.UserId)
             .Select(user => globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetAsanaUser())
             .Any(userData => userData?.Id == userId);
     }
