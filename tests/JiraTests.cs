@@ -167,13 +167,15 @@ public sealed class JiraTests : RunningServerTests, IAsyncLifetime
         Assert.Equal(5400, _jira.Worklogs[yesterday.Id + 1].TimeSpentSeconds);
     }
 
-    // J59: the user disconnects (the card is gone); removed, the configuration, tags and reports go.
+    // J59: the user connects again (still their own account) and disconnects (the card is gone);
+    // removed, the configuration, tags and reports go.
     [Fact]
     public async Task DisconnectAndRemoveClearTheData()
     {
         await SetUpSyncAsync(false, "user-2");
         await PostAsync("sync", new { });
         await SignInAsync(User, Password);
+        Assert.Equal("/private/connections", await ConnectAsync("oauth", "user-2"));
         Assert.Contains("/ui-api/plugins/jira/disconnect", await Client.GetStringAsync("/ui-api/connections"));
         await PostAsync("disconnect", new { });
         Assert.DoesNotContain("/ui-api/plugins/jira/disconnect", await Client.GetStringAsync("/ui-api/connections"));

@@ -66,12 +66,12 @@ public class CloudDataAccessApi(DataAccessApiSender dataAccessApiSender) : IData
     }
 
     /// <summary>
-    /// Lists work logs on one issue started between the two dates, converted to Unix milliseconds.
+    /// Lists work logs on one issue started on the days between the two dates, converted to Unix milliseconds.
     /// Entries are returned only if one of their properties marks them as created by CyveTor.
     /// </summary>
     public async IAsyncEnumerable<Worklog> GetWorkLogsAsync(DateOnly from, DateOnly to, string? issueKey, [EnumeratorCancellation] CancellationToken cancellationToken)
     {
-        var url = $"/rest/api/3/issue/{issueKey}/worklog?startedAfter={new DateTimeOffset(from.ToDateTime()).ToUnixTimeMilliseconds()}&startedBefore={new DateTimeOffset(to.ToDateTime()).ToUnixTimeMilliseconds()}&expand=properties";
+        var url = $"/rest/api/3/issue/{issueKey}/worklog?startedAfter={new DateTimeOffset(from.ToDateTime()).ToUnixTimeMilliseconds()}&startedBefore={new DateTimeOffset(to.AddDays(1).ToDateTime()).ToUnixTimeMilliseconds()}&expand=properties";
 
         var workLogsJson = await dataAccessApiSender.SendAsync(HttpMethod.Get, url, cancellationToken).ConfigureAwait(false);
         // A not-found response (for example an issue that no longer exists) ends the sequence

@@ -145,7 +145,7 @@ public class DataAccessApiSender
                         "jira.httpErrorNotification",
                         new Dictionary<string, string>
                         {
-                            { "[errorCode]", statusCode.ToString() }
+                            { "[errorCode]", ((int)statusCode).ToString() }
                         }),
                     cancellationToken)
                 .ConfigureAwait(false);

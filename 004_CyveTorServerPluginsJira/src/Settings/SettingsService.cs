@@ -582,11 +582,11 @@ public class SettingsService
 
         var users = await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false);
 
-        var jiraUsersDocuments = users.Select(user =>
+        var jiraUsersDocuments = users.Where(user => user.UserId != _userAccessor.User.UserId).Select(user =>
             _globalAppSettings.GetSnapshot(SettingsScopes.UserOnly(user.UserId)).GetJiraUser(_ie));
 
-        // A Jira account already linked to any server user blocks a second link. The caller then
-        // gets false and nothing is saved.
+        // A Jira account already linked to any other server user blocks a second link. The caller
+        // then gets false and nothing is saved.
         return jiraUsersDocuments.Any(userData => userData?.AccountId == newJiraUser.JiraUserId);
     }
 
