@@ -61,7 +61,7 @@ public sealed class JiraTests : RunningServerTests, IAsyncLifetime
     {
         await Client.GetAsync($"{_stubUrl}/login?user={Uri.EscapeDataString(accountId)}");
         var response = await Client.GetAsync("/ui-api/plugins/jira/" + action);
-        return response.RequestMessage!.RequestUri!.AbsolutePath;
+        return response.RequestMessage!.RequestUri!.PathAndQuery;
     }
 
     private async Task SaveSettingsAsync(bool syncToJira)
