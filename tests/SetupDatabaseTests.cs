@@ -68,17 +68,17 @@ public class SetupDatabaseTests
     }
 
     // J4: new PostgreSQL databases from the administrator's credentials, owned by the application
-    // login, which the settings file then names.
+    // login, which the settings file then names; a password with ";" stays one value.
     [Fact]
     public async Task NewPostgreSqlDatabasesAreCreatedFromAdministratorCredentials()
     {
-        var info = NewConnectionInfo("app-secret");
+        var info = NewConnectionInfo("app;secret");
 
         Assert.Equal(Urls.Index(), await _handler.HandleCreateDatabaseAndGetNavigationUrl(info, "postgres", AdminPassword));
 
         Assert.True(_initializer.IsInitialized);
         Assert.Equal("PostgreSql", _settingsFile.GetSnapshot().GetDatabaseProvider());
-        Assert.Contains("User Id=cyvetoruser", _settingsFile.GetSnapshot().Get<string>("reporting.database.connectionString"));
+        Assert.Equal("cyvetoruser", new NpgsqlConnectionStringBuilder(_settingsFile.GetSnapshot().Get<string>("reporting.database.connectionString")).Username);
         Assert.Equal(DatabaseState.UpToDate, await _stateReader.GetAsync());
     }
 

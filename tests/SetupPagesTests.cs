@@ -9,15 +9,20 @@ using Microsoft.JSInterop;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.General;
 using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.Setup.DatabaseConnectionHandling;
+using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
+using Oblatix.CyveTor.Server.Setup.DatabaseHandling.Sqlite;
 using Oblatix.CyveTor.Server.Setup.Pages;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Administrators;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Authentication;
+using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Database;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Language;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.PortNumber;
 using Oblatix.CyveTor.Server.TranslationServices;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Databases;
+using Oblatix.CyveTor.Shared.Databases.Sql;
 using Oblatix.CyveTor.Shared.Startup;
 using Oblatix.CyveTor.Shared.StartupServices;
 
@@ -55,7 +60,15 @@ public class SetupPagesTests
             .AddSingleton(new TranslationCache(appSettings))
             .AddSingleton<LanguagesEnumerator>()
             .AddSingleton<ISetupDatabaseServiceProvider>(_initializer)
+            .AddSingleton<ISetupDatabaseServiceProviderInitializer>(_initializer)
+            .AddSingleton(appSettings)
+            .AddSingleton(new DatabaseServiceProviderFactory(appSettings))
+            .AddSingleton<DatabaseStateReader>()
+            .AddSingleton<SqliteDatabaseConnectionHandler>()
+            .AddSingleton<DatabaseConnectionHandler>()
+            .AddScoped<DatabaseSetupState>()
             .AddSingleton<IObservable<LoadingContextChanged>>(loading)
+            .AddSingleton<IObserver<LoadingContextChanged>>(loading)
             .AddSingleton<NavigationManager>(_navigationManager)
             .AddSingleton<IJSRuntime, NoJsRuntime>();
         var serviceProviderFactory = new CyveTorServiceProviderFactory();
@@ -103,16 +116,39 @@ public class SetupPagesTests
         Assert.Contains("admin@example.com", _renderer.Text());
     }
 
-    // J9: the port page writes "web.host.portNumber", which the next start listens on.
+    // J9: the port page writes "web.host.portNumber", which the next start listens on; a number
+    // that is no port is refused. The summary reports the fallback 8080 as the default.
     [Fact]
     public async Task PortNumberPageWritesThePort()
     {
+        var summary = new PortNumberConfigSummary(new TranslationCache(new GlobalAppSettings(_settingsFile)), _settingsFile);
+        Assert.True((await summary.GetViewModelAsync(CancellationToken.None)).IsDefaultValue);
         await _renderer.RenderAsync<PortNumber>();
+        await _renderer.RaiseAsync("onchange", new ChangeEventArgs { Value = "0" }, "input", "placeholder", "8080");
+        await _renderer.RaiseAsync("onchange", new ChangeEventArgs { Value = "70000" }, "input", "placeholder", "8080");
+        await _renderer.RaiseAsync("onclick", new MouseEventArgs(), "button", "class", "btn btn-green-fill");
+        Assert.Equal(8080, new WebHostConfiguration(_settingsFile.GetSnapshot()).PortNumber);
+
         await _renderer.RaiseAsync("onchange", new ChangeEventArgs { Value = "8095" }, "input", "placeholder", "8080");
         await _renderer.RaiseAsync("onclick", new MouseEventArgs(), "button", "class", "btn btn-green-fill");
 
         Assert.Equal(8095, new WebHostConfiguration(_settingsFile.GetSnapshot()).PortNumber);
         Assert.Equal("http://localhost/" + Urls.Index(), _navigationManager.Uri);
+        Assert.False((await summary.GetViewModelAsync(CancellationToken.None)).IsDefaultValue);
+    }
+
+    // J3: choosing SQLite again over a database of a newer version fails, and the page says why.
+    [Fact]
+    public async Task DatabaseProvidersPageShowsWhyTheProviderFailed()
+    {
+        var reports = new SqliteDatabaseProvider().GetDatabase(_settingsFile.GetSnapshot().GetConnectionInfo(DatabaseTypes.Reports));
+        await reports.ExecuteAsync("UPDATE SchemaInfo SET Version = 99", CancellationToken.None);
+
+        await _renderer.RenderAsync<DatabaseProviders>();
+        await _renderer.RaiseAsync("onchange", new ChangeEventArgs { Value = "SQLite" }, "select");
+        await _renderer.RaiseAsync("onclick", new MouseEventArgs(), "button", "class", "btn btn-green-fill order-4");
+
+        Assert.Equal("http://localhost/error?message=The database was created by a newer version of CyveTor Server.&returnUrl=databaseProviders", _navigationManager.Uri);
     }
 
     // J6: the authentication page writes "CyveTor", and Windows by removing the key.

@@ -89,7 +89,8 @@ public class SetupDatabaseServiceProviderInitializer : ISetupDatabaseServiceProv
             if (!IsInitialized) return;
             var databaseInitializationService = this.GetRequiredService<DatabaseInitializationService>();
             await databaseInitializationService.UninitializeAsync(cancellationToken).ConfigureAwait(false);
-            // The provider is dropped without being disposed here.
+            // The provider is disposed with its services and connections, then dropped.
+            (_serviceProvider as IDisposable)?.Dispose();
             _serviceProvider = null;
         }
     }

@@ -14,7 +14,7 @@ namespace Oblatix.CyveTor.Server.Setup.Pages.Index;
 
 [Authorize(Roles = "Admin")]
 [Route("/")]
-public partial class Index : ComponentBase
+public partial class Index : ComponentBase, IDisposable
 {
     [Inject] public ISetupDatabaseServiceProvider SetupDatabaseServiceProvider { get; set; }
     [Inject] public NavigationManager NavigationManager { get; set; }
@@ -29,6 +29,7 @@ public partial class Index : ComponentBase
     public ConfigSummaryViewModel[] ConfigSummaryViewModel = [];
     public bool IsLoading;
     public string LoadingText;
+    private IDisposable _loadingSubscription;
 
     protected override async Task OnInitializedAsync()
     {
@@ -40,7 +41,7 @@ public partial class Index : ComponentBase
 
         try
         {
-            LogObservable.Subscribe(OnLoadingContextChanged);
+            _loadingSubscription = LogObservable.Subscribe(OnLoadingContextChanged);
             Translation = await TranslationCache.GetTranslationAsync();
             var summaries = new List<ConfigSummaryViewModel>();
             foreach (var configSummary in ConfigSummaries)
@@ -94,4 +95,6 @@ public partial class Index : ComponentBase
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender) => await JsRuntime.InvokeVoidAsync("createLucideIcons");
+
+    public void Dispose() => _loadingSubscription?.Dispose();
 }

@@ -13,7 +13,7 @@ namespace Oblatix.CyveTor.Server.Setup.Pages.Layouts;
 /// title, description, child content, then footer buttons. Pressing Enter anywhere inside runs
 /// OnOk.
 /// </summary>
-public class SettingsLayout : ComponentBase
+public class SettingsLayout : ComponentBase, IDisposable
 {
     /// <summary>
     /// Attribute stamped on every element so the component's scoped CSS selectors match. It has to
@@ -79,12 +79,12 @@ public class SettingsLayout : ComponentBase
     [Inject] public IJSRuntime JsRuntime { get; set; } = null!;
     public Translation? Translation;
     public string? LoadingText;
+    private IDisposable? _loadingSubscription;
 
     protected override async Task OnInitializedAsync()
     {
-        // The returned subscription is not kept, so this component keeps receiving loading text
-        // for as long as the observable holds it.
-        LogObservable.Subscribe(OnLoadingContextChanged);
+        // The subscription is kept so that Dispose ends it when the page leaves.
+        _loadingSubscription = LogObservable.Subscribe(OnLoadingContextChanged);
         Translation = await TranslationCache.GetTranslationAsync(false, CancellationToken.None);
         await base.OnInitializedAsync();
     }
@@ -105,6 +105,8 @@ public class SettingsLayout : ComponentBase
             await OnOk();
         }
     }
+
+    public void Dispose() => _loadingSubscription?.Dispose();
 
     public void OnLoadingContextChanged(LoadingContextChanged loadingContextChanged)
     {

@@ -24,9 +24,8 @@ public class SetupAdministrationService
     /// </summary>
     public async Task<string[]> GetAdministratorsAsync(CancellationToken cancellationToken)
     {
-        // This query ignores the caller's token and always runs to completion.
         var userIds = await _setupDatabaseServiceProvider.GetRequiredService<ServerRoleDatabase>()
-            .GetServerRoleMembersAsync(new(ResourceKey.Server, ServerRole.Administrator.ServerRoleId), CancellationToken.None)
+            .GetServerRoleMembersAsync(new(ResourceKey.Server, ServerRole.Administrator.ServerRoleId), cancellationToken)
             .ConfigureAwait(false);
         var administrators = await _setupDatabaseServiceProvider.GetRequiredService<IUserDatabase>()
             .GetAsync(UserDatabaseQuery.All.WithUserIds(userIds), cancellationToken)

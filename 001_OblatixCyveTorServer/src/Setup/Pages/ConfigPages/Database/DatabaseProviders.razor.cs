@@ -1,5 +1,6 @@
 using Oblatix.CyveTor.Server.Setup.DatabaseConnectionHandling;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
+using Oblatix.CyveTor.Server.Setup.ErrorMessageHandling;
 using Oblatix.CyveTor.Server.Setup.Pages.Layouts;
 using Oblatix.CyveTor.Server.TranslationServices;
 using Oblatix.CyveTor.Shared;
@@ -77,9 +78,10 @@ public partial class DatabaseProviders : ComponentBase
         }
         catch (Exception e)
         {
-            // Errors are only logged. The page stays put, and the loading flag is reset below so
-            // the form can be used again.
+            // Errors are logged and shown on the error page, which links back to this page; the
+            // loading flag is reset below so the form can be used again.
             Logger.LogError(e, (string)null);
+            NavigationManager.NavigateTo(Urls.Error(e.GetMessage(Translation), Urls.DatabaseProviders()));
         }
 
         IsLoading = false;

@@ -59,7 +59,7 @@ public class Https : ComponentBase
         {
             // Reads the local machine store opened read-only; every certificate in it is listed,
             // not only ones usable for server authentication.
-            var store = new X509Store(StoreLocation.LocalMachine);
+            using var store = new X509Store(StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
             Certificates = store.Certificates.Select(certificate => new CertificateOption
             {
@@ -158,9 +158,12 @@ public class Https : ComponentBase
                 };
                 cmd.Start();
                 cmd.BeginOutputReadLine();
-                // The collected show output is not read after the process exits.
+                // The binding counts only when the show output lists the chosen certificate's hash.
                 await cmd.WaitForExitAsync(CancellationToken.None);
+                var bound = cmd.ExitCode == 0 && certOutputBuilder.ToString().Contains(certificateHash, StringComparison.OrdinalIgnoreCase);
                 cmd.Dispose();
+                if (!bound)
+                    throw new InvalidOperationException($"The certificate could not be bound to port {port}. {certOutputBuilder.ToString().Trim()}");
             }
 
             NavigationManager.NavigateTo(Urls.Index(), forceLoad: false);
@@ -192,6 +195,8 @@ public class Https : ComponentBase
                 WorkingDirectory = workingDir
             }
         };
+        // Only a Process made here is disposed; one passed in stays the caller's.
+        using var createdProcess = process == null ? cmd : null;
         cmd.Start();
         cmd.WaitForExit();
     }

@@ -27,7 +27,11 @@ public class InstallAsServiceConfigSummary : IConfigSummary
   {
     // The service list is queried each time the view model is built, so the card shows the current
     // state rather than a cached one.
-    var service = ServiceController.GetServices().FirstOrDefault(a => a.ServiceName == "CyveTor Server");
+    var services = ServiceController.GetServices();
+    var service = services.FirstOrDefault(a => a.ServiceName == "CyveTor Server");
+    // Only whether the service exists is used below, so every controller is released here.
+    foreach (var controller in services)
+      controller.Dispose();
     var translation = await _translationCache.GetTranslationAsync(cancellationToken: cancellationToken);
 
     return new ConfigSummaryViewModel(

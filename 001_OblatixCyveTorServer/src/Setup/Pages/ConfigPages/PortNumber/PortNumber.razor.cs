@@ -60,15 +60,15 @@ public class PortNumber : ComponentBase
   private bool _setFirewall;
 
   /// <summary>
-  /// The setter keeps a new value only if it parses as an int. Anything else leaves the previous
-  /// text unchanged, so typing "80a" keeps "8080".
+  /// The setter keeps a new value only if it parses as a port number, 1 to 65535. Anything else
+  /// leaves the previous text unchanged, so typing "80a" or "70000" keeps "8080".
   /// </summary>
   private string PortInput
   {
     get => _portInput;
     set
     {
-      if (int.TryParse(value, out _))
+      if (int.TryParse(value, out var port) && port is >= 1 and <= 65535)
         _portInput = value;
     }
   }
@@ -86,8 +86,8 @@ public class PortNumber : ComponentBase
 
     Translation = await TranslationCache.GetTranslationAsync();
     var portSetting = SettingsFileUpdater.GetSnapshot().Get<string>("web.host.portNumber");
-    // This goes through the setter, so a missing or non-numeric stored value keeps the "8080"
-    // default.
+    // This goes through the setter, so a missing, non-numeric or out-of-range stored value keeps
+    // the "8080" default.
     PortInput = portSetting;
 
     IsLoading = false;
@@ -131,6 +131,7 @@ public class PortNumber : ComponentBase
   {
     // /K keeps cmd running after the command, and the trailing "& exit" closes it so WaitForExit
     // can return.
+    var passedProcess = process;
     process ??= new Process
     {
       StartInfo = new ProcessStartInfo
@@ -146,6 +147,8 @@ public class PortNumber : ComponentBase
     };
 
     var processHandle = process;
+    // Only a Process made here is disposed; one passed in stays the caller's.
+    using var createdProcess = passedProcess == null ? processHandle : null;
 
     processHandle.Start();
     // This blocks the calling thread, here the OK handler, until the elevation prompt and the
