@@ -63,12 +63,14 @@ public sealed class LeaveTests : RunningServerTests
         Assert.Equal(["leave.approvedNotification"], await NotificationKeysAsync(_user));
 
         await Get<DocumentDatabase>().SaveAsync("AnnualLeaves", "1", new AnnualLeave(1, _user.UserId, 2026, 20), CancellationToken.None);
+        // Over the year's end: only its 4 work days of 2026 count.
+        await RequestLeaveAsync("2026-12-28", "2027-01-05");
         await UpdateSettingsAsync(updater => updater.Update("leave.annualLeaveAllowanceEnabled", true));
         var item = (await SendAsync("GetAnnualLeaveSummaryRequest", new { year = 2026 })).GetProperty("items").EnumerateArray()
             .Single(a => a.GetProperty("user").GetProperty("userId").GetInt32() == _user.UserId);
-        Assert.Equal(5m, item.GetProperty("totalDays").GetDecimal());
-        Assert.Equal(5m, item.GetProperty("leaveDays")[0].GetProperty("days").GetDecimal());
-        Assert.Equal(15m, item.GetProperty("annualLeaveRemaining").GetProperty("remaining").GetDecimal());
+        Assert.Equal(9m, item.GetProperty("totalDays").GetDecimal());
+        Assert.Equal(9m, item.GetProperty("leaveDays")[0].GetProperty("days").GetDecimal());
+        Assert.Equal(11m, item.GetProperty("annualLeaveRemaining").GetProperty("remaining").GetDecimal());
     }
 
     // J52: a denied request is deleted and the user told with the notes; an approved leave's

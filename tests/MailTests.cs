@@ -152,6 +152,9 @@ public sealed class MailTests : RunningServerTests, IAsyncLifetime
         await Get<CategoryDatabase>().SaveAsync(new CategoryModel(1, "Writing"), CancellationToken.None);
         await Get<LeaveDatabase>().SaveAsync(Leave.CreateNew(admin.UserId, 1, new(2026, 3, 16), new(2026, 3, 17), LeaveApprovalStatus.ApprovalNotRequired,
             DayFractionType.FullDay, null), CancellationToken.None);
+        // On leave today too: the later leave is still reported.
+        await Get<LeaveDatabase>().SaveAsync(Leave.CreateNew(admin.UserId, 1, new(2026, 3, 13), new(2026, 3, 13), LeaveApprovalStatus.ApprovalNotRequired,
+            DayFractionType.HalfDay, null), CancellationToken.None);
         await StartRelayAsync(("mailing.enabled", true), ("general.timeZoneId", "UTC"),
             ("workTime.expectedWorkHours", new WorkTimeExpectedWorkHours(true, 8)),
             ("emailReporting.reports", new[] { new EmailReportSettings(1, team.TeamId, [admin.UserId], true, false, false, false, new TimeSpan(17, 0, 0),
@@ -167,7 +170,7 @@ public sealed class MailTests : RunningServerTests, IAsyncLifetime
         Assert.Equal("Daily report of Support, 2026-03-13", mail.GetProperty("subject").GetString());
         var content = Content(mail);
         foreach (var figure in new[] { "<td>Work time</td><td>3:00</td><td>8:00</td>", "<td>Productive</td><td>100%</td><td>100%</td>", "<td>Writing</td><td>100%</td>",
-                     "<td>Admin</td><td>3:00</td><td>8:00</td><td>-5:00</td>", $"<td>Admin</td><td>{new DateOnly(2026, 3, 16):D} - {new DateOnly(2026, 3, 17):D}</td>" })
+                     "<td>Admin</td><td>3:00</td><td>4:00</td><td>-1:00</td>", $"<td>Admin</td><td>{new DateOnly(2026, 3, 16):D} - {new DateOnly(2026, 3, 17):D}</td>" })
             Assert.Contains(figure, content);
         Assert.Contains(Get<IEnumerable<IStartupService>>(), a => a is ReportsEmailSenderStartupService);
     }

@@ -118,7 +118,7 @@ public sealed class WorkTimeReportsTests : RunningServerTests
     }
 
     // J48: the start/end report averages the user's days with activity and counts the late and
-    // early ones; the details give each day.
+    // early ones; the details give each day, for both users their average active time.
     [Fact]
     public async Task StartEndReportCountsLateAndEarlyDays()
     {
@@ -130,6 +130,8 @@ public sealed class WorkTimeReportsTests : RunningServerTests
         var tuesday = (await SendAsync("GetStartEndDetailsRequest", Range())).GetProperty("items")[1];
         Assert.Equal((36000, 7 * 3600, -3600), (tuesday.GetProperty("startTime").GetInt32(), tuesday.GetProperty("duration").GetInt32(),
             tuesday.GetProperty("durationDiff").GetInt32()));
+        var monday = (await SendAsync("GetStartEndDetailsRequest", Range(new[] { _user.UserId.ToString(), _admin.UserId.ToString() }))).GetProperty("items")[0];
+        Assert.Equal(9 * 3600, monday.GetProperty("averageActiveTime").GetInt32());
     }
 
     // J49: the team dashboard lists the user's late day, short days, missing day, the leave and

@@ -267,10 +267,10 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail.Team.Daily.Report
 
             var todayDayWorkSummary = userDayWorkSummaries.SingleOrDefault(summary => summary.Date == _today);
 
-            // If the user is on leave today, the next leave day is the first later day with a
-            // different leave type id, so a leave that is already running is not reported again;
+            // If the user is on leave today, the next leave day is the first later day with leave
+            // that no leave already running today covers, so that leave is not reported again;
             // otherwise it is the first later day with any leave.
-            var nextLeaveDaySummary = todayDayWorkSummary?.LeaveType == null ? userDayWorkSummaries.FirstOrDefault(summary => summary.Date > _today && summary.LeaveType != null) : userDayWorkSummaries.FirstOrDefault(summary => summary.Date > _today && summary.LeaveType?.Id != todayDayWorkSummary.LeaveType.Id);
+            var nextLeaveDaySummary = todayDayWorkSummary?.LeaveType == null ? userDayWorkSummaries.FirstOrDefault(summary => summary.Date > _today && summary.LeaveType != null) : userDayWorkSummaries.FirstOrDefault(summary => summary.Date > _today && summary.LeaveType != null && !_leaves.Any(l => l.UserId == userId && l.From <= _today && l.To >= summary.Date));
 
             if (nextLeaveDaySummary == null)
             {

@@ -90,9 +90,9 @@ public class StartEndDetails
                     item!.StartTime = startTimeSeconds;
                     item.EndTime = endTimeSeconds;
 
-                    // Active time is summed across all summaries of the day, not averaged, despite
-                    // the property name.
-                    item.AverageActiveTime = (int)groupSummary.Sum(tm => (long)tm.ActiveTime);
+                    // Active time is averaged over the summaries of the day with active time, as
+                    // the start and end times are.
+                    item.AverageActiveTime = (int)groupSummary.Where(tm => tm.ActiveTime > Oblatix.CyveTor.Shared.Time.TimeSpanSeconds.Zero).Average(tm => (long)tm.ActiveTime);
 
                     item.ExpectedStartTime = userRequiredPresence.FromTotalSeconds;
                     item.ExpectedEndTime = userRequiredPresence.ToTotalSeconds;

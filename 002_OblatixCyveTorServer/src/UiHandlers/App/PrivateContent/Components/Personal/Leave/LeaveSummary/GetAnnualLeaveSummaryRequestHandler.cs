@@ -100,14 +100,14 @@ public class GetAnnualLeaveSummaryRequestHandler(
         .Where(x => LeaveUserHelper.ShouldDisplayUser(isArchived: x.User.ActiveStatus == UserActiveStatus.Archived, isExpanded: false, isUserWithLeaves: x.Leaves != null))
         .Select(x =>
         {
-            // Work days per leave are weighted by the day fraction. For example, 5 work days with
-            // a fraction value of 0.5 count as 2.5, and the results are summed per leave type. A
-            // user with no leaves gets an empty array.
+            // Work days per leave within the year are weighted by the day fraction. For example, 5
+            // work days with a fraction value of 0.5 count as 2.5, and the results are summed per
+            // leave type. A user with no leaves gets an empty array.
             var leaveWithUserForGetTotalWorkDaysPerType = x.Leaves?
                 .GroupBy(l => l.LeaveType)
                 .Select(g => new LeaveByTypeTotalWorkDays(
                     g.Key,
-                    g.Sum(l => (decimal)rangeService.GetWorkDays(l.From, l.To).Length * l.DayFractionType.ToDayFractionValue())))
+                    g.Sum(l => (decimal)rangeService.GetWorkDays(l.From > from ? l.From : from, l.To < to ? l.To : to).Length * l.DayFractionType.ToDayFractionValue())))
                 .ToArray() ?? Array.Empty<LeaveByTypeTotalWorkDays>();
 
             return new
