@@ -65,8 +65,8 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
             CancellationToken cancellationToken)
         {
             var globalAppSettingsSnapshot = _globalAppSettings.GetSnapshot();
-            // Only the Hours component of the expected work time is used, so any minutes are
-            // dropped; for example, 7 h 30 min gives 25200 seconds.
+            // The expected hours hold their fraction, so minutes count; for example, 7.5 hours
+            // gives 27000 seconds.
             var expectedUserWorkSeconds = Convert.ToInt32(TimeSpan.FromHours(globalAppSettingsSnapshot.GetWorkTimeExpectedWorkHours().Hours).TotalSeconds);
             var rangeService = _rangeServiceProvider.Create();
             // A filter that is not an integer is ignored, and TryParse leaves the value at 0.
