@@ -27,16 +27,16 @@ public class DataAccessApi(IHttpClientFactory httpClientFactory, GlobalAppSettin
     /// <summary>
     /// The tasks with these names.
     /// </summary>
-    public Task<ScoroTaskDto[]> GetTasksForProjectsAsync(string[] names, int page, CancellationToken cancellationToken)
+    public Task<ScoroTaskDto[]> GetTasksByNamesAsync(string[] names, int page, CancellationToken cancellationToken)
         => ListAsync<ScoroTaskDto>("tasks", new { event_name = names }, page, cancellationToken);
 
     /// <summary>
     /// The tasks completed on or after the day.
     /// </summary>
-    public Task<ScoroTaskDto[]> GetTaskAsync(DateOnly? completedAfter, int page, CancellationToken cancellationToken)
+    public Task<ScoroTaskDto[]> GetCompletedTasksAsync(DateOnly? completedAfter, int page, CancellationToken cancellationToken)
         => ListAsync<ScoroTaskDto>("tasks", new { is_completed = true, datetime_completed = new { from = completedAfter } }, page, cancellationToken);
 
-    public Task<ScoroTaskDto[]> GetNotCompletedTaskAsync(int page, CancellationToken cancellationToken)
+    public Task<ScoroTaskDto[]> GetNotCompletedTasksAsync(int page, CancellationToken cancellationToken)
         => ListAsync<ScoroTaskDto>("tasks", new { is_completed = false }, page, cancellationToken);
 
     public Task<ScoroProjectDto[]> GetProjectsAsync(int page, CancellationToken cancellationToken)

@@ -28,7 +28,7 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
             _appSettings = appSettings;
         }
 
-        public async Task<ScoroTask[]> GetTasksForProjectsAsync(string[] projectNames, CancellationToken cancellationToken)
+        public async Task<ScoroTask[]> GetTasksByNamesAsync(string[] taskNames, CancellationToken cancellationToken)
         {
             var taskList = new List<ScoroTask>();
             int newPage = 1;
@@ -39,7 +39,7 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
             {
                 // A null page becomes an empty array. That ends the loop the same way an empty
                 // page does.
-                tasks = (await _dataAccessApi.GetTasksForProjectsAsync(projectNames, newPage, cancellationToken).ConfigureAwait(false))
+                tasks = (await _dataAccessApi.GetTasksByNamesAsync(taskNames, newPage, cancellationToken).ConfigureAwait(false))
                     ?.DistinctBy(x => x.EventId)
                     .ToArray() ?? [];
 
@@ -65,14 +65,14 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
             // earlier than a plain subtraction gives.
             var additionalTasks = _appSettings.GetSnapshot()?.GetScoroSettings()?
                 .ResolvedWithinDays is not int days ? [] : 
-                await DoGetTasksAsync(Clock.Today().AddDays(-days - 1), cancellationToken);
+                await GetCompletedTasksAsync(Clock.Today().AddDays(-days - 1), cancellationToken);
 
             // The two lists are joined without de-duplication, so a task present in both can
             // appear twice.
             return [.. result, .. additionalTasks];
         }
 
-        private async Task<ScoroTask[]> DoGetTasksAsync(DateOnly? completedAfter,
+        private async Task<ScoroTask[]> GetCompletedTasksAsync(DateOnly? completedAfter,
             CancellationToken cancellationToken)
         {
             var taskList = new List<ScoroTask>();
@@ -80,7 +80,7 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
             ScoroTaskDto[] tasks;
             do
             {
-                tasks = await _dataAccessApi.GetTaskAsync(completedAfter, newPage, cancellationToken).ConfigureAwait(false);
+                tasks = await _dataAccessApi.GetCompletedTasksAsync(completedAfter, newPage, cancellationToken).ConfigureAwait(false);
 
                 if (tasks is not null && tasks.Length != 0)
                 {
@@ -101,7 +101,7 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
             ScoroTaskDto[] tasks;
             do
             {
-                tasks = await _dataAccessApi.GetNotCompletedTaskAsync(newPage, cancellationToken).ConfigureAwait(false);
+                tasks = await _dataAccessApi.GetNotCompletedTasksAsync(newPage, cancellationToken).ConfigureAwait(false);
 
                 if (tasks is not null && tasks.Length != 0)
                 {
@@ -117,23 +117,23 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
 
         public async Task<ScoroProject[]> GetAllProjectsAsync(CancellationToken cancellationToken)
         {
-            var taskList = new List<ScoroProject>();
+            var projectList = new List<ScoroProject>();
             int newPage = 1;
-            ScoroProjectDto[] tasks;
+            ScoroProjectDto[] projects;
             do
             {
-                tasks = await _dataAccessApi.GetProjectsAsync(newPage, cancellationToken).ConfigureAwait(false);
+                projects = await _dataAccessApi.GetProjectsAsync(newPage, cancellationToken).ConfigureAwait(false);
 
-                if (tasks is not null && tasks.Length != 0)
+                if (projects is not null && projects.Length != 0)
                 {
-                    taskList.AddRange(tasks.DistinctBy(c => c.ProjectId).Select(ScoroProject.FromDto));
+                    projectList.AddRange(projects.DistinctBy(c => c.ProjectId).Select(ScoroProject.FromDto));
                 }
 
                 newPage++;
             }
-            while (tasks is not null && tasks.Length != 0);
+            while (projects is not null && projects.Length != 0);
 
-            return taskList.ToArray();
+            return projectList.ToArray();
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
         /// </summary>
         public async Task<ScoroTask[]> GetAllNeededTasksAsync(int[] ids, string[] scoroTaskNames, CancellationToken cancellationToken = default)
         {
-            var scoroTasks = await GeTasksByIdsAsync(ids, cancellationToken).ConfigureAwait(false);
+            var scoroTasks = await GetTasksByIdsAsync(ids, cancellationToken).ConfigureAwait(false);
 
             // Tasks with ProjectId 0 are left out here, so they can neither win a name nor block a
             // later lookup by that name.
@@ -200,25 +200,25 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
                 return [.. tasksByName.Values];
             }
             
-            // Only names not already matched by an id lookup go to the project search. Distinct
+            // Only names not already matched by an id lookup go to the name search. Distinct
             // removes exact duplicates only, so names differing just in case can still both be
             // sent.
-            var projectsToFetch = scoroTaskNames
+            var namesToFetch = scoroTaskNames
                 .Where(a => tasksByName.IsNullOrEmpty() || !tasksByName.ContainsKey(a))
                 .Distinct()
                 .ToArray();
 
-            foreach (var fetchedTask in await GetTasksForProjectsAsync(projectsToFetch, cancellationToken).ConfigureAwait(false))
+            foreach (var fetchedTask in await GetTasksByNamesAsync(namesToFetch, cancellationToken).ConfigureAwait(false))
             {
-                // TryAdd keeps a task already found by id when the project search returns one with
-                // the same name. Among the project results, the first one seen for a name wins.
+                // TryAdd keeps a task already found by id when the name search returns one with
+                // the same name. Among the name search results, the first one seen for a name wins.
                 tasksByName.TryAdd(fetchedTask.EventName, fetchedTask);
             }
 
             return [.. tasksByName.Values];
         }
 
-        public async Task<ScoroTask[]> GeTasksByIdsAsync(int[] taskIds, CancellationToken cancellationToken)
+        public async Task<ScoroTask[]> GetTasksByIdsAsync(int[] taskIds, CancellationToken cancellationToken)
         {
 
             var taskList = new List<ScoroTask>();
@@ -248,9 +248,8 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
         public async Task<ScoroTimeEntryDto> CreateTimeEntryAsync(ScoroTimeEntry timeEntry, CancellationToken cancellationToken)
         {
             var entryRequest = ScoroTimeEntryRequest.CreateFromTimeEntry(timeEntry);
-            var result = await _dataAccessApi.CreateTimeEntryAsync(entryRequest,
+            return await _dataAccessApi.CreateTimeEntryAsync(entryRequest,
                 cancellationToken).ConfigureAwait(false);
-            return result;
         }
 
         /// <summary>
@@ -271,8 +270,7 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess
 
         public async Task<UserToken> AuthenticateAsync(string account, string password, CancellationToken cancellationToken)
         {
-            var result = await _dataAccessApi.AuthenticateAsync(account, password, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await _dataAccessApi.AuthenticateAsync(account, password, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task TestApiKeyAuthentication(string companyId, string apiKey, string subDomain,
