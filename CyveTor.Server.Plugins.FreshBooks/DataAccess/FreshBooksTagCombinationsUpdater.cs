@@ -86,9 +86,9 @@ public class FreshBooksTagCombinationsUpdater
 
                 foreach (var user in users)
                 {
-                    var scoredUser = await _userContextFactory.CreateAsync(user.Value, cancellationToken)
+                    var userContext = await _userContextFactory.CreateAsync(user.Value, cancellationToken)
                         .ConfigureAwait(false);
-                    using (_userContextScopeFactory.Create(scoredUser))
+                    using (_userContextScopeFactory.Create(userContext))
                     {
                         var snapshot = _appSettings.GetSnapshot(SettingsScopes.User(user.Key));
                         // Tenants without a FreshBooks refresh token are skipped, because no data

@@ -71,7 +71,7 @@ namespace CyveTor.Server.Plugins.FreshBooks.Reporting
             // Re-keys users by FreshBooks user id so time entries can be matched to both users.
             // ToDictionary throws on a repeated FreshBooks user id, and the indexer throws if a
             // server user id has no matching CyveTor user.
-            var serverUsersByFreshBooksUserId = freshBooksUsersByServerUserId.ToDictionary(x => x.Value.UserId, x => (x.Value, cyveTorUsersWithNameById[x.Key]));
+            var serverUsersByFreshBooksUserId = freshBooksUsersByServerUserId.ToDictionary(x => x.Value.UserId, x => (FreshBooksUser: x.Value, CyveTorUser: cyveTorUsersWithNameById[x.Key]));
             if (!syncReports.IsNullOrEmpty())
             {
                 reportItems.AddRange(syncReports.Select(x =>
@@ -96,8 +96,8 @@ namespace CyveTor.Server.Plugins.FreshBooks.Reporting
                 // old-duration column, the new duration is null, and the sync time is the moment
                 // the item is built.
                 reportItems.AddRange(missing.Select(m => new FreshBooksSyncReportItem(
-                        serverUsersByFreshBooksUserId[m.FreshBooksUserId].Item1,
-                        serverUsersByFreshBooksUserId[m.FreshBooksUserId].Item2,
+                        serverUsersByFreshBooksUserId[m.FreshBooksUserId].FreshBooksUser,
+                        serverUsersByFreshBooksUserId[m.FreshBooksUserId].CyveTorUser,
                         m.Tag,
                         m.ProjectId ?? 0,
                         m.ServiceId,
@@ -110,8 +110,7 @@ namespace CyveTor.Server.Plugins.FreshBooks.Reporting
                     )
                 );
             }
-            var result = reportItems.ToArray();
-            return result;
+            return reportItems.ToArray();
         }
         public async Task<SyncReportItemsModel> GetSyncReportItemsAsync(int id, CancellationToken cancellationToken = default)
         {
@@ -154,7 +153,7 @@ namespace CyveTor.Server.Plugins.FreshBooks.Reporting
     public async Task<SyncReportsModel> GetSyncReportsAsync(CancellationToken cancellationToken = default)
     {
         var reports = await GetAllSyncReportsAsync(cancellationToken).ConfigureAwait(false);
-        if ((reports == null))
+        if (reports == null)
         {
             return new SyncReportsModel(null, Array.Empty<SyncReportModel>());
         }
@@ -223,8 +222,7 @@ namespace CyveTor.Server.Plugins.FreshBooks.Reporting
         // Builds the task label from project, service and billable flag. For example, "Site",
         // "Design" and billable give "Site - Design [Billable]". Without a service it gives just
         // "Site".
-        var result = projectTitle + (service != null ? " - " + service.Name : "") + (billable ? " [Billable]" : "");
-        return result;
+        return projectTitle + (service != null ? " - " + service.Name : "") + (billable ? " [Billable]" : "");
     }
 }
 }

@@ -25,8 +25,8 @@ public class TagDaySummaryReader(ITimelineService timelineService, IActivityRead
         await foreach (var activity in activityReader.GetAsync(query, cancellationToken).ConfigureAwait(false))
         foreach (var tag in activity.GroupList?.Groups.Select(a => a.Key) ?? [])
         {
-            var key = (activity.Timeline.UserId, tag, DateOnly.FromDateTime(activity.StartTime.DateTime));
-            if (key.Item3 >= from && FreshBooksTagFormatter.TryParseTag(tag, out _, out _))
+            var key = (activity.Timeline.UserId, tag, Date: DateOnly.FromDateTime(activity.StartTime.DateTime));
+            if (key.Date >= from && FreshBooksTagFormatter.TryParseTag(tag, out _, out _))
                 durations[key] = durations.GetValueOrDefault(key) + (activity.EndTime.DateTime - activity.StartTime.DateTime);
         }
 
