@@ -25,7 +25,7 @@ public class ActivityReaderCache<T>
         _garbageCollector = new ActivityReaderCacheGarbageCollector(() =>
         {
             _cache.CollectGarbage();
-            return _cache.Capacity == 0;
+            return _cache.Count == 0;
         }, expireAfterAccessDelay);
     }
 

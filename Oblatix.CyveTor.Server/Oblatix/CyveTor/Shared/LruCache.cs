@@ -11,7 +11,7 @@ public class LruCache<TKey, TValue>(int maxItemCount = int.MaxValue, TimeSpan? e
     private readonly LinkedList<(TKey Key, TValue Value, DateTime AccessedAt)> _order = new();
 
     /// <summary>The number of entries held.</summary>
-    public int Capacity
+    public int Count
     {
         get { lock (_nodes) return _nodes.Count; }
     }
