@@ -12,7 +12,7 @@ public static class Profiler
 {
     private static readonly ActivitySource Source = new("CyveTor");
 
-    public static IDisposable Task([CallerMemberName] string name = "") => (IDisposable?)Source.StartActivity(name) ?? Disposable.Empty;
+    public static IDisposable Task([CallerMemberName] string name = "") => Source.StartActivity(name) ?? Disposable.Empty;
 
     /// <summary>
     /// A task that begins a run of its own, such as a timer's (timer runs start without the
