@@ -39,16 +39,16 @@ public partial class UserService : IUserService
 
     public async Task<ServerUser?> DeactivateUserAsync(ServerUser serverUser, CancellationToken cancellationToken)
     {
-        var user = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(serverUser.UserType, serverUser.UserKey), cancellationToken).ConfigureAwait(false);
+        var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(serverUser.UserType, serverUser.UserKey), cancellationToken).ConfigureAwait(false);
         // SingleOrDefault throws if the type and key match more than one user.
-        var user2 = user.SingleOrDefault();
-        if(user2 == null)
+        var user = users.SingleOrDefault();
+        if(user == null)
         {
             // A user that no longer exists yields null rather than an exception.
             return null;
         }
 
-        var updatedUser = user2.Deactivate();
+        var updatedUser = user.Deactivate();
 
         return await _userDatabase.SaveAsync(updatedUser, cancellationToken).ConfigureAwait(false);
     }
@@ -56,31 +56,31 @@ public partial class UserService : IUserService
     public async Task ChangeUserEmailAsync(int userId, string email, CancellationToken cancellationToken)
     {
         using var profiler = Profiler.Task();
-        var user = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds([userId]), cancellationToken).ConfigureAwait(false);
-        var user1 = user.SingleOrDefault();
-        if(user1 == null)
+        var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds([userId]), cancellationToken).ConfigureAwait(false);
+        var user = users.SingleOrDefault();
+        if(user == null)
         {
             throw new NotFoundException($"User with id {userId} could not be found.");
         }
 
-        user1 = user1.UserType switch
+        user = user.UserType switch
         {
-            "CyveTor" => user1.Update(email, user1.Name, new CyveTorUser(email).UserKey, null),
-            "Windows" => user1.Update(user1.Username, user1.DisplayName, user1.UserKey, email),
+            "CyveTor" => user.Update(email, user.Name, new CyveTorUser(email).UserKey, null),
+            "Windows" => user.Update(user.Username, user.DisplayName, user.UserKey, email),
             _ => throw new UserNotFoundException()
         };
 
-        if(user1.Password != null)
+        if(user.Password != null)
         {
             // Both token hashes come from separate Generate calls, so each reset value is
             // independent; this only runs for users that already have a password.
-            user1 = user1.ResetPasswordHard(user1.Password, _tokenGenerator.Generate().HashSHA256(), _tokenGenerator.Generate().HashSHA256());
+            user = user.ResetPasswordHard(user.Password, _tokenGenerator.Generate().HashSHA256(), _tokenGenerator.Generate().HashSHA256());
         }
 
         // The save ignores the caller's cancellation token, so once the e-mail and password
         // changes are built they are always persisted.
-        await _userDatabase.SaveAsync(user1, CancellationToken.None).ConfigureAwait(false);
-        _logger.LogInformation($"User updated: {user1.UserId},{user1.UserKey},{user1.Username}");
+        await _userDatabase.SaveAsync(user, CancellationToken.None).ConfigureAwait(false);
+        _logger.LogInformation($"User updated: {user.UserId},{user.UserKey},{user.Username}");
     }
 
 	public async Task<bool> HasUserSpecificOperation(int currentUserId, ServerUser user, ServerUserOperation serverUserOperation, CancellationToken cancellationToken)

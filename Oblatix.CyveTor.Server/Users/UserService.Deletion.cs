@@ -24,11 +24,11 @@ namespace Oblatix.CyveTor.Server.Users
         {
             using (_ = Profiler.Task("UserService.Delete"))
             {
-                var tmp = await _userDatabase
+                var users = await _userDatabase
                     .GetAsync(UserDatabaseQuery.All.WithUserIds(userId), cancellationToken)
                     .ConfigureAwait(false);
 
-                var user = tmp.SingleOrDefault();
+                var user = users.SingleOrDefault();
 
                 // An unknown or already-deleted user makes Delete a no-op, so repeated calls don't
                 // repeat reference removal.

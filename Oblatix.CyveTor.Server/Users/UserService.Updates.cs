@@ -53,29 +53,29 @@ namespace Oblatix.CyveTor.Server.Users
             {
                 // The direct cast throws InvalidCastException when the source is not a
                 // CyveTorUser.
-                var mt = (CyveTorUser)user;
+                var cyveTorUser = (CyveTorUser)user;
                 // All four values are required; the checks below compare the lock secret and store
                 // the password, token and cookie secret from this object.
-                if (string.IsNullOrEmpty(mt.LockSecret) || string.IsNullOrEmpty(mt.Password) || string.IsNullOrEmpty(mt.Token) || string.IsNullOrEmpty(mt.CookieSecret))
+                if (string.IsNullOrEmpty(cyveTorUser.LockSecret) || string.IsNullOrEmpty(cyveTorUser.Password) || string.IsNullOrEmpty(cyveTorUser.Token) || string.IsNullOrEmpty(cyveTorUser.CookieSecret))
                 {
                     throw new ArgumentException("UnlockUser arguments are missing.");
                 }
                 // This lookup uses CancellationToken.None, so a cancelled request still finishes
                 // the read; only the save below observes cancellationToken.
-                var localUser = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(mt.UserType, mt.UserKey), CancellationToken.None).ConfigureAwait(false)).SingleOrDefault();
+                var localUser = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), CancellationToken.None).ConfigureAwait(false)).SingleOrDefault();
                 // Unknown user, a user with no lock secret, or a wrong secret all give the same
                 // null result, so the caller cannot tell which check failed. The stored lock
                 // secret is kept encoded and is decoded before comparing with the plain value
                 // supplied.
-                if (localUser == null || localUser.LockSecret == null || SecretEncoding.Decode(localUser.LockSecret!) != mt.LockSecret)
+                if (localUser == null || localUser.LockSecret == null || SecretEncoding.Decode(localUser.LockSecret!) != cyveTorUser.LockSecret)
                 {
                     return null;
                 }
-                var passwordHash = _passwordHasher.HashPassword(mt.Password);
+                var passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
                 // The cookie secret and token are stored encoded, while the password is stored
                 // only as a hash.
-                var cookieSecret = SecretEncoding.Encode(mt.CookieSecret!);
-                var token = SecretEncoding.Encode(mt.Token!);
+                var cookieSecret = SecretEncoding.Encode(cyveTorUser.CookieSecret!);
+                var token = SecretEncoding.Encode(cyveTorUser.Token!);
                 var unlockedUser = localUser.Unlock(passwordHash, token, cookieSecret);
                 return await _userDatabase.SaveAsync(unlockedUser, cancellationToken).ConfigureAwait(false);
             }

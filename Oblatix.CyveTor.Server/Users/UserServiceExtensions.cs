@@ -14,7 +14,7 @@ public static class UserServiceExtensions
     /// </summary>
     public static async Task<IReadOnlySet<ServerUserOperation>> GetAllowedOperationsAsync(this IUserService userService, ServerUser user, int currentUserId, CancellationToken cancellationToken = default)
     {
-        var returnValue = await userService.GetAllowedOperationsAsync([user], currentUserId, cancellationToken).ConfigureAwait(false);
-        return returnValue.Single().Value;
+        var allowedOperationsByUserId = await userService.GetAllowedOperationsAsync([user], currentUserId, cancellationToken).ConfigureAwait(false);
+        return allowedOperationsByUserId.Single().Value;
     }
 }

@@ -28,9 +28,7 @@ public class VisibleUsersChecker
 
     public async Task<ServerUser[]> GetAllUsersVisibleToCurrentUserAsync(CancellationToken cancellationToken = default)
     {
-        var returnValue = await GetUsersVisibleToCurrentUserAsync(null, cancellationToken).ConfigureAwait(false);
-
-        return returnValue;
+        return await GetUsersVisibleToCurrentUserAsync(null, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
