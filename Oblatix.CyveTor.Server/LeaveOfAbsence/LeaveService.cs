@@ -61,16 +61,12 @@ public class LeaveService
 
     public async Task<Leave?> GetAsync(int leaveId, CancellationToken cancellationToken = default)
     {
-        var leave = await _leaveDatabase.GetAsync(leaveId, cancellationToken).ConfigureAwait(false);
-
-        return leave;
+        return await _leaveDatabase.GetAsync(leaveId, cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<Leave[]> GetAllAsync(CancellationToken cancellationToken = default)
     {
-        var leaves = await _leaveDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false);
-
-        return leaves;
+        return await _leaveDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<Leave[]> GetAsync(LeaveQuery query, CancellationToken cancellationToken = default)
@@ -90,9 +86,7 @@ public class LeaveService
 
     public async Task<LeaveWithUser[]> GetWithUserAsync(int year, bool approvedOnly, CancellationToken cancellationToken = default)
     {
-        var leaves = await this.GetWithUserAsync(year, _userAccessor.User.UserId, approvedOnly, cancellationToken);
-
-        return leaves;
+        return await this.GetWithUserAsync(year, _userAccessor.User.UserId, approvedOnly, cancellationToken);
     }
 
     public async Task<LeaveWithUser[]> GetWithUserAsync(
@@ -448,9 +442,7 @@ public class LeaveService
 
     public async Task<IReadOnlySet<LeaveOperation>> GetAllowedOperationsAsync(Leave leave, CancellationToken cancellationToken = default)
     {
-        var allowedOperationsByLeaveId = await GetAllowedOperationsAsync(leave, leaveUserId: leave.UserId, cancellationToken).ConfigureAwait(false);
-
-        return allowedOperationsByLeaveId;
+        return await GetAllowedOperationsAsync(leave, leaveUserId: leave.UserId, cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<IReadOnlyDictionary<int, IReadOnlySet<LeaveOperation>>> GetAllowedOperationsByLeaveIdAsync(IReadOnlyList<Leave> leaves, CancellationToken cancellationToken = default)
@@ -597,9 +589,9 @@ public class LeaveService
 
     private async Task AssertOperationAllowedAsync(Leave? leave, int leaveUserId, LeaveOperation operation, CancellationToken cancellationToken)
     {
-        var allowedOperationsByLeaveId = await GetAllowedOperationsAsync(leave, leaveUserId, cancellationToken).ConfigureAwait(false);
+        var allowedOperations = await GetAllowedOperationsAsync(leave, leaveUserId, cancellationToken).ConfigureAwait(false);
 
-        if (allowedOperationsByLeaveId.Contains(operation) is false)
+        if (allowedOperations.Contains(operation) is false)
             throw new InvalidOperationException(
                 $"Operation {operation} is not allowed for leave {leave?.Id} with status {leave?.ApprovalStatus}. " +
                 $"Leave user ID is {leaveUserId}, current user ID is {_userAccessor.User.UserId}.");
@@ -621,7 +613,7 @@ public class LeaveService
                 cancellationToken)
             .ConfigureAwait(false);
 
-        var allowedOperationsByLeaveId = AllowedLeaveOperations.Get(
+        var allowedOperations = AllowedLeaveOperations.Get(
             currentUserId: _userAccessor.User.UserId,
             leaveUserId: leaveUserId,
             usersCanSeeOtherUsersLeaves: globalAppSettingsSnapshot.GetUsersCanSeeOtherUsersLeaves(),
@@ -630,7 +622,7 @@ public class LeaveService
             teamContentEditorCanSkipApproval: await CanCurrentUserSkipApproval().ConfigureAwait(false),
             leaveApprovalRequired: isLeaveApprovalRequired);
 
-        return allowedOperationsByLeaveId;
+        return allowedOperations;
     }
 
     private async Task<Leave?> ExecuteLeaveOperationAsync(
