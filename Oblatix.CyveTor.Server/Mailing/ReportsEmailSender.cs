@@ -141,13 +141,13 @@ public class ReportsEmailSender(
 
                 // A null view model means this period produces no mail.
                 if (viewModel != null) {
-                    var messages = mailGenerator.GenerateMailMessages(
+                    var mail = mailGenerator.GenerateMailMessages(
                         fromAddress,
                         emailReportToSend.Settings.GetRecipients(usersMap).ToArray(),
                         viewModel
                     );
 
-                    messagesWithReport.Add(new MailMessagesWithMailReport(messages, emailReportToSend, period));
+                    messagesWithReport.Add(new MailMessagesWithMailReport(mail, emailReportToSend, period));
                 }
             }
         }

@@ -78,14 +78,14 @@ public class UserAccountMail
         var mail = _mailGenerator.GenerateMailMessages(from, new[] { recipient }, model);
         // Every mail type goes through this one handler, so the log text says activation even for
         // resets.
-        await SendActivationMailWithErrorHandlingAsync(userId, mail, cancellationToken).ConfigureAwait(false);
+        await SendMailWithErrorHandlingAsync(userId, mail, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
     /// Never rethrows. Failures are logged, and if a user id is given, the mail subject is stored
     /// as that user's mail error.
     /// </summary>
-    private async Task SendActivationMailWithErrorHandlingAsync(int? userId, Mail mail, CancellationToken cancellationToken)
+    private async Task SendMailWithErrorHandlingAsync(int? userId, Mail mail, CancellationToken cancellationToken)
     {
         try
         {

@@ -18,57 +18,57 @@ public static class WebMailMapper
     /// </summary>
     public static IEnumerable<(WebMail Mail, MailAddress[] MailAddress)> CreateWebMails(this Mail mail)
     {
-        foreach (var mailAddress in mail.To.Batch(MaxRecipientBatchCount))
+        foreach (var batch in mail.To.Batch(MaxRecipientBatchCount))
             yield return (new WebMail
             {
                 From = mail.From.CreateEmailAddress(),
-                Recipients = mailAddress.Select(a => a.CreateRecipients()).ToArray(),
+                Recipients = batch.Select(a => a.CreateRecipients()).ToArray(),
                 Subject = mail.Subject,
                 Contents = new[] { mail.HtmlContent.CreateHtmlContent() },
                 Attachments = mail.Attachments.Select(a => a.CreateAttachment()).ToArray()
-            }, mailAddress);
+            }, batch);
     }
 
     /// <summary>
     /// Each address gets its own recipients entry with a single To, so recipients in a batch do not
     /// see each other.
     /// </summary>
-    private static WebMailRecipients CreateRecipients(this MailAddress a)
+    private static WebMailRecipients CreateRecipients(this MailAddress mailAddress)
     {
         return new WebMailRecipients
         {
-            To = new[] { a.CreateEmailAddress() }
+            To = new[] { mailAddress.CreateEmailAddress() }
         };
     }
 
-    private static WebMailEmailAddress CreateEmailAddress(this MailAddress a)
+    private static WebMailEmailAddress CreateEmailAddress(this MailAddress mailAddress)
     {
         return new WebMailEmailAddress
         {
-            Email = a.Address,
-            Name = a.DisplayName
+            Email = mailAddress.Address,
+            Name = mailAddress.DisplayName
         };
     }
 
-    private static WebMailContent CreateHtmlContent(this string a)
+    private static WebMailContent CreateHtmlContent(this string html)
     {
         return new WebMailContent
         {
             Type = "text/html",
-            Value = a
+            Value = html
         };
     }
 
 
-    private static WebMailAttachment CreateAttachment(this Attachment a)
+    private static WebMailAttachment CreateAttachment(this Attachment attachment)
     {
         return new WebMailAttachment
         {
-            ContentId = a.ContentId,
-            Content = Convert.ToBase64String(File.ReadAllBytes(a.FileName)),
-            Type = a.ContentType,
-            FileName = a.Name ?? Path.GetFileName(a.FileName),
-            Disposition = a.IsInline ? "inline" : "attachment"
+            ContentId = attachment.ContentId,
+            Content = Convert.ToBase64String(File.ReadAllBytes(attachment.FileName)),
+            Type = attachment.ContentType,
+            FileName = attachment.Name ?? Path.GetFileName(attachment.FileName),
+            Disposition = attachment.IsInline ? "inline" : "attachment"
         };
     }
 }

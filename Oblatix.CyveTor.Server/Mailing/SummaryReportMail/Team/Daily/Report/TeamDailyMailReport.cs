@@ -84,7 +84,7 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail.Team.Daily.Report
 
         public TeamDailyReport GetTeamReportSummary()
         {
-            var userIdleLeaves = new List<TeamReportUserLeave>();
+            var upcomingLeaves = new List<TeamReportUserLeave>();
             var userWorkStatuses = new List<TeamReportUserWorkStatus>();
             var startEndViolations = new List<TeamReportUserStartEndViolation>();
             var workTimeViolations = new List<TeamReportUserWorkTimeViolations>();
@@ -130,21 +130,21 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail.Team.Daily.Report
                 // Work-time and start/end violations are collected for every user, but the leave
                 // lookup stops once three upcoming leaves are found; this check must stay after
                 // the violation checks or later users would lose their violations.
-                if (userIdleLeaves.Count >= 3)
+                if (upcomingLeaves.Count >= 3)
                 {
                     continue;
                 }
 
-                var upcomingLeave = GetUpcomingTeamLeaves(userId, displayName);
+                var upcomingLeave = GetUpcomingLeave(userId, displayName);
 
                 if (upcomingLeave != null)
                 {
-                    userIdleLeaves.Add(upcomingLeave);
+                    upcomingLeaves.Add(upcomingLeave);
                 }
             }
 
             return new TeamDailyReport(
-                UpcomingLeaves: [.. userIdleLeaves],
+                UpcomingLeaves: [.. upcomingLeaves],
                 WorkStatuses: [.. userWorkStatuses],
                 WorkTimeViolations: [.. workTimeViolations.OrderBy(violation => violation.Difference)],
                 StartEndViolations: [.. startEndViolations.OrderBy(violation => violation.LateArrival).ThenBy(violation => violation.EarlyLeave)]);
@@ -258,7 +258,7 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail.Team.Daily.Report
             return new TeamReportUserStartEndViolation(displayName, dayWorkSummary.ArrivedLate ? (TimeOnlyMinutes?)dayWorkSummary.DayInterval?.Start : null, dayWorkSummary.LeftEarly ? (TimeOnlyMinutes?)dayWorkSummary.DayInterval?.End : null);
         }
 
-        private TeamReportUserLeave? GetUpcomingTeamLeaves(int userId, string displayName)
+        private TeamReportUserLeave? GetUpcomingLeave(int userId, string displayName)
         {
             if (!_dayWorkSummariesByUserId.TryGetValue(userId, out var userDayWorkSummaries))
             {
