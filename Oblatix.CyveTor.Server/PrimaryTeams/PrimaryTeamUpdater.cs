@@ -31,9 +31,9 @@ public class PrimaryTeamUpdater
         // Only memberships with no EnvironmentId count, so a user's set here holds the TeamIds of
         // those memberships alone.
         var teamIdsByUserId = teams
-            .SelectMany(a => a.Members, (a, c) => (a, c))
-            .Where(a => a.c.EnvironmentId == null)
-            .GroupBy(a => a.c.UserId, a => a.a.TeamId)
+            .SelectMany(team => team.Members, (team, member) => (team, member))
+            .Where(a => a.member.EnvironmentId == null)
+            .GroupBy(a => a.member.UserId, a => a.team.TeamId)
             .ToDictionary(a => a.Key, a => (IReadOnlySet<int>)a.ToHashSet());
 
         var users = await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false);
@@ -50,26 +50,26 @@ public class PrimaryTeamUpdater
 
     private async Task UpdateUserAsync(
         ServerUser user,
-        IReadOnlySet<int> teams,
+        IReadOnlySet<int> teamIds,
         CancellationToken cancellationToken)
     {
         int? newPrimaryTeamId = user.PrimaryTeamId;
 
         // Fall back to the lowest team ID if the current primary team is not one of the user's teams.
-        if (!user.PrimaryTeamId.HasValue || !teams.Contains(user.PrimaryTeamId.Value))
+        if (!user.PrimaryTeamId.HasValue || !teamIds.Contains(user.PrimaryTeamId.Value))
         {
             // Lowest ID wins, e.g. teams {7, 3, 12} give 3; an empty set yields null through the
             // int? cast.
-            newPrimaryTeamId = teams.Order().Cast<int?>().FirstOrDefault();
+            newPrimaryTeamId = teamIds.Order().Cast<int?>().FirstOrDefault();
         }
 
         if (newPrimaryTeamId != user.PrimaryTeamId)
         {
             // Re-reads the user so a primary team changed since the bulk read is not overwritten;
             // the update runs only if the stored value still matches.
-            var me = await _userDatabase.GetUserAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+            var storedUser = await _userDatabase.GetUserAsync(user.UserId, cancellationToken).ConfigureAwait(false);
 
-            if (me != null && me.PrimaryTeamId == user.PrimaryTeamId)
+            if (storedUser != null && storedUser.PrimaryTeamId == user.PrimaryTeamId)
             {
                 await _userService.SetPrimaryTeamAsync(user.UserId, newPrimaryTeamId, cancellationToken)
                     .ConfigureAwait(false);
