@@ -78,7 +78,7 @@ public class WorkFreeDaysAutomaticLoadService
             return;
         }
         
-        var years = appSettingsSnapshot.GetWorkFreeDaysManualEntryYears();
+        var manualEntryYears = appSettingsSnapshot.GetWorkFreeDaysManualEntryYears();
         var currentYear = Clock.DateTimeUtcNow().Year;
         var currentSpecialWorkDays = appSettingsSnapshot.GetWorkFreeDays().Values
             .GroupBy(a => a.Date.Year)
@@ -92,7 +92,7 @@ public class WorkFreeDaysAutomaticLoadService
         var refreshYears = Enumerable.Range(currentYear, YearRange + 1);
         // Manual-entry years are excluded so hand edits survive; with none, every year in range is
         // refreshed.
-        var yearsToRefresh = years.IsNullOrEmpty() ? refreshYears : refreshYears.Except(years);
+        var yearsToRefresh = manualEntryYears.IsNullOrEmpty() ? refreshYears : refreshYears.Except(manualEntryYears);
         foreach (var year in yearsToRefresh)
         {
             // A year the service returned nothing for keeps its existing days rather than being

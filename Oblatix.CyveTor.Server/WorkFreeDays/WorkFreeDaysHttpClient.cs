@@ -35,8 +35,8 @@ public class WorkFreeDaysHttpClient
     public async Task<WorkFreeDaysCountry[]> GetCountries(CancellationToken cancellationToken)
     {
         using var httpClient = _httpClientFactory.CreateClient();
-        var workFreeDays = await httpClient.GetFromJsonAsync<WorkFreeDayCountryModel[]>($"{Url}/countries", cancellationToken);
-        return workFreeDays == null ? [] : workFreeDays.Select(a => WorkFreeDaysCountry.Create(a.Name, a.CountryCode)).ToArray();
+        var countries = await httpClient.GetFromJsonAsync<WorkFreeDayCountryModel[]>($"{Url}/countries", cancellationToken);
+        return countries == null ? [] : countries.Select(a => WorkFreeDaysCountry.Create(a.Name, a.CountryCode)).ToArray();
     }
 
     /// <summary>
