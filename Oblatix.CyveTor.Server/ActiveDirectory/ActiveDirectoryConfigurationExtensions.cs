@@ -12,8 +12,7 @@ public static class ActiveDirectoryConfigurationExtensions
     public static ContainerBuilder RegisterActiveDirectory(this ContainerBuilder builder)
     {
         // On Windows the directory API is the machine's forest; elsewhere it is the one a loaded
-        // plug-in registers (such as the stand-in in stubs/ActiveDirectory), and resolving it
-        // fails while no plug-in does.
+        // plug-in registers, and resolving it fails while no plug-in does.
         if (OperatingSystem.IsWindows()) {
             builder.RegisterType<WindowsActiveDirectoryApi>().As<IActiveDirectoryApi>().SingleInstance();
         }
