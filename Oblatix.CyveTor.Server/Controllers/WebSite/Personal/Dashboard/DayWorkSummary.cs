@@ -91,7 +91,7 @@ public record DayWorkSummary(
 
         // On a half-day leave the expected time is scaled by the day fraction and floored to whole
         // seconds; for example 28800 s with a fraction of 0.5 gives 14400 s.
-        var expectedWorkDayWorkTime1 = !calculateExpectedWorkTime ? TimeSpanSeconds.Zero :
+        var expectedWorkTime = !calculateExpectedWorkTime ? TimeSpanSeconds.Zero :
             isHalfDay ? TimeSpanSeconds.FromSeconds(
                     (int)Math.Floor((int)expectedWorkDayWorkTime * leaveDay!.DayFractionType.ToDayFractionValue())
                 ) :
@@ -99,12 +99,12 @@ public record DayWorkSummary(
 
         // Required presence applies only on days with expected work time, and never on a half-day
         // leave, so ArrivedLate and LeftEarly stay false on those days.
-        var workDayRequiredPresence1 = calculateExpectedWorkTime ? isHalfDay ? null : workDayRequiredPresence : null;
+        var requiredPresence = calculateExpectedWorkTime ? isHalfDay ? null : workDayRequiredPresence : null;
 
-        var activeTime1 = GetActiveTime(activeTimes);
+        var activeTime = GetActiveTime(activeTimes);
         var dayInterval = GetDayInterval(activeTimes, dayStartShift);
-        var workTime = GetWorkTime(activeTimeSource, dayInterval, activeTime1);
-        var awayTime = GetAwayTime(dayInterval, activeTime1);
+        var workTime = GetWorkTime(activeTimeSource, dayInterval, activeTime);
+        var awayTime = GetAwayTime(dayInterval, activeTime);
         var computerUsageActiveDayInterval = GetDurationInterval(computerUsageActiveTimes);
 
         var computerUsageDayDuration = GetDuration(computerUsageActiveDayInterval);
@@ -119,7 +119,7 @@ public record DayWorkSummary(
         }
         else
         {
-            var taggedTimeOutsideComputerUsageIntervalsTime = taggedTimes
+            var taggedTimeInsideComputerUsageInterval = taggedTimes
                 .Select(tt => tt.Intersect(computerUsageActiveDayInterval, dayStartShift))
                 .Where(i => i != null)
                 .Cast<TimeOnlyInterval>()
@@ -128,7 +128,7 @@ public record DayWorkSummary(
             // Untagged time is the computer-usage span minus the tagged time that falls inside
             // that span. Intersecting first keeps tagged time outside the span from being
             // subtracted.
-            untaggedTime = computerUsageDayDuration - taggedTimeOutsideComputerUsageIntervalsTime;
+            untaggedTime = computerUsageDayDuration - taggedTimeInsideComputerUsageInterval;
         }
 
         return new DayWorkSummary(
@@ -139,11 +139,11 @@ public record DayWorkSummary(
             isAfterFirstActivityTime,
             workTime,
             calculateExpectedWorkTime,
-            expectedWorkDayWorkTime1,
+            expectedWorkTime,
             untaggedTime,
             computerUsageDayDuration,
             awayTime,
-            workDayRequiredPresence1,
+            requiredPresence,
             activeTimes,
             taggedTimes,
             dayInterval
@@ -180,9 +180,9 @@ public record DayWorkSummary(
             .Select(date => new
             {
                 Date = date,
-                WorkFreeDate = workSettings.WorkFreeDays.GetValueOrDefault(date),
+                WorkFreeDay = workSettings.WorkFreeDays.GetValueOrDefault(date),
                 AdditionalWorkDay = workSettings.AdditionalWorkDays.GetValueOrDefault(date),
-                LeaveType = workSettings.Leaves.GetValueOrDefault(date),
+                LeaveDay = workSettings.Leaves.GetValueOrDefault(date),
                 ActiveTimes = TrimByHoursOfDay(
                     activeTimesByDay.GetValueOrDefault(date),
                     hoursOfDay,
@@ -203,9 +203,9 @@ public record DayWorkSummary(
             })
             .Select(x => Create(
                 x.Date,
-                x.WorkFreeDate,
+                x.WorkFreeDay,
                 x.AdditionalWorkDay,
-                x.LeaveType,
+                x.LeaveDay,
                 x.IsAfterFirstActivityTime,
                 x.IsBeforeLastActivityTime,
                 isUserArchived,
@@ -301,10 +301,10 @@ public record DayWorkSummary(
         {
             // A zero-length interval is read as a full 24-hour day (86400 s), so an interval whose
             // end equals its start counts as the whole day, not as nothing.
-            return new TimeSpanSeconds(86400L);
+            return new TimeSpanSeconds(TimeOnlySeconds.SecondsInDay);
         }
-        // An end before the start is left to TimeSpanSeconds subtraction; no wrap past midnight is
-        // applied here.
+        // An end before the start wraps past midnight: TimeOnlySeconds subtraction counts forward
+        // from the start to the end.
         return end - start;
     }
 
