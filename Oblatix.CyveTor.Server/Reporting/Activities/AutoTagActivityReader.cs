@@ -67,20 +67,20 @@ public class AutoTagActivityReader
             .FirstOrDefault(t => t.Schema.Type.Name == "CyveTor/Tags")
             ?.TimelineKey;
 
-        Dictionary<AutoTagRuleTimeline, string[]> _timelineKeysByRuleTimeline = new();
+        Dictionary<AutoTagRuleTimeline, string[]> timelineKeysByRuleTimeline = new();
 
         // Memoizes the schema-name match per rule timeline, because both the dependency lookup and
         // the tag service call this function.
         string[] GetMatchingTimelineKeys(AutoTagRuleTimeline ruleTimeline)
         {
-            if (!_timelineKeysByRuleTimeline.TryGetValue(ruleTimeline, out var timelineKeys))
+            if (!timelineKeysByRuleTimeline.TryGetValue(ruleTimeline, out var timelineKeys))
             {
                 timelineKeys = otherTimelineFromSameOwnerByTimelineKey.Values
                     .Where(t => t.Schema.Type.Name.EqualsIgnoringCase(ruleTimeline.SchemaName))
                     .Select(t => t.TimelineKey)
                     .ToArray();
 
-                _timelineKeysByRuleTimeline.Add(ruleTimeline, timelineKeys);
+                timelineKeysByRuleTimeline.Add(ruleTimeline, timelineKeys);
             }
             return timelineKeys;
         }
