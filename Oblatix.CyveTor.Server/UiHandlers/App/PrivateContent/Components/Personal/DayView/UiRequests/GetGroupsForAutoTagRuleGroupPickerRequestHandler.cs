@@ -25,7 +25,7 @@ public class GetGroupsForAutoTagRuleGroupPickerRequestHandler(
     public async Task<GetGroupsForAutoTagRuleGroupPickerResponse> Handle(GetGroupsForAutoTagRuleGroupPickerRequest request, CancellationToken cancellationToken)
     {
         var allGroups = new List<GroupReportResult>();
-        GroupsPickerGroupModel[]? orderGroupsByTime = null;
+        GroupsPickerGroupModel[]? pickerGroups = null;
 
         // The documents schema is the only one that draws on two group types, documents and their
         // folders, so their results are merged into one list.
@@ -43,7 +43,7 @@ public class GetGroupsForAutoTagRuleGroupPickerRequestHandler(
             {
                 var translation = await translationCache.GetTranslationAsync(cancellationToken: cancellationToken);
 
-                orderGroupsByTime = ComputerUsageKeys.All
+                pickerGroups = ComputerUsageKeys.All
                     .Select(key => new GroupsPickerGroupModel(
                             translation.Mapper.GetValueOrDefault(key) ?? ComputerUsageKeys.GetDisplayName(key),
                             key,
@@ -67,7 +67,7 @@ public class GetGroupsForAutoTagRuleGroupPickerRequestHandler(
             allGroups.AddRange(reportResult.GroupReportResults);
         }
 
-        orderGroupsByTime ??= allGroups
+        pickerGroups ??= allGroups
             .Select(group => new GroupsPickerGroupModel(
                     group.Name,
                     group.Key,
@@ -82,6 +82,6 @@ public class GetGroupsForAutoTagRuleGroupPickerRequestHandler(
             .OrderByDescending(x => x.TotalTime)
             .ThenBy(g => g.DisplayName).ToArray();
 
-        return new GetGroupsForAutoTagRuleGroupPickerResponse(orderGroupsByTime);
+        return new GetGroupsForAutoTagRuleGroupPickerResponse(pickerGroups);
     }
 }
