@@ -21,11 +21,11 @@ public class GetAutoTagsAfterReplaceRequestHandler : IRequestHandler<GetAutoTags
         // Build tags to update: selected auto-tags from request
         var tagsToUpdate = request.ExistingAutoTags
             .Where(e => request.SelectedAutoTagIds.Contains(e.Id))
-            .Select(gl =>
+            .Select(autoTag =>
             {
                 // The rename is keyed by the whole unique key, not just the name, so only sets
                 // whose key fields all match are treated as the same set.
-                var key = AutoTagModelUniqueKey.GetUniqueKeyFromReplace(gl);
+                var key = AutoTagModelUniqueKey.GetUniqueKeyFromReplace(autoTag);
                 return new KeyValuePair<AutoTagModelUniqueKey, string>(key, key.Name);
             })
             .ToArray();
