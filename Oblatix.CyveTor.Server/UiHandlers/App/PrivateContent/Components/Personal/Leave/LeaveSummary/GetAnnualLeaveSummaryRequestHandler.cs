@@ -103,7 +103,7 @@ public class GetAnnualLeaveSummaryRequestHandler(
             // Work days per leave within the year are weighted by the day fraction. For example, 5
             // work days with a fraction value of 0.5 count as 2.5, and the results are summed per
             // leave type. A user with no leaves gets an empty array.
-            var leaveWithUserForGetTotalWorkDaysPerType = x.Leaves?
+            var leaveTypeWithDays = x.Leaves?
                 .GroupBy(l => l.LeaveType)
                 .Select(g => new LeaveByTypeTotalWorkDays(
                     g.Key,
@@ -113,7 +113,7 @@ public class GetAnnualLeaveSummaryRequestHandler(
             return new
             {
                 x.User,
-                LeaveTypeWithDays = leaveWithUserForGetTotalWorkDaysPerType
+                LeaveTypeWithDays = leaveTypeWithDays
             };
         })
         .Select(x => new AnnualLeaveSummaryItemModel(
