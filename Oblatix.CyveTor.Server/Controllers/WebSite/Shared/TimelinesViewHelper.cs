@@ -90,8 +90,7 @@ public class TimelinesViewHelper
 
     private async Task Init(TranslationCache cache)
     {
-        var translation = await cache.GetTranslationAsync().ConfigureAwait(false);
-        _translation = translation;
+        _translation = await cache.GetTranslationAsync().ConfigureAwait(false);
     }
 
     private async Task<Timeline[]> GetTimelinesAsync(GetTimelinesResult timelinesResult,
