@@ -1,4 +1,3 @@
-using CyveTor.Jira;
 using CyveTor.Server.Plugins.Jira.Authentication;
 using CyveTor.Server.Plugins.Jira.Authentication.Models;
 using CyveTor.Server.Plugins.Jira.Reporting;

@@ -11,7 +11,7 @@ using CyveTor.Server.Plugins.Jira.Sync.Update;
 using Oblatix.CyveTor.Server.Plugins.Connections;
 using Oblatix.CyveTor.Server.Plugins.Scheduler;
 
-namespace CyveTor.Jira;
+namespace CyveTor.Server.Plugins.Jira;
 
 /// <summary>
 /// The Jira plug-in: its id and icon, and the module registering its classes in the plug-in's

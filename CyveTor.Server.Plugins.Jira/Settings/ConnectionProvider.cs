@@ -1,4 +1,3 @@
-using CyveTor.Jira;
 using Oblatix.CyveTor.Server;
 using Oblatix.CyveTor.Server.Plugins.Connections;
 using Oblatix.CyveTor.Server.Security;

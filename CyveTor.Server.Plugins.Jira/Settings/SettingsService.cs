@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using CyveTor.Jira;
 using CyveTor.Server.Plugins.Jira.Authentication;
 using CyveTor.Server.Plugins.Jira.Authentication.Models;
 using CyveTor.Server.Plugins.Jira.DataAccess;
