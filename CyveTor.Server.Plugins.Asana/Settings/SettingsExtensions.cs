@@ -48,13 +48,13 @@ public static class SettingsExtensions
     /// <summary>
     /// Assumes the settings group already exists; with no group the null-forgiving access throws.
     /// </summary>
-    public static void SetAsanaUser(this IGlobalAppSettingsUpdater updater, AsanaUser clickupUser) =>
-        updater.Current.Plugins.Asana!.AsanaUser = clickupUser;
+    public static void SetAsanaUser(this IGlobalAppSettingsUpdater updater, AsanaUser asanaUser) =>
+        updater.Current.Plugins.Asana!.AsanaUser = asanaUser;
 
-    public static void SetAsanaAdminUser(this IGlobalAppSettingsUpdater updater, AdminUser clickupAdminUser, IE ie)
+    public static void SetAsanaAdminUser(this IGlobalAppSettingsUpdater updater, AdminUser adminUser, IE ie)
     {
         var config = updater.Current.Plugins.Asana!;
-        config.SetAuthenticatedAdminUser(clickupAdminUser, ie);
+        config.SetAuthenticatedAdminUser(adminUser, ie);
 
         // The group is stored back after changing the admin user so the updater records the
         // change.
