@@ -167,10 +167,10 @@ public class DataAccessApi
             await CreateErrorNotification(response.StatusCode, cancellationToken).ConfigureAwait(false); 
             
             var errorText = $"Error contacting Asana. \nStatus Code: {response.StatusCode}.";
-            var content2 = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
+            var errorContent = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
             // The status code and response body go into the exception message, so whatever the
             // service returns in an error body travels with it.
-            throw new Exception(errorText + " \nContent: " + content2);
+            throw new Exception(errorText + " \nContent: " + errorContent);
         }
 
         return await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);

@@ -124,15 +124,14 @@ public class SettingsService(
                 var workspacesWithSelected = await GetAuthUserWorkspaces(settings?.SelectedWorkspaceId, cancellationToken)
                     .ToArrayAsync(cancellationToken);
 
-                var pluginAppOptions = workspacesWithSelected.Select(setting => new ConnectionOption(setting.Name, setting.Id)).ToArray();
+                var workspaceOptions = workspacesWithSelected.Select(workspace => new ConnectionOption(workspace.Name, workspace.Id)).ToArray();
                 // Falls back to the first workspace when none is marked. This throws if the list
                 // is empty, and that error is caught below, which also leads to the sign-in
                 // redirect.
-                var selectedBusinessId = workspacesWithSelected.SingleOrDefault(x => x.IsChecked)?.Id ?? workspacesWithSelected.First().Id;
+                var selectedWorkspaceId = workspacesWithSelected.SingleOrDefault(x => x.IsChecked)?.Id ?? workspacesWithSelected.First().Id;
 
-                var translationTask = translationCache.GetTranslationAsync().ConfigureAwait(false);
-                var translation = await translationTask;
-                var id = translation.Mapper[SourceName] + " - " + translation.Mapper.GetValueOrDefault("settings");
+                var translation = await translationCache.GetTranslationAsync().ConfigureAwait(false);
+                var title = translation.Mapper[SourceName] + " - " + translation.Mapper.GetValueOrDefault("settings");
 
                 var adminUserField = new ConnectionLabelsField("adminUser", translation.Mapper["asana.authenticatedUser"],
                     null, null, [adminUser.Username],
@@ -146,8 +145,8 @@ public class SettingsService(
                     translation.Mapper["asana.availableWorkspaces"],
                     workspacesWithSelected.Length == 1 ? SettingsCheckboxFormId : null,
                     workspacesWithSelected.Length == 1 ? "xxxx" : null, // hide field, value not important
-                    pluginAppOptions,
-                    selectedBusinessId
+                    workspaceOptions,
+                    selectedWorkspaceId
                    );
 
                 var showClosedField = new ConnectionRadio(SettingsCheckboxFormId,
@@ -184,7 +183,7 @@ public class SettingsService(
                     translation.Mapper["asana.startingTags"],
                     Value: settings is null ? "Asana" : settings.StartingTags is null ? null : string.Join(", ", settings.StartingTags));
 
-                return new ConnectionForm(id, SettingsHelpLink,
+                return new ConnectionForm(title, SettingsHelpLink,
                     [adminUserField, workspaceField, showClosedField, queryClosedIntervalField, showOnlyAssignedField, startingTagsField],
                     [
                         new ConnectionAction(translation.Mapper["save"], connectionUrls.ApiAction("settings"), ConnectionActionType.FormMethod),
@@ -223,7 +222,7 @@ public class SettingsService(
             }
         }
 
-        await SaveConfigurationSync(configuration).ConfigureAwait(false);
+        await SaveConfigurationAsync(configuration).ConfigureAwait(false);
 
         // On first configuration there is no admin user yet, so the sign-in flow for the admin is
         // started.
@@ -241,8 +240,7 @@ public class SettingsService(
 
     public async Task<ConnectionAction> SaveSettingsFormAsync(SettingsForm form)
     {
-        var translationTask = translationCache.GetTranslationAsync().ConfigureAwait(false);
-        var translation = await translationTask;
+        var translation = await translationCache.GetTranslationAsync().ConfigureAwait(false);
 
         // Invalid tags return a field error on the starting-tags input and nothing is saved.
         if (!ValidateStartingTags(form.StartingTags, out var errorTranslationKey))
@@ -354,7 +352,7 @@ public class SettingsService(
             isAdminSession));
     }
 
-    public async Task SaveAdminAccessTokenAsync(AuthenticationTokens getTokensResult)
+    public async Task SaveAdminAccessTokenAsync(AuthenticationTokens tokens)
     {
         var updater = multitenancySettings.Enabled
             ? await globalAppSettings.GetUpdaterAsync().ConfigureAwait(false)
@@ -362,13 +360,13 @@ public class SettingsService(
 
         using (updater)
         {
-            updater.SetAsanaAdminUser(new AdminUser(getTokensResult.UserData.Email, getTokensResult.RefreshToken), ie);
+            updater.SetAsanaAdminUser(new AdminUser(tokens.UserData.Email, tokens.RefreshToken), ie);
 
             // With multitenancy the admin is also stored as the connected user of the current
             // scope.
             if (multitenancySettings.Enabled)
             {
-                updater.SetAsanaUser(new AsanaUser(getTokensResult.UserData.Id.ToString(), getTokensResult.UserData.Email));
+                updater.SetAsanaUser(new AsanaUser(tokens.UserData.Id.ToString(), tokens.UserData.Email));
             }
 
             await updater.CommitAsync();
@@ -426,7 +424,7 @@ public class SettingsService(
         // delete all users data
         await RemovePluginUsersDataAsync(cancellationToken).ConfigureAwait(false);
 
-        await SaveConfigurationSync(configuration).ConfigureAwait(false);
+        await SaveConfigurationAsync(configuration).ConfigureAwait(false);
 
         return new ConnectionAction(
             "from save",
@@ -474,7 +472,7 @@ public class SettingsService(
         }
     }
 
-    private async Task SaveConfigurationSync(Configuration configuration)
+    private async Task SaveConfigurationAsync(Configuration configuration)
     {
         // Client credentials always live in the global scope, even with multitenancy.
         var updater = await globalAppSettings.GetUpdaterForGlobalScopeAsync()
