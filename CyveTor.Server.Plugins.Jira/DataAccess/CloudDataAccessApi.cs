@@ -18,9 +18,7 @@ public class CloudDataAccessApi(DataAccessApiSender dataAccessApiSender) : IData
         if (accountDataJson is null) throw new HttpRequestException("No response from Jira");
 
         var jiraUserDto = JsonSerializer.Deserialize<JiraUserDto>(accountDataJson, JsonOptions.Default);
-        var jiraUser = jiraUserDto is not null ? JiraUserDto.ToJiraUser(jiraUserDto) : throw new HttpRequestException("Could not parse user from " + accountDataJson);
-
-        return jiraUser;
+        return jiraUserDto is not null ? JiraUserDto.ToJiraUser(jiraUserDto) : throw new HttpRequestException("Could not parse user from " + accountDataJson);
     }
 
     public async Task<JiraUser> GetUserDataByUserIdAsync(string accountId, CancellationToken cancellationToken)
@@ -107,16 +105,15 @@ public class CloudDataAccessApi(DataAccessApiSender dataAccessApiSender) : IData
         var createWorklogResponse = JsonSerializer.Deserialize<CloudWorklogDto>(createWorklogResponseJson, JsonOptions.Default);
         if (createWorklogResponse is null) throw new HttpRequestException("Could not parse worklog from " + createWorklogResponseJson);
 
-        var outputWorklog = CloudWorklogDto.ToWorklog(createWorklogResponse, issueKey, canUpdate: true);
-        return outputWorklog;
+        return CloudWorklogDto.ToWorklog(createWorklogResponse, issueKey, canUpdate: true);
     }
 
     /// <summary>
     /// Returns the raw response text, which the caller can compare with the not-found response.
     /// </summary>
-    public async Task<string?> UpdateWorkLogAsync(string issueKey, int worklogId, Worklog worklog, int cyveTorUserId, TimeZoneInfo jiraSystemTimeZoneInfo, CancellationToken cancellationToken)
+    public async Task<string?> UpdateWorkLogAsync(string issueKey, int worklogId, Worklog worklog, int cyveTorUserId, TimeZoneInfo timeZoneInfo, CancellationToken cancellationToken)
     {
-        var createWorklogRequestBody = CreateCloudWorklogRequestBody.CreateFromWorklog(worklog, jiraSystemTimeZoneInfo);
+        var createWorklogRequestBody = CreateCloudWorklogRequestBody.CreateFromWorklog(worklog, timeZoneInfo);
         return await dataAccessApiSender.SendAsync(HttpMethod.Put, $"/rest/api/2/issue/{issueKey}/worklog/{worklogId}", cancellationToken, content: JsonContent.Create(createWorklogRequestBody, options: JsonOptions.Default), cyveTorUserId: cyveTorUserId).ConfigureAwait(false);
     }
 
@@ -140,12 +137,12 @@ public class CloudDataAccessApi(DataAccessApiSender dataAccessApiSender) : IData
             // carries a null token.
             request = request with { NextPageToken = nextPage };
 
-            var workLogsJson = await dataAccessApiSender.SendAsync(HttpMethod.Post, "/rest/api/3/search/jql", cancellationToken, content: JsonContent.Create(request, options: JsonOptions.Default)).ConfigureAwait(false);
+            var issuesJson = await dataAccessApiSender.SendAsync(HttpMethod.Post, "/rest/api/3/search/jql", cancellationToken, content: JsonContent.Create(request, options: JsonOptions.Default)).ConfigureAwait(false);
             // A missing or not-found response ends the enumeration quietly, keeping any issues
             // already yielded.
-            if (workLogsJson is null || workLogsJson == DataAccessApiSender.NotFoundResponse) break;
+            if (issuesJson is null || issuesJson == DataAccessApiSender.NotFoundResponse) break;
 
-            var jiraCloudJqlResponse = JsonSerializer.Deserialize<JiraCloudJqlResponse>(workLogsJson, JsonOptions.Default);
+            var jiraCloudJqlResponse = JsonSerializer.Deserialize<JiraCloudJqlResponse>(issuesJson, JsonOptions.Default);
             if (jiraCloudJqlResponse is null) break;
 
             nextPage = jiraCloudJqlResponse.NextPageToken;

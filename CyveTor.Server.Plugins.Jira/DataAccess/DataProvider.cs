@@ -41,12 +41,12 @@ public class DataProvider
         _logger = logger;
     }
 
-    public Task<JiraUser?> GeUserDataAsync(string accessToken, string cloudId, CancellationToken cancellationToken = default)
+    public Task<JiraUser?> GetUserDataAsync(string accessToken, string cloudId, CancellationToken cancellationToken = default)
     {
         return DataAccessApi().GetUserDataAsync(accessToken, cloudId, cancellationToken);
     }
         
-    public Task<JiraUser?> GeUserDataByUserIdAsync(string accountId, CancellationToken cancellationToken)
+    public Task<JiraUser?> GetUserDataByUserIdAsync(string accountId, CancellationToken cancellationToken)
     {
         return DataAccessApi().GetUserDataByUserIdAsync(accountId, cancellationToken);
     }
@@ -65,10 +65,10 @@ public class DataProvider
             // The range is widened by one day on each side, so 1 to 3 March asks for 28 February
             // to 4 March; entries near midnight in another time zone are then still included. One
             // request is made per issue key.
-            var issues = DataAccessApi().GetWorkLogsAsync(from.AddDays(-1), to.AddDays(1), issueKey, cancellationToken);
-            await foreach (var projects in issues.ConfigureAwait(false))
+            var worklogs = DataAccessApi().GetWorkLogsAsync(from.AddDays(-1), to.AddDays(1), issueKey, cancellationToken);
+            await foreach (var worklog in worklogs.ConfigureAwait(false))
             {
-                yield return projects;
+                yield return worklog;
             }                    
         }
     }

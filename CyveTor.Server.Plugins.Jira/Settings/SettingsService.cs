@@ -195,7 +195,7 @@ public class SettingsService
     public async Task SaveAdminDataAsync(JiraCredentials credentials, bool isCloud)
     {
         // Getting the user's data.
-        var user = await _dataProvider.GeUserDataAsync(credentials.AccessToken!, credentials.CloudId!).ConfigureAwait(false);
+        var user = await _dataProvider.GetUserDataAsync(credentials.AccessToken!, credentials.CloudId!).ConfigureAwait(false);
 
         IGlobalAppSettingsUpdater updater;
 
@@ -453,7 +453,7 @@ public class SettingsService
 
     public async Task<bool> TryGetAndSaveUsersDataAsync(JiraCredentials credentials)
     {
-        var user = await _dataProvider.GeUserDataAsync(credentials.AccessToken!, credentials.CloudId!).ConfigureAwait(false);
+        var user = await _dataProvider.GetUserDataAsync(credentials.AccessToken!, credentials.CloudId!).ConfigureAwait(false);
 
         if (await CheckIfJiraUserAlreadyExistsAsync(user, CancellationToken.None).ConfigureAwait(false))
         {

@@ -146,7 +146,7 @@ public class SyncService
             return;
         }
 
-        var jiraUserIdsByUsersIds = GetJiraUserIdByServerIdAsync(users);
+        var jiraUserIdsByUsersIds = GetJiraUserIdByServerId(users);
         // When no user has an account id, the sync returns before "Jira sync started" is logged
         // and writes no report.
         if (jiraUserIdsByUsersIds.Count == 0)
@@ -169,7 +169,7 @@ public class SyncService
             foreach (var kv in jiraUserIdsByUsersIds)
             {
                 var accountId = kv.Value;
-                var jiraUser = await _dataProvider.GeUserDataByUserIdAsync(accountId, cancellationToken).ConfigureAwait(false);
+                var jiraUser = await _dataProvider.GetUserDataByUserIdAsync(accountId, cancellationToken).ConfigureAwait(false);
                 // Each time zone id is resolved once per run. FindSystemTimeZoneById throws for an
                 // id the host doesn't know, and that exception ends the whole sync.
                 if (!timeZoneCache.TryGetValue(jiraUser.TimeZone, out var timeZone))
@@ -296,7 +296,7 @@ public class SyncService
         }
     }
 
-    private Dictionary<int, string> GetJiraUserIdByServerIdAsync(ServerUser[] users)
+    private Dictionary<int, string> GetJiraUserIdByServerId(ServerUser[] users)
     {
         var jiraUserIdByServerId = new Dictionary<int, string>();
         foreach (var user in users)
