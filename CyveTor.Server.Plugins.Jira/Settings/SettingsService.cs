@@ -25,7 +25,7 @@ namespace CyveTor.Server.Plugins.Jira.Settings;
 
 public class SettingsService
 {
-    private const int DefaultResoledDays = 30;
+    private const int DefaultResolvedWithinDays = 30;
     private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly GlobalAppSettings _globalAppSettings;
     private readonly ConnectionUrls _connectionUrls;
@@ -89,7 +89,7 @@ public class SettingsService
     public static readonly string SettingsCheckboxFormId = "showResolved";
     public static readonly string SettingsCheckboxOptionFormId = "resolvedWithinDays";
     public static readonly string SettingsAssignedFormId = "assigned";
-    public static readonly string SettingsSynToJiraId = "syncToJira";
+    public static readonly string SettingsSyncToJiraFormId = "syncToJira";
     public static readonly string SettingsStartingTagsFormId = "startingTags";
     public static readonly string ConfigurationHelpLink = "https://docs.timetracking.example/docs/server/administration/configuration/jira";
 
@@ -125,11 +125,11 @@ public class SettingsService
                     configuration?.IsCloud ?? true,
                     null),
                 new ConnectionInputField("serverUrl", ConnectionInputField.TypeString, translation.Mapper["jira.serverUrl"], "isCloud", false,
-                    (string?) configuration?.ServerUrl),
+                    configuration?.ServerUrl),
                 new ConnectionInputField("clientId", ConnectionInputField.TypeString, translation.Mapper["jira.clientId"], null, null,
-                    (string?) configuration?.ClientId),
+                    configuration?.ClientId),
                 new ConnectionInputField("clientSecret", ConnectionInputField.TypeString, translation.Mapper["jira.clientSecret"], null, null,
-                    (string?) configuration?.ClientSecret),
+                    configuration?.ClientSecret),
                 new ConnectionLabelsField(
                     "redirectUris",
                     translation.Mapper["jira.redirectUris"],
@@ -163,18 +163,18 @@ public class SettingsService
         {
             var translation = await _translationCache.GetTranslationAsync().ConfigureAwait(false);
 
-            var saveForm = translation.Mapper.GetValueOrDefault("jira.saveConfigurationWarning") ??
-                           "Client ID and/or Client secret changed. All user data will be deleted. Are you sure?";
+            var warningMessage = translation.Mapper.GetValueOrDefault("jira.saveConfigurationWarning") ??
+                                 "Client ID and/or Client secret changed. All user data will be deleted. Are you sure?";
 
             return new ConnectionAction(
                 "from save to edit",
                 _connectionUrls.EditConfiguration(),
                 ConnectionActionType.Post,
-                saveForm
+                warningMessage
             );
         }
 
-        await SaveConfigurationSync(configuration, cancellationToken).ConfigureAwait(false);
+        await SaveConfigurationAsync(configuration, cancellationToken).ConfigureAwait(false);
 
         // jiraSettings was read before the save. While it is null, the admin has never completed
         // settings, so they are redirected to admin sign-in instead of back to the connections
@@ -244,7 +244,7 @@ public class SettingsService
             if (adminUser?.RefreshToken != null)
             {
                 var translation = await _translationCache.GetTranslationAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
-                var setupForm = translation.Mapper.GetValueOrDefault(SourceName) + " - " + translation.Mapper.GetValueOrDefault("settings") + " ";
+                var title = translation.Mapper.GetValueOrDefault(SourceName) + " - " + translation.Mapper.GetValueOrDefault("settings") + " ";
                 var adminUserField = new ConnectionLabelsField("adminUser",
                     translation.Mapper["jira.authenticatedUser"],
                     null,
@@ -254,7 +254,7 @@ public class SettingsService
                         _connectionUrls.ApiAction("adminConnect"),
                         ConnectionActionType.Redirect),
                     translation.Mapper["jira.authenticatedUserHelp"]);
-                var resolvedForm = new ConnectionRadio(SettingsCheckboxFormId,
+                var showResolvedField = new ConnectionRadio(SettingsCheckboxFormId,
                     translation.Mapper["jira.issuesResolvedWithinDays"], null, null,
                     new[]
                     {
@@ -263,11 +263,11 @@ public class SettingsService
                     },
                     jiraSettings?.ShowResolved ?? false,
                     null);
-                var resolvedForm2 = new ConnectionInputField(SettingsCheckboxOptionFormId,
+                var resolvedWithinDaysField = new ConnectionInputField(SettingsCheckboxOptionFormId,
                     ConnectionInputField.TypeNumber, translation.Mapper["jira.resolvedWithinDays"],
                     SettingsCheckboxFormId, true,
                     (jiraSettings == null || !jiraSettings.ResolvedWithinDays.HasValue
-                        ? DefaultResoledDays.ToString()
+                        ? DefaultResolvedWithinDays.ToString()
                         : jiraSettings.ResolvedWithinDays.ToString()));
                 var showIssues = new ConnectionRadio(SettingsAssignedFormId, translation.Mapper["jira.showIssues"],
                     null, null,
@@ -281,7 +281,7 @@ public class SettingsService
                     },
                     jiraSettings?.AssignedOnly ?? true,
                     null);
-                var sendJira = new ConnectionRadio(SettingsSynToJiraId, translation.Mapper["jira.syncTagsBackToJira"],
+                var syncToJiraField = new ConnectionRadio(SettingsSyncToJiraFormId, translation.Mapper["jira.syncTagsBackToJira"],
                     null, null,
                     new[]
                     {
@@ -301,9 +301,9 @@ public class SettingsService
                     ConnectionInputField.TypeString, startingTags, null, null,
                     startingTagsData);
 
-                return new ConnectionForm(setupForm, null, new ConnectionField[]
+                return new ConnectionForm(title, null, new ConnectionField[]
                     {
-                        adminUserField, resolvedForm, resolvedForm2, showIssues, sendJira, startingTagsForm
+                        adminUserField, showResolvedField, resolvedWithinDaysField, showIssues, syncToJiraField, startingTagsForm
                     },
                     new ConnectionAction[]
                     {
@@ -377,7 +377,7 @@ public class SettingsService
                 startingTags,
                 form.ShowResolved,
                 form.ShowResolved
-                    ? form.ResolvedWithinDays.HasValue ? Math.Clamp(form.ResolvedWithinDays.Value, 1, 365) : DefaultResoledDays
+                    ? form.ResolvedWithinDays.HasValue ? Math.Clamp(form.ResolvedWithinDays.Value, 1, 365) : DefaultResolvedWithinDays
                     : null,
                 form.Assigned,
                 form.SyncToJira));
@@ -538,7 +538,7 @@ public class SettingsService
         await RemovePluginConfigurationAndAllDataAsync(cancellationToken).ConfigureAwait(false);
 
         // Saving the new one.
-        await SaveConfigurationSync(configuration, cancellationToken).ConfigureAwait(false);
+        await SaveConfigurationAsync(configuration, cancellationToken).ConfigureAwait(false);
 
         return new ConnectionAction("from save",
             _connectionUrls.ApiAction("adminConnect"),
@@ -589,7 +589,7 @@ public class SettingsService
         return jiraUsersDocuments.Any(userData => userData?.AccountId == newJiraUser.JiraUserId);
     }
 
-    private async Task SaveConfigurationSync(Configuration configuration, CancellationToken cancellationToken = default)
+    private async Task SaveConfigurationAsync(Configuration configuration, CancellationToken cancellationToken = default)
     {
         var updater = await _globalAppSettings.GetUpdaterForGlobalScopeAsync(cancellationToken).ConfigureAwait(false);
         using (updater)
