@@ -92,7 +92,7 @@ public class ConnectionProvider(
 
         // An already connected user sees a disabled button with the connected label.
         if (context.AppSettingsSnapshot.GetJiraUser(ie) is not null)
-            return ForConnected(
+            return CreateOnboardingConnection(
                 true,
                 new ConnectionAction(context.Translation["administration.plugins.connected"]));
 
@@ -100,7 +100,7 @@ public class ConnectionProvider(
         // connect. Under multitenancy this branch always returns.
         if (IsConfigurationConfigured(snapshot) || multitenancySettings.Enabled)
         {
-            return ForConnected(
+            return CreateOnboardingConnection(
                 false,
                 new ConnectionAction(
                     context.Translation["jira.connect"],
@@ -114,7 +114,7 @@ public class ConnectionProvider(
         if (authorizationTokenAccessor.Token.IsAuthorized(Operation.ConfigurePlugins)
             || multitenancySettings.Enabled)
         {
-            return ForConnected(
+            return CreateOnboardingConnection(
                 false,
                 isAzureAd
                     ? new ConnectionAction(
@@ -131,7 +131,7 @@ public class ConnectionProvider(
 
         // Everyone else gets a connect label with no URL or type, plus a message to contact the
         // administrator.
-        return ForConnected(
+        return CreateOnboardingConnection(
             false,
             new ConnectionAction(
                 context.Translation["jira.connect"],
@@ -139,7 +139,7 @@ public class ConnectionProvider(
                 null,
                 context.Translation["administration.plugins.contactAdministratorMessage"]));
 
-        OnboardingConnection ForConnected(bool disableButton, ConnectionAction action) => new(
+        OnboardingConnection CreateOnboardingConnection(bool disableButton, ConnectionAction action) => new(
             JiraPlugin.Id,
             context.Translation["jira.name"],
             context.Translation["jira.onboardingDescription"],
@@ -217,11 +217,11 @@ public class ConnectionProvider(
 
     /// <summary>
     /// When configured, the order is: sync, settings, configuration, report, then remove. Sync and
-    /// report appear only with SyncToJira. Edit configuration is skipped when isCloud is true.
+    /// report appear only with SyncToJira. Edit configuration is skipped when isAzureAd is true.
     /// </summary>
     private IEnumerable<ConnectionAction> CreateConfigurationActions(
         ConnectionContext context,
-        bool isCloud)
+        bool isAzureAd)
     {
         var isConfigurationConfigured = IsConfigurationConfigured(context.AppSettingsSnapshot);
         var syncToJira = context.AppSettingsSnapshot.GetJiraSettings()?.SyncToJira ?? false;
@@ -239,7 +239,7 @@ public class ConnectionProvider(
                 connectionUrls.ConnectionsConfigurationForm("settings"),
                 ConnectionActionType.Sublightbox);
 
-            if (!isCloud)
+            if (!isAzureAd)
                 yield return new ConnectionAction(
                     context.Translation.GetValueOrDefault("jira.editConfiguration"),
                     connectionUrls.ConnectionsConfigurationForm("configure"),
@@ -260,9 +260,9 @@ public class ConnectionProvider(
         }
         else
         {
-            // When not configured, isCloud selects the adminConnect lightbox. Otherwise it selects
+            // When not configured, isAzureAd selects the adminConnect lightbox. Otherwise it selects
             // the configure form.
-            if (isCloud)
+            if (isAzureAd)
                 yield return new ConnectionAction(
                     context.Translation.GetValueOrDefault("jira.configure"),
                     connectionUrls.ApiAction("adminConnect"),

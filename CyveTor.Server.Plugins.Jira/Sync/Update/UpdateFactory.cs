@@ -62,12 +62,12 @@ public static class UpdateFactory
 		return [..updates];
 	}
 
-	private static TimeEntryKey CreateKey(Worklog localTimeEntry)
+	private static TimeEntryKey CreateKey(Worklog worklog)
 	{
-		return new(localTimeEntry.Author.MustNotBeNull().JiraUserId,
-			localTimeEntry.Started.ToDateOnly(),
-			string.IsNullOrEmpty(localTimeEntry.Comment) ? null : localTimeEntry.Comment,
-			localTimeEntry.IssueKey
+		return new(worklog.Author.MustNotBeNull().JiraUserId,
+			worklog.Started.ToDateOnly(),
+			string.IsNullOrEmpty(worklog.Comment) ? null : worklog.Comment,
+			worklog.IssueKey
 		);
 	}
 
