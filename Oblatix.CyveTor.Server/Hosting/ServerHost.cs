@@ -114,7 +114,7 @@ public static class ServerHost
     }
 
     /// <summary>
-    /// The modules of the first commit, each as its area compiles.
+    /// The server's Autofac modules, for the main host and the database service providers.
     /// </summary>
     internal static IEnumerable<IModule> HostModules() =>
     [
