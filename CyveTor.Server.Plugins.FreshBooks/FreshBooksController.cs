@@ -24,7 +24,7 @@ namespace CyveTor.Server.Plugins.FreshBooks;
 /// </summary>
 [Authorize]
 [Route("ui-api/plugins/freshbooks")]
-public class FreshBooksController(ConnectionUrls connectionUrls, GlobalAppSettings appSettings, IE ie, IMultitenancySettings multitenancySettings,
+public class FreshBooksController(ConnectionUrls connectionUrls, GlobalAppSettings appSettings, IPluginSecretProtector secretProtector, IMultitenancySettings multitenancySettings,
     TranslationCache translationCache, IAuthorizationTokenAccessor authorizationTokenAccessor, AuthenticationService authenticationService,
     FreshBooksTagCombinationsUpdater tagCombinationsUpdater, SyncService syncService, SyncReportService syncReportService) : Controller
 {
@@ -36,7 +36,7 @@ public class FreshBooksController(ConnectionUrls connectionUrls, GlobalAppSettin
     public async Task<ConnectionForm> GetConfigurationForm(CancellationToken cancellationToken)
     {
         var translation = (await translationCache.GetTranslationAsync(cancellationToken: cancellationToken)).Mapper;
-        var configuration = appSettings.GetSnapshot().GetFreshBooksConfiguration(ie);
+        var configuration = appSettings.GetSnapshot().GetFreshBooksConfiguration(secretProtector);
         return new ConnectionForm(translation["freshBooks.configure"], null,
         [
             new ConnectionInputField("clientId", ConnectionInputField.TypeString, translation["freshBooks.clientId"], Value: configuration?.ClientId),
@@ -51,7 +51,7 @@ public class FreshBooksController(ConnectionUrls connectionUrls, GlobalAppSettin
     {
         using (var updater = await appSettings.GetFreshBooksUpdaterAsync(multitenancySettings, cancellationToken))
         {
-            updater.SetFreshBooksConfiguration(configuration, ie);
+            updater.SetFreshBooksConfiguration(configuration, secretProtector);
             await updater.CommitAsync(cancellationToken);
         }
 

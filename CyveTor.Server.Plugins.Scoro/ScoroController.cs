@@ -23,7 +23,7 @@ namespace CyveTor.Server.Plugins.Scoro;
 /// </summary>
 [Authorize]
 [Route("ui-api/plugins/scoro")]
-public class ScoroController(GlobalAppSettings appSettings, IE ie, ConnectionUrls connectionUrls, DataProvider dataProvider,
+public class ScoroController(GlobalAppSettings appSettings, IPluginSecretProtector secretProtector, ConnectionUrls connectionUrls, DataProvider dataProvider,
     ScoroTagCombinationsUpdater tagCombinationsUpdater, SyncService syncService, SyncReportService syncReportService,
     StartingTagsValidator startingTagsValidator, TranslationCache translationCache, IAuthorizationTokenAccessor authorizationTokenAccessor,
     IUserAccessor userAccessor, ILogger<ScoroController> logger) : Controller
@@ -33,7 +33,7 @@ public class ScoroController(GlobalAppSettings appSettings, IE ie, ConnectionUrl
     {
         authorizationTokenAccessor.Token.AssertAuthorized(Operation.ConfigurePlugins);
         var translation = await GetTranslationAsync(cancellationToken);
-        var configuration = appSettings.GetSnapshot().GetScoroConfiguration(ie);
+        var configuration = appSettings.GetSnapshot().GetScoroConfiguration(secretProtector);
         return new ConnectionForm(translation["scoro.name"], null,
             [
                 new ConnectionInputField("companyId", ConnectionInputField.TypeString, translation["scoro.companyId"], Value: configuration?.CompanyId),
@@ -66,7 +66,7 @@ public class ScoroController(GlobalAppSettings appSettings, IE ie, ConnectionUrl
             return error;
         using (var updater = await appSettings.GetUpdaterForGlobalScopeAsync(cancellationToken))
         {
-            updater.SetScoroConfiguration(configuration, ie);
+            updater.SetScoroConfiguration(configuration, secretProtector);
             if (updater.GetScoroSyncStartDate() is null)
                 updater.SetScoroSyncStartDate(Clock.Today());
             await updater.CommitAsync(cancellationToken);

@@ -108,7 +108,7 @@ public sealed class AsanaTests : RunningServerTests, IAsyncLifetime
     private string? AsanaValue(string key, int? userId = null)
         => Get<GlobalAppSettings>().GetSnapshot(userId is { } id ? SettingsScopes.User(id) : SettingsScopes.Global).Get<string>("plugins.asana." + key);
 
-    private string Secret(string key) => Get<IE>().Decrypt(AsanaValue(key)!);
+    private string Secret(string key) => Get<IPluginSecretProtector>().Decrypt(AsanaValue(key)!);
 
     // J60: the administrator configures the app, connects an Asana account through OAuth (then on
     // to the settings form, listing the account's workspaces) and saves the settings.

@@ -11,7 +11,7 @@ namespace CyveTor.Server.Plugins.Asana.Authentication;
 /// Asana's token endpoint: exchanges a sign-in's code for tokens, and gives the access token of
 /// the administrator's account (of the current tenant), refreshed when it expires.
 /// </summary>
-public class ServerAuthenticationService(GlobalAppSettings appSettings, IE ie, IHttpClientFactory httpClientFactory)
+public class ServerAuthenticationService(GlobalAppSettings appSettings, IPluginSecretProtector secretProtector, IHttpClientFactory httpClientFactory)
 {
     private readonly ConcurrentDictionary<string, (Credentials Credentials, DateTime ExpiresUtc)> _accessTokens = new();
 
@@ -19,8 +19,8 @@ public class ServerAuthenticationService(GlobalAppSettings appSettings, IE ie, I
     public async Task<Credentials?> EnsureAuthenticatedAsync()
     {
         var snapshot = appSettings.GetSnapshot();
-        var refreshToken = snapshot.GetAsanaAdminUser(ie)?.RefreshToken;
-        var configuration = snapshot.GetAsanaConfiguration(ie);
+        var refreshToken = snapshot.GetAsanaAdminUser(secretProtector)?.RefreshToken;
+        var configuration = snapshot.GetAsanaConfiguration(secretProtector);
         if (refreshToken is null || configuration is null)
         {
             return null;

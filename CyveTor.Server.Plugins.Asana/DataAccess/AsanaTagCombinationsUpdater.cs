@@ -11,7 +11,7 @@ namespace CyveTor.Server.Plugins.Asana.DataAccess;
 /// <summary>
 /// Offers the current tenant's Asana tasks as tag combinations, after the settings' starting tags.
 /// </summary>
-public class AsanaTagCombinationsUpdater(GlobalAppSettings appSettings, IE ie, DataProvider dataProvider, ITagCombinationStore tagCombinationStore)
+public class AsanaTagCombinationsUpdater(GlobalAppSettings appSettings, IPluginSecretProtector secretProtector, DataProvider dataProvider, ITagCombinationStore tagCombinationStore)
 {
     /// <summary>
     /// Loads the tasks and saves them when they differ from those stored; without a connected
@@ -19,7 +19,7 @@ public class AsanaTagCombinationsUpdater(GlobalAppSettings appSettings, IE ie, D
     /// </summary>
     public async Task UpdateAsanaTasksAsync(CancellationToken cancellationToken = default)
     {
-        if (appSettings.GetSnapshot().GetAsanaAdminUser(ie)?.RefreshToken is null)
+        if (appSettings.GetSnapshot().GetAsanaAdminUser(secretProtector)?.RefreshToken is null)
         {
             return;
         }

@@ -12,7 +12,7 @@ namespace CyveTor.Server.Plugins.Asana.Settings;
 /// </summary>
 public class ConnectionProvider(
     ConnectionUrls connectionUrls,
-    IE ie,
+    IPluginSecretProtector secretProtector,
     IMultitenancySettings multitenancySettings,
     IAuthorizationTokenAccessor authorizationTokenAccessor) : IConnectionProvider, IConnectionConfigurationProvider
 {
@@ -33,8 +33,8 @@ public class ConnectionProvider(
     {
         var snapshot = context.AppSettingsSnapshot;
         var isAdminConnected = multitenancySettings.Enabled
-            ? snapshot.GetAsanaConfiguration(ie)?.ClientSecret is not null
-            : snapshot.GetAsanaAdminUser(ie)?.RefreshToken is not null;
+            ? snapshot.GetAsanaConfiguration(secretProtector)?.ClientSecret is not null
+            : snapshot.GetAsanaAdminUser(secretProtector)?.RefreshToken is not null;
 
         return isAdminConnected && snapshot.GetAsanaUser() is null
             ? [new(context.Translation["asana.name"], context.Translation["asana.description"], Connect(context), AsanaPlugin.IconName)]
@@ -50,7 +50,7 @@ public class ConnectionProvider(
         var snapshot = context.AppSettingsSnapshot;
         var (disabled, action) = snapshot.GetAsanaUser() is not null
             ? (true, new ConnectionAction(context.Translation["administration.plugins.connected"]))
-            : snapshot.GetAsanaConfiguration(ie)?.ClientSecret is not null || multitenancySettings.Enabled
+            : snapshot.GetAsanaConfiguration(secretProtector)?.ClientSecret is not null || multitenancySettings.Enabled
                 ? (false, Connect(context))
                 : authorizationTokenAccessor.Token.IsAuthorized(Operation.ConfigurePlugins)
                     ? (false, new ConnectionAction(context.Translation["asana.configure"], connectionUrls.ConnectionsConfigurationForm("configure"), ConnectionActionType.Sublightbox))
@@ -68,7 +68,7 @@ public class ConnectionProvider(
             return null;
 
         var translation = context.Translation;
-        ConnectionAction[] actions = context.AppSettingsSnapshot.GetAsanaConfiguration(ie)?.ClientSecret is not null
+        ConnectionAction[] actions = context.AppSettingsSnapshot.GetAsanaConfiguration(secretProtector)?.ClientSecret is not null
             ?
             [
                 new(translation["asana.editSettings"], connectionUrls.ConnectionsConfigurationForm("settings"), ConnectionActionType.Sublightbox),

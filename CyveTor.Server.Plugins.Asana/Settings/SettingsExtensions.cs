@@ -11,22 +11,22 @@ public static class SettingsExtensions
     /// Returns the existing settings group, or creates one with defaults and stores it in the
     /// snapshot so later setters have a group to write into.
     /// </summary>
-    private static SettingsGroup GetOrSetDefaultSettingsGroup(IGlobalAppSettingsSnapshot snapshot, IE ie)
+    private static SettingsGroup GetOrSetDefaultSettingsGroup(IGlobalAppSettingsSnapshot snapshot, IPluginSecretProtector secretProtector)
     {
-        return snapshot.Plugins.Asana ?? snapshot.SetPluginsAsana(new(ie));
+        return snapshot.Plugins.Asana ?? snapshot.SetPluginsAsana(new(secretProtector));
     }
 
-    public static Configuration? GetAsanaConfiguration(this IGlobalAppSettingsSnapshot snapshot, IE ie)
+    public static Configuration? GetAsanaConfiguration(this IGlobalAppSettingsSnapshot snapshot, IPluginSecretProtector secretProtector)
     {
-        return snapshot.Plugins.Asana?.GetConfiguration(ie);
+        return snapshot.Plugins.Asana?.GetConfiguration(secretProtector);
     }
 
     public static AsanaUser? GetAsanaUser(this IGlobalAppSettingsSnapshot snapshot) =>
         snapshot.Plugins.Asana?.AsanaUser;
 
-    public static AdminUser? GetAsanaAdminUser(this IGlobalAppSettingsSnapshot snapshot, IE ie)
+    public static AdminUser? GetAsanaAdminUser(this IGlobalAppSettingsSnapshot snapshot, IPluginSecretProtector secretProtector)
     {
-        return snapshot.Plugins.Asana?.GetAuthenticatedAdminUser(ie);
+        return snapshot.Plugins.Asana?.GetAuthenticatedAdminUser(secretProtector);
     }
 
     public static AsanaSettings? GetAsanaSettings(this IGlobalAppSettingsSnapshot snapshot)
@@ -40,9 +40,9 @@ public static class SettingsExtensions
     public static string GetAsanaBaseUrl(this IGlobalAppSettingsSnapshot snapshot) =>
         snapshot.Get<string>("asana.baseUrl") ?? "https://app.asana.com";
 
-    public static void SetAsanaConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IE ie)
+    public static void SetAsanaConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IPluginSecretProtector secretProtector)
     {
-        GetOrSetDefaultSettingsGroup(updater.Current, ie).SetConfiguration(configuration, ie);
+        GetOrSetDefaultSettingsGroup(updater.Current, secretProtector).SetConfiguration(configuration, secretProtector);
     }
 
     /// <summary>
@@ -51,10 +51,10 @@ public static class SettingsExtensions
     public static void SetAsanaUser(this IGlobalAppSettingsUpdater updater, AsanaUser clickupUser) =>
         updater.Current.Plugins.Asana!.AsanaUser = clickupUser;
 
-    public static void SetAsanaAdminUser(this IGlobalAppSettingsUpdater updater, AdminUser clickupAdminUser, IE ie)
+    public static void SetAsanaAdminUser(this IGlobalAppSettingsUpdater updater, AdminUser clickupAdminUser, IPluginSecretProtector secretProtector)
     {
         var config = updater.Current.Plugins.Asana!;
-        config.SetAuthenticatedAdminUser(clickupAdminUser, ie);
+        config.SetAuthenticatedAdminUser(clickupAdminUser, secretProtector);
 
         // The group is stored back after changing the admin user so the updater records the
         // change.

@@ -14,8 +14,8 @@ public class SettingsGroup
     {
     }
 
-    /// <summary>A new group, before its secrets are set through <paramref name="ie"/>.</summary>
-    public SettingsGroup(IE ie)
+    /// <summary>A new group, before its secrets are set through <paramref name="secretProtector"/>.</summary>
+    public SettingsGroup(IPluginSecretProtector secretProtector)
     {
     }
 
@@ -27,13 +27,13 @@ public class SettingsGroup
 
     public AsanaSettings? Settings { get; set; }
 
-    public Configuration? GetConfiguration(IE ie) => Decrypt<Configuration>(Configuration, ie);
+    public Configuration? GetConfiguration(IPluginSecretProtector secretProtector) => Decrypt<Configuration>(Configuration, secretProtector);
 
-    public void SetConfiguration(Configuration configuration, IE ie) => Configuration = ie.Encrypt(JsonConvert.SerializeObject(configuration));
+    public void SetConfiguration(Configuration configuration, IPluginSecretProtector secretProtector) => Configuration = secretProtector.Encrypt(JsonConvert.SerializeObject(configuration));
 
-    public AdminUser? GetAuthenticatedAdminUser(IE ie) => Decrypt<AdminUser>(AuthenticatedAdminUser, ie);
+    public AdminUser? GetAuthenticatedAdminUser(IPluginSecretProtector secretProtector) => Decrypt<AdminUser>(AuthenticatedAdminUser, secretProtector);
 
-    public void SetAuthenticatedAdminUser(AdminUser adminUser, IE ie) => AuthenticatedAdminUser = ie.Encrypt(JsonConvert.SerializeObject(adminUser));
+    public void SetAuthenticatedAdminUser(AdminUser adminUser, IPluginSecretProtector secretProtector) => AuthenticatedAdminUser = secretProtector.Encrypt(JsonConvert.SerializeObject(adminUser));
 
-    private static T? Decrypt<T>(string? value, IE ie) => value is null ? default : JsonConvert.DeserializeObject<T>(ie.Decrypt(value));
+    private static T? Decrypt<T>(string? value, IPluginSecretProtector secretProtector) => value is null ? default : JsonConvert.DeserializeObject<T>(secretProtector.Decrypt(value));
 }

@@ -25,7 +25,7 @@ public class SettingsService(
     AuthenticationSessionService authenticationSessionService,
     IHttpContextAccessor httpContextAccessor,
     ConnectionUrls connectionUrls,
-    IE ie,
+    IPluginSecretProtector secretProtector,
     TranslationCache translationCache,
     WebHostConfiguration configuration,
     IMultitenancySettings multitenancySettings,
@@ -60,7 +60,7 @@ public class SettingsService(
         }
 
         var translation = await translationCache.GetTranslationAsync().ConfigureAwait(false);
-        var asanaConfiguration = globalAppSettings.GetSnapshot().GetAsanaConfiguration(ie);
+        var asanaConfiguration = globalAppSettings.GetSnapshot().GetAsanaConfiguration(secretProtector);
 
         var httpRequest = httpContextAccessor.HttpContext.Request;
         string[] possibleRedirectUris = httpRequest.GetPossibleUrls(configuration, connectionUrls.RedirectUriEndpoint());
@@ -113,7 +113,7 @@ public class SettingsService(
     {
         var snapshot = globalAppSettings.GetSnapshot();
         var settings = snapshot.GetAsanaSettings();
-        var adminUser = snapshot.GetAsanaAdminUser(ie);
+        var adminUser = snapshot.GetAsanaAdminUser(secretProtector);
 
         try
         {
@@ -206,7 +206,7 @@ public class SettingsService(
     public async Task<ConnectionAction> SaveConfigurationFormAsync(Configuration configuration)
     {
         var snapshot = globalAppSettings.GetSnapshot();
-        var savedConfiguration = snapshot.GetAsanaConfiguration(ie);
+        var savedConfiguration = snapshot.GetAsanaConfiguration(secretProtector);
         var savedSettingsGroup = snapshot.GetAsanaSettings();
 
         // A changed client ID or secret is not saved here. The admin is sent to the edit flow,
@@ -337,7 +337,7 @@ public class SettingsService(
             throw new InvalidOperationException("HttpContext not set");
         }
 
-        var asanaConfiguration = globalAppSettings.GetSnapshot().GetAsanaConfiguration(ie);
+        var asanaConfiguration = globalAppSettings.GetSnapshot().GetAsanaConfiguration(secretProtector);
 
         // Sign-in cannot start without both client ID and secret.
         if (asanaConfiguration?.ClientId is null || asanaConfiguration.ClientSecret is null)
@@ -362,7 +362,7 @@ public class SettingsService(
 
         using (updater)
         {
-            updater.SetAsanaAdminUser(new AdminUser(getTokensResult.UserData.Email, getTokensResult.RefreshToken), ie);
+            updater.SetAsanaAdminUser(new AdminUser(getTokensResult.UserData.Email, getTokensResult.RefreshToken), secretProtector);
 
             // With multitenancy the admin is also stored as the connected user of the current
             // scope.
@@ -482,7 +482,7 @@ public class SettingsService(
 
         using (updater)
         {
-            updater.SetAsanaConfiguration(configuration, ie);
+            updater.SetAsanaConfiguration(configuration, secretProtector);
             await updater.CommitAsync().ConfigureAwait(false);
         }
     }

@@ -13,7 +13,7 @@ namespace CyveTor.Server.Plugins.FreshBooks.Authentication;
 /// exchanged for tokens, and later access tokens come from the stored refresh token. FreshBooks
 /// gives a new refresh token, good once, with each access token; it is stored in the old one's place.
 /// </summary>
-public class AuthenticationService(FreshBooksHttpClient httpClient, GlobalAppSettings appSettings, IE ie, IMultitenancySettings multitenancySettings)
+public class AuthenticationService(FreshBooksHttpClient httpClient, GlobalAppSettings appSettings, IPluginSecretProtector secretProtector, IMultitenancySettings multitenancySettings)
 {
     public const string AuthorizeUrl = "https://auth.freshbooks.com/oauth/authorize";
 
@@ -41,7 +41,7 @@ public class AuthenticationService(FreshBooksHttpClient httpClient, GlobalAppSet
         await _refreshLock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
-            var adminUser = appSettings.GetSnapshot().GetFreshBooksAdminUser(ie) ?? throw new InvalidOperationException("FreshBooks is not connected.");
+            var adminUser = appSettings.GetSnapshot().GetFreshBooksAdminUser(secretProtector) ?? throw new InvalidOperationException("FreshBooks is not connected.");
             if (_accessTokensByRefreshToken.TryGetValue(adminUser.RefreshToken, out var cached) && cached.ExpiresUtc > Clock.DateTimeUtcNow())
                 return cached.AccessToken;
             var (accessToken, refreshToken) = await RequestTokensAsync(new() { ["grant_type"] = "refresh_token", ["refresh_token"] = adminUser.RefreshToken },
@@ -70,10 +70,10 @@ public class AuthenticationService(FreshBooksHttpClient httpClient, GlobalAppSet
     private async Task SaveAdminUserAsync(AdminUser adminUser, CancellationToken cancellationToken)
     {
         using var updater = await appSettings.GetFreshBooksUpdaterAsync(multitenancySettings, cancellationToken).ConfigureAwait(false);
-        updater.SetFreshBooksAdminUser(adminUser, ie);
+        updater.SetFreshBooksAdminUser(adminUser, secretProtector);
         await updater.CommitAsync(cancellationToken).ConfigureAwait(false);
     }
 
     private Configuration GetConfiguration()
-        => appSettings.GetSnapshot().GetFreshBooksConfiguration(ie) ?? throw new InvalidOperationException("FreshBooks is not configured.");
+        => appSettings.GetSnapshot().GetFreshBooksConfiguration(secretProtector) ?? throw new InvalidOperationException("FreshBooks is not configured.");
 }

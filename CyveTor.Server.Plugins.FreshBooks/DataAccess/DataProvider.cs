@@ -13,7 +13,7 @@ namespace CyveTor.Server.Plugins.FreshBooks.DataAccess;
 /// <summary>
 /// The connected business's projects, clients and time entries in FreshBooks, read page by page.
 /// </summary>
-public class DataProvider(FreshBooksHttpClient httpClient, AuthenticationService authenticationService, GlobalAppSettings appSettings, IE ie)
+public class DataProvider(FreshBooksHttpClient httpClient, AuthenticationService authenticationService, GlobalAppSettings appSettings, IPluginSecretProtector secretProtector)
 {
     private const string DateTimeFormat = "yyyy-MM-ddTHH:mm:ss";
 
@@ -62,7 +62,7 @@ public class DataProvider(FreshBooksHttpClient httpClient, AuthenticationService
     private async Task<JsonNode?> SendAsync(HttpMethod method, Func<AdminUser, string> path, object? body, CancellationToken cancellationToken)
     {
         var accessToken = await authenticationService.GetAccessTokenAsync(cancellationToken).ConfigureAwait(false);
-        var adminUser = appSettings.GetSnapshot().GetFreshBooksAdminUser(ie)!;
+        var adminUser = appSettings.GetSnapshot().GetFreshBooksAdminUser(secretProtector)!;
         return await httpClient.SendAsync(method, path(adminUser), body, accessToken, cancellationToken).ConfigureAwait(false);
     }
 }

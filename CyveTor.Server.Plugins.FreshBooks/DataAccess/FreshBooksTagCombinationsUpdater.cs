@@ -25,7 +25,7 @@ public class FreshBooksTagCombinationsUpdater
 {
     private readonly GlobalAppSettings _appSettings;
     private readonly DataProvider _dataProvider;
-    private readonly IE _ie;
+    private readonly IPluginSecretProtector _secretProtector;
     private readonly ILogger<FreshBooksTagCombinationsUpdater> _logger;
     private readonly IMultitenancySettings _multitenancySettings;
     private readonly IUserAccessor _userAccessor;
@@ -43,7 +43,7 @@ public class FreshBooksTagCombinationsUpdater
         IUserDatabase userDatabase,
         IUserContextScopeFactory userContextScopeFactory,
         UserContextFactory userContextFactory,
-        IE ie,
+        IPluginSecretProtector secretProtector,
         TagCombinationsCache tagCombinationsCache,
         ITagCombinationStore tagCombinationStore,
         IUserAccessor userAccessor,
@@ -55,7 +55,7 @@ public class FreshBooksTagCombinationsUpdater
         _userDatabase = userDatabase;
         _userContextScopeFactory = userContextScopeFactory;
         _userContextFactory = userContextFactory;
-        _ie = ie;
+        _secretProtector = secretProtector;
         _tagCombinationsCache = tagCombinationsCache;
         _tagCombinationStore = tagCombinationStore;
         _userAccessor = userAccessor;
@@ -93,7 +93,7 @@ public class FreshBooksTagCombinationsUpdater
                         var snapshot = _appSettings.GetSnapshot(SettingsScopes.User(user.Key));
                         // Tenants without a FreshBooks refresh token are skipped, because no data
                         // can be fetched for them.
-                        if (snapshot.GetFreshBooksAdminUser(_ie)?.RefreshToken != null)
+                        if (snapshot.GetFreshBooksAdminUser(_secretProtector)?.RefreshToken != null)
                         {
                             await UpdateTagCombinations(cancellationToken).ConfigureAwait(false);
                         }
@@ -103,7 +103,7 @@ public class FreshBooksTagCombinationsUpdater
             else
             {
                 var snapshot = _appSettings.GetSnapshot();
-                if (snapshot.GetFreshBooksAdminUser(_ie)?.RefreshToken != null)
+                if (snapshot.GetFreshBooksAdminUser(_secretProtector)?.RefreshToken != null)
                 {
                     await UpdateTagCombinations(cancellationToken).ConfigureAwait(false);
                 }

@@ -18,25 +18,25 @@ public static class FreshBooksSettingsExtensions
     /// <summary>
     /// "plugins.freshBooks.Configuration", the client secret decrypted; null until configured.
     /// </summary>
-    public static Configuration? GetFreshBooksConfiguration(this IGlobalAppSettingsSnapshot snapshot, IE ie)
-        => GetGroup(snapshot).Configuration is { } configuration ? configuration with { ClientSecret = ie.Decrypt(configuration.ClientSecret) } : null;
+    public static Configuration? GetFreshBooksConfiguration(this IGlobalAppSettingsSnapshot snapshot, IPluginSecretProtector secretProtector)
+        => GetGroup(snapshot).Configuration is { } configuration ? configuration with { ClientSecret = secretProtector.Decrypt(configuration.ClientSecret) } : null;
 
     /// <summary>
     /// "plugins.freshBooks.AdminUser", the refresh token decrypted; null until connected.
     /// </summary>
-    public static AdminUser? GetFreshBooksAdminUser(this IGlobalAppSettingsSnapshot snapshot, IE ie)
-        => GetGroup(snapshot).AdminUser is { } adminUser ? adminUser with { RefreshToken = ie.Decrypt(adminUser.RefreshToken) } : null;
+    public static AdminUser? GetFreshBooksAdminUser(this IGlobalAppSettingsSnapshot snapshot, IPluginSecretProtector secretProtector)
+        => GetGroup(snapshot).AdminUser is { } adminUser ? adminUser with { RefreshToken = secretProtector.Decrypt(adminUser.RefreshToken) } : null;
 
     /// <summary>
     /// "plugins.freshBooks.Settings"; null until saved.
     /// </summary>
     public static FreshBooksSettings? GetFreshBooksSettings(this IGlobalAppSettingsSnapshot snapshot) => GetGroup(snapshot).Settings;
 
-    public static void SetFreshBooksConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IE ie)
-        => SetGroup(updater, a => a with { Configuration = configuration with { ClientSecret = ie.Encrypt(configuration.ClientSecret) } });
+    public static void SetFreshBooksConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IPluginSecretProtector secretProtector)
+        => SetGroup(updater, a => a with { Configuration = configuration with { ClientSecret = secretProtector.Encrypt(configuration.ClientSecret) } });
 
-    public static void SetFreshBooksAdminUser(this IGlobalAppSettingsUpdater updater, AdminUser adminUser, IE ie)
-        => SetGroup(updater, a => a with { AdminUser = adminUser with { RefreshToken = ie.Encrypt(adminUser.RefreshToken) } });
+    public static void SetFreshBooksAdminUser(this IGlobalAppSettingsUpdater updater, AdminUser adminUser, IPluginSecretProtector secretProtector)
+        => SetGroup(updater, a => a with { AdminUser = adminUser with { RefreshToken = secretProtector.Encrypt(adminUser.RefreshToken) } });
 
     public static void SetFreshBooksSettings(this IGlobalAppSettingsUpdater updater, FreshBooksSettings settings)
         => SetGroup(updater, a => a with { Settings = settings });

@@ -24,7 +24,7 @@ namespace CyveTor.Server.Plugins.FreshBooks.Sync;
 /// tenant syncs its own time. Tags whose project or service is gone go to the report as missing.
 /// </summary>
 public class SyncService(DataProvider dataProvider, TagDaySummaryReader tagDaySummaryReader, SyncReportService syncReportService, GlobalAppSettings appSettings,
-    IE ie, IUserDatabase userDatabase, IMultitenancySettings multitenancySettings, UserContextFactory userContextFactory,
+    IPluginSecretProtector secretProtector, IUserDatabase userDatabase, IMultitenancySettings multitenancySettings, UserContextFactory userContextFactory,
     IUserContextScopeFactory userContextScopeFactory, ILogger<SyncService> logger)
 {
     public const string Note = "CyveTor";
@@ -50,7 +50,7 @@ public class SyncService(DataProvider dataProvider, TagDaySummaryReader tagDaySu
 
     private async Task SyncTenantAsync(ServerUser? tenant, CancellationToken cancellationToken)
     {
-        if (appSettings.GetSnapshot().GetFreshBooksAdminUser(ie)?.RefreshToken == null)
+        if (appSettings.GetSnapshot().GetFreshBooksAdminUser(secretProtector)?.RefreshToken == null)
             return;
         var syncStartUtcTime = Clock.DateTimeUtcNow();
         var projects = await dataProvider.GetProjectsAsync(cancellationToken).ToArrayAsync(cancellationToken).ConfigureAwait(false);

@@ -14,7 +14,7 @@ namespace CyveTor.Server.Plugins.Jira.Authentication;
 /// given. Each access token is kept until shortly before it expires; a new refresh token Jira
 /// hands out is stored in place of the old one.
 /// </summary>
-public class ServerAuthenticationService(GlobalAppSettings appSettings, IE ie, JiraOAuthClient oAuthClient, IMultitenancySettings multitenancySettings)
+public class ServerAuthenticationService(GlobalAppSettings appSettings, IPluginSecretProtector secretProtector, JiraOAuthClient oAuthClient, IMultitenancySettings multitenancySettings)
 {
     private readonly ConcurrentDictionary<string, (Credentials Credentials, DateTime ExpiresUtc)> _tokens = new();
     private readonly AsyncLock _lock = new();
@@ -22,9 +22,9 @@ public class ServerAuthenticationService(GlobalAppSettings appSettings, IE ie, J
     public async Task<Credentials?> EnsureAuthenticatedAsync(bool isCloud, int? userId, CancellationToken cancellationToken = default)
     {
         var snapshot = userId is { } id ? appSettings.GetSnapshot(SettingsScopes.User(id)) : appSettings.GetSnapshot();
-        var configuration = snapshot.GetJiraConfiguration(ie);
-        var adminUser = snapshot.GetJiraAdminUser(ie);
-        var jiraUser = userId is null ? null : snapshot.GetJiraUser(ie);
+        var configuration = snapshot.GetJiraConfiguration(secretProtector);
+        var adminUser = snapshot.GetJiraAdminUser(secretProtector);
+        var jiraUser = userId is null ? null : snapshot.GetJiraUser(secretProtector);
         var refreshToken = userId is null ? adminUser?.RefreshToken : jiraUser?.RefreshToken;
         if (configuration is null || refreshToken is null)
             return null;
@@ -44,9 +44,9 @@ public class ServerAuthenticationService(GlobalAppSettings appSettings, IE ie, J
                         ? await appSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false)
                         : await appSettings.GetUpdaterForGlobalScopeAsync(cancellationToken).ConfigureAwait(false);
                 if (jiraUser is not null)
-                    updater.SetJiraUser(jiraUser with { RefreshToken = credentials.RefreshToken }, ie);
+                    updater.SetJiraUser(jiraUser with { RefreshToken = credentials.RefreshToken }, secretProtector);
                 else
-                    updater.SetJiraAdminUser(adminUser! with { RefreshToken = credentials.RefreshToken! }, ie);
+                    updater.SetJiraAdminUser(adminUser! with { RefreshToken = credentials.RefreshToken! }, secretProtector);
                 await updater.CommitAsync(cancellationToken).ConfigureAwait(false);
             }
 

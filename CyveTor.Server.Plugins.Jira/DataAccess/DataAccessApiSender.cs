@@ -25,16 +25,16 @@ public class DataAccessApiSender
     private readonly IHttpClientFactory _httpClientFactory;
     private readonly ILogger<DataAccessApiSender> _logger;
 
-    private readonly IE _ie;
+    private readonly IPluginSecretProtector _secretProtector;
 
-    public DataAccessApiSender(NotificationService notificationService, ServerAuthenticationService serverAuthenticationService, GlobalAppSettings appSettings, IHttpClientFactory httpClientFactory, ILogger<DataAccessApiSender> logger, IE ie)
+    public DataAccessApiSender(NotificationService notificationService, ServerAuthenticationService serverAuthenticationService, GlobalAppSettings appSettings, IHttpClientFactory httpClientFactory, ILogger<DataAccessApiSender> logger, IPluginSecretProtector secretProtector)
     {
         _notificationService = notificationService;
         _serverAuthenticationService = serverAuthenticationService;
         _appSettings = appSettings;
         _httpClientFactory = httpClientFactory;
         _logger = logger;
-        _ie = ie;
+        _secretProtector = secretProtector;
     }
 
     public async Task<string> SendAsync(
@@ -46,7 +46,7 @@ public class DataAccessApiSender
         HttpContent? content = null,
         int? cyveTorUserId = null)
     {
-        var configuration = _appSettings.GetSnapshot().GetJiraConfiguration(_ie);
+        var configuration = _appSettings.GetSnapshot().GetJiraConfiguration(_secretProtector);
 
         if (configuration == null)
             throw new NullReferenceException("Jira configuration not set.");

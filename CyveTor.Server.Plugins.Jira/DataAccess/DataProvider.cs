@@ -23,7 +23,7 @@ public class DataProvider
     private readonly ServerDataAccessApi _serverDataAccessApi;    
     private readonly GlobalAppSettings _appSettings;
     private readonly IMultitenancySettings _multitenancySettings;
-    private readonly IE _ie;
+    private readonly IPluginSecretProtector _secretProtector;
     private readonly ILogger<DataProvider> _logger;
 
     public DataProvider(
@@ -31,13 +31,13 @@ public class DataProvider
         ServerDataAccessApi serverDataAccessApi,
         GlobalAppSettings appSettings, 
         IMultitenancySettings multitenancySettings,
-        IE ie, ILogger<DataProvider> logger)
+        IPluginSecretProtector secretProtector, ILogger<DataProvider> logger)
     {
         _cloudDataAccessApi = cloudDataAccessApi;
         _serverDataAccessApi = serverDataAccessApi;
         _appSettings = appSettings;
         _multitenancySettings = multitenancySettings;
-        _ie = ie;
+        _secretProtector = secretProtector;
         _logger = logger;
     }
 
@@ -101,7 +101,7 @@ public class DataProvider
             return addWorklog;
         }
 
-        var settings = _appSettings.GetSnapshot().GetJiraConfiguration(_ie);
+        var settings = _appSettings.GetSnapshot().GetJiraConfiguration(_secretProtector);
         if (settings?.IsCloud ?? false)
         {
             return null;
@@ -202,7 +202,7 @@ public class DataProvider
         // effect on a single-tenant server.
         if (_multitenancySettings.Enabled && settings.AssignedOnly)
         {
-            var userDocument = appSettings.GetJiraUser(_ie);
+            var userDocument = appSettings.GetJiraUser(_secretProtector);
             conditions.Add($"assignee = '{userDocument.AccountId}'");
         }
             
@@ -216,7 +216,7 @@ public class DataProvider
         // Reads a fresh settings snapshot on every call, so a change between cloud and self-hosted
         // takes effect on the next request without rebuilding this provider; it throws when no
         // configuration is present.
-        return _appSettings.GetSnapshot().GetJiraConfiguration(_ie).MustNotBeNull(nameof(_appSettings) + ".GetSnapshot().GetJiraConfiguration(_ie)").IsCloud 
+        return _appSettings.GetSnapshot().GetJiraConfiguration(_secretProtector).MustNotBeNull(nameof(_appSettings) + ".GetSnapshot().GetJiraConfiguration(_secretProtector)").IsCloud 
             ? _cloudDataAccessApi 
             : _serverDataAccessApi;
     }

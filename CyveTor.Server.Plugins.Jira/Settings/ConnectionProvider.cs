@@ -9,7 +9,7 @@ namespace CyveTor.Server.Plugins.Jira.Settings;
 
 public class ConnectionProvider(
     ConnectionUrls connectionUrls,
-    IE ie,
+    IPluginSecretProtector secretProtector,
     IMultitenancySettings multitenancySettings,
     IAuthorizationTokenAccessor authorizationTokenAccessor) : IConnectionProvider, IConnectionConfigurationProvider
 {
@@ -19,7 +19,7 @@ public class ConnectionProvider(
     /// </summary>
     public Connection[] GetConnections(ConnectionContext context)
     {
-        if (context.AppSettingsSnapshot.GetJiraUser(ie) is null)
+        if (context.AppSettingsSnapshot.GetJiraUser(secretProtector) is null)
             return [];
 
         // If there are no Jira settings, they count as sync being off. That hides the sync and
@@ -52,7 +52,7 @@ public class ConnectionProvider(
         // multitenancy, a stored ClientSecret is enough.
         if (!multitenancySettings.Enabled)
         {
-            var adminUser = snapshot.GetJiraAdminUser(ie);
+            var adminUser = snapshot.GetJiraAdminUser(secretProtector);
             isAdminConnected = adminUser?.RefreshToken is not null;
         }
         else
@@ -60,7 +60,7 @@ public class ConnectionProvider(
             isAdminConnected = IsConfigurationSet(snapshot);
         }
 
-        var isUserConnected = snapshot.GetJiraUser(ie) is not null;
+        var isUserConnected = snapshot.GetJiraUser(secretProtector) is not null;
 
         return isAdminConnected && !isUserConnected
             ? new[]
@@ -92,7 +92,7 @@ public class ConnectionProvider(
             return null;
 
         // An already connected user sees a disabled button with the connected label.
-        if (context.AppSettingsSnapshot.GetJiraUser(ie) is not null)
+        if (context.AppSettingsSnapshot.GetJiraUser(secretProtector) is not null)
             return ForConnected(
                 true,
                 new ConnectionAction(context.Translation["administration.plugins.connected"]));
@@ -213,7 +213,7 @@ public class ConnectionProvider(
     private bool IsConfigurationConfigured(IGlobalAppSettingsSnapshot snapshot)
     {
         var isAzureAd = snapshot.AuthenticationType() == "OpenIdConnect";
-        return isAzureAd ? snapshot.GetJiraAdminUser(ie) is not null : IsConfigurationSet(snapshot);
+        return isAzureAd ? snapshot.GetJiraAdminUser(secretProtector) is not null : IsConfigurationSet(snapshot);
     }
 
     /// <summary>
@@ -281,7 +281,7 @@ public class ConnectionProvider(
     /// </summary>
     private bool IsConfigurationSet(IGlobalAppSettingsSnapshot snapshot)
     {
-        var configuration = snapshot.GetJiraConfiguration(ie);
+        var configuration = snapshot.GetJiraConfiguration(secretProtector);
         return configuration?.ClientSecret is not null;
     }
 

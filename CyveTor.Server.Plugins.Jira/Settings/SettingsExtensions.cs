@@ -12,14 +12,14 @@ public static class SettingsExtensions
     private static SettingsGroup GetOrSetGroup(IGlobalAppSettingsUpdater updater)
         => updater.Current.Group() ?? updater.Current.Plugins.Set(GroupName, new SettingsGroup())!;
 
-    public static Configuration? GetJiraConfiguration(this IGlobalAppSettingsSnapshot snapshot, IE ie)
-        => snapshot.Group()?.Configuration is { } c ? c with { ClientSecret = ie.Decrypt(c.ClientSecret) } : null;
+    public static Configuration? GetJiraConfiguration(this IGlobalAppSettingsSnapshot snapshot, IPluginSecretProtector secretProtector)
+        => snapshot.Group()?.Configuration is { } c ? c with { ClientSecret = secretProtector.Decrypt(c.ClientSecret) } : null;
 
-    public static AdminUser? GetJiraAdminUser(this IGlobalAppSettingsSnapshot snapshot, IE ie)
-        => snapshot.Group()?.AdminUser is { } a ? a with { RefreshToken = ie.Decrypt(a.RefreshToken) } : null;
+    public static AdminUser? GetJiraAdminUser(this IGlobalAppSettingsSnapshot snapshot, IPluginSecretProtector secretProtector)
+        => snapshot.Group()?.AdminUser is { } a ? a with { RefreshToken = secretProtector.Decrypt(a.RefreshToken) } : null;
 
-    public static JiraUserDocument? GetJiraUser(this IGlobalAppSettingsSnapshot snapshot, IE ie)
-        => snapshot.Group()?.User is { } u ? u with { RefreshToken = u.RefreshToken is null ? null : ie.Decrypt(u.RefreshToken) } : null;
+    public static JiraUserDocument? GetJiraUser(this IGlobalAppSettingsSnapshot snapshot, IPluginSecretProtector secretProtector)
+        => snapshot.Group()?.User is { } u ? u with { RefreshToken = u.RefreshToken is null ? null : secretProtector.Decrypt(u.RefreshToken) } : null;
 
     public static JiraSettings? GetJiraSettings(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Group()?.Settings;
 
@@ -33,14 +33,14 @@ public static class SettingsExtensions
     public static string GetJiraCloudAuthUrl(this IGlobalAppSettingsSnapshot snapshot)
         => snapshot.Get<string>("jira.cloudAuthUrl") ?? "https://auth.atlassian.com";
 
-    public static void SetJiraConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IE ie)
-        => GetOrSetGroup(updater).Configuration = configuration with { ClientSecret = ie.Encrypt(configuration.ClientSecret) };
+    public static void SetJiraConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IPluginSecretProtector secretProtector)
+        => GetOrSetGroup(updater).Configuration = configuration with { ClientSecret = secretProtector.Encrypt(configuration.ClientSecret) };
 
-    public static void SetJiraAdminUser(this IGlobalAppSettingsUpdater updater, AdminUser adminUser, IE ie)
-        => GetOrSetGroup(updater).AdminUser = adminUser with { RefreshToken = ie.Encrypt(adminUser.RefreshToken) };
+    public static void SetJiraAdminUser(this IGlobalAppSettingsUpdater updater, AdminUser adminUser, IPluginSecretProtector secretProtector)
+        => GetOrSetGroup(updater).AdminUser = adminUser with { RefreshToken = secretProtector.Encrypt(adminUser.RefreshToken) };
 
-    public static void SetJiraUser(this IGlobalAppSettingsUpdater updater, JiraUserDocument user, IE ie)
-        => GetOrSetGroup(updater).User = user with { RefreshToken = user.RefreshToken is null ? null : ie.Encrypt(user.RefreshToken) };
+    public static void SetJiraUser(this IGlobalAppSettingsUpdater updater, JiraUserDocument user, IPluginSecretProtector secretProtector)
+        => GetOrSetGroup(updater).User = user with { RefreshToken = user.RefreshToken is null ? null : secretProtector.Encrypt(user.RefreshToken) };
 
     public static void SetJiraSettings(this IGlobalAppSettingsUpdater updater, JiraSettings settings) => GetOrSetGroup(updater).Settings = settings;
 

@@ -30,7 +30,7 @@ public class SettingsService
     private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly GlobalAppSettings _globalAppSettings;
     private readonly ConnectionUrls _connectionUrls;
-    private readonly IE _ie;
+    private readonly IPluginSecretProtector _secretProtector;
     private readonly TranslationServices.TranslationCache _translationCache;
     private readonly WebHostConfiguration _configuration;
     private readonly IMultitenancySettings _multitenancySettings;
@@ -50,7 +50,7 @@ public class SettingsService
         IHttpContextAccessor httpContextAccessor,
         GlobalAppSettings globalAppSettings,
         ConnectionUrls connectionUrls,
-        IE ie,
+        IPluginSecretProtector secretProtector,
         TranslationServices.TranslationCache translationCache,
         WebHostConfiguration configuration,
         IMultitenancySettings multitenancySettings,
@@ -69,7 +69,7 @@ public class SettingsService
         _httpContextAccessor = httpContextAccessor;
         _globalAppSettings = globalAppSettings;
         _connectionUrls = connectionUrls;
-        _ie = ie;
+        _secretProtector = secretProtector;
         _translationCache = translationCache;
         _configuration = configuration;
         _multitenancySettings = multitenancySettings;
@@ -106,7 +106,7 @@ public class SettingsService
         var translation = await _translationCache.GetTranslationAsync().ConfigureAwait(false);
 
         var settings = _globalAppSettings.GetSnapshot();
-        var configuration = settings.GetJiraConfiguration(_ie);
+        var configuration = settings.GetJiraConfiguration(_secretProtector);
 
         var authenticationType = settings.AuthenticationType();
 
@@ -152,7 +152,7 @@ public class SettingsService
     public async Task<ConnectionAction> SaveConfigurationFormAsync(Configuration configuration, CancellationToken cancellationToken = default)
     {
         var settings = _globalAppSettings.GetSnapshot();
-        var configurationOld = settings.GetJiraConfiguration(_ie);
+        var configurationOld = settings.GetJiraConfiguration(_secretProtector);
         var jiraSettings = settings.GetJiraSettings();
 
         // A changed client ID or secret over an existing secret is not saved here. The admin is
@@ -219,14 +219,14 @@ public class SettingsService
                     !user.EmailAddress.IsNullOrEmpty() ? user.EmailAddress ?? "" : user.DisplayName,
                     credentials.RefreshToken!,
                     credentials.CloudId,
-                    user.JiraUserId), _ie
+                    user.JiraUserId), _secretProtector
             );
 
             // With multitenancy, the admin is also stored as that tenant's Jira user, using the
             // same refresh token.
             if (_multitenancySettings.Enabled)
             {
-                updater.SetJiraUser(new JiraUserDocument(user.DisplayName, user.EmailAddress, user.JiraUserId, credentials.RefreshToken), _ie);
+                updater.SetJiraUser(new JiraUserDocument(user.DisplayName, user.EmailAddress, user.JiraUserId, credentials.RefreshToken), _secretProtector);
             }
 
             await updater.CommitAsync();
@@ -237,7 +237,7 @@ public class SettingsService
     {
         var settings = _globalAppSettings.GetSnapshot();
         var jiraSettings = settings.GetJiraSettings();
-        var adminUser = settings.GetJiraAdminUser(_ie);
+        var adminUser = settings.GetJiraAdminUser(_secretProtector);
         // Any failure while building the form is logged and falls through to the OAuth action, the
         // same as when no admin refresh token is stored.
         try
@@ -464,7 +464,7 @@ public class SettingsService
         var updater = await _globalAppSettings.GetUpdaterAsync().ConfigureAwait(false);
         using (updater)
         {
-            updater.SetJiraUser(new JiraUserDocument(user.DisplayName, user.EmailAddress, user.JiraUserId, credentials.RefreshToken), _ie);
+            updater.SetJiraUser(new JiraUserDocument(user.DisplayName, user.EmailAddress, user.JiraUserId, credentials.RefreshToken), _secretProtector);
             await updater.CommitAsync();
 
             return true;
@@ -484,7 +484,7 @@ public class SettingsService
         }
 
         var settings = _globalAppSettings.GetSnapshot();
-        var configuration = settings.GetJiraConfiguration(_ie);
+        var configuration = settings.GetJiraConfiguration(_secretProtector);
         // A sign-in session needs both the client ID and the client secret, so it cannot start
         // before the configuration form has been saved.
         if (configuration?.ClientId == null || configuration.ClientSecret == null)
@@ -527,7 +527,7 @@ public class SettingsService
     public async Task<ConnectionAction> EditConfigurationFormAsync(Configuration configuration, CancellationToken cancellationToken = default)
     {
         var settings = _globalAppSettings.GetSnapshot();
-        var currentConfiguration = settings.GetJiraConfiguration(_ie);
+        var currentConfiguration = settings.GetJiraConfiguration(_secretProtector);
 
         // If we change the on-premise/server version, we need to delete the existed users data.
         if (configuration.IsCloud != currentConfiguration?.IsCloud)
@@ -583,7 +583,7 @@ public class SettingsService
         var users = await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false);
 
         var jiraUsersDocuments = users.Where(user => user.UserId != _userAccessor.User.UserId).Select(user =>
-            _globalAppSettings.GetSnapshot(SettingsScopes.UserOnly(user.UserId)).GetJiraUser(_ie));
+            _globalAppSettings.GetSnapshot(SettingsScopes.UserOnly(user.UserId)).GetJiraUser(_secretProtector));
 
         // A Jira account already linked to any other server user blocks a second link. The caller
         // then gets false and nothing is saved.
@@ -595,7 +595,7 @@ public class SettingsService
         var updater = await _globalAppSettings.GetUpdaterForGlobalScopeAsync(cancellationToken).ConfigureAwait(false);
         using (updater)
         {
-            updater.SetJiraConfiguration(configuration, _ie);
+            updater.SetJiraConfiguration(configuration, _secretProtector);
             await updater.CommitAsync(cancellationToken).ConfigureAwait(false);
         }
     }
@@ -618,7 +618,7 @@ public class SettingsService
         {
             // Users without a Jira entry are skipped, so no updater is opened or committed for
             // them.
-            var jiraUser = _globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetJiraUser(_ie);
+            var jiraUser = _globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetJiraUser(_secretProtector);
             if (jiraUser == null)
             {
                 continue;

@@ -34,7 +34,7 @@ public class SyncService
     private readonly DataProvider _dataProvider;
     private readonly JiraCloudUpdater _jiraCloudUpdater;
     private readonly SyncReportService _syncReportService;
-    private readonly IE _ie;
+    private readonly IPluginSecretProtector _secretProtector;
     private readonly IUserAccessor _userAccessor;
     private readonly UserContextFactory _userContextFactory;
     private readonly IUserContextScopeFactory _userContextScopeFactory;
@@ -54,7 +54,7 @@ public class SyncService
         DataProvider dataProvider,
         JiraCloudUpdater jiraCloudUpdater,
         SyncReportService syncReportService,
-        IE ie,
+        IPluginSecretProtector secretProtector,
         IUserAccessor userAccessor,
         UserContextFactory userContextFactory,
         IUserContextScopeFactory userContextScopeFactory,
@@ -69,7 +69,7 @@ public class SyncService
         _dataProvider = dataProvider;
         _jiraCloudUpdater = jiraCloudUpdater;
         _syncReportService = syncReportService;
-        _ie = ie;
+        _secretProtector = secretProtector;
         _userAccessor = userAccessor;
         _userContextFactory = userContextFactory;
         _userContextScopeFactory = userContextScopeFactory;
@@ -159,7 +159,7 @@ public class SyncService
         // does, no report is written.
         try
         {
-            var isCloud = snapshot.GetJiraConfiguration(_ie).IsCloud; 
+            var isCloud = snapshot.GetJiraConfiguration(_secretProtector).IsCloud; 
             _logger.LogInformation("Jira sync started");
             var syncStart = Clock.DateTimeUtcNow();
 
@@ -303,7 +303,7 @@ public class SyncService
         {
             // The account id is read from each user's own settings scope. Users without one are
             // left out of the sync.
-            var jiraUser = _appSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetJiraUser(_ie);
+            var jiraUser = _appSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetJiraUser(_secretProtector);
             if (jiraUser?.AccountId != null)
             {
                 jiraUserIdByServerId.Add(user.UserId, jiraUser.AccountId);                

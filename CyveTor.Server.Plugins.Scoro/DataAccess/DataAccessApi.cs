@@ -13,7 +13,7 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess;
 /// account id and the API key (or a user's sign-in) in the body; lists are read a page at a time,
 /// a page past the last one being empty.
 /// </summary>
-public class DataAccessApi(IHttpClientFactory httpClientFactory, GlobalAppSettings appSettings, IE ie)
+public class DataAccessApi(IHttpClientFactory httpClientFactory, GlobalAppSettings appSettings, IPluginSecretProtector secretProtector)
 {
     private const string DefaultUrl = "https://{0}.scoro.com";
     private const int PageSize = 100;
@@ -92,7 +92,7 @@ public class DataAccessApi(IHttpClientFactory httpClientFactory, GlobalAppSettin
     }
 
     private Configuration GetConfiguration()
-        => appSettings.GetSnapshot().GetScoroConfiguration(ie) ?? throw new InvalidOperationException("Scoro is not configured.");
+        => appSettings.GetSnapshot().GetScoroConfiguration(secretProtector) ?? throw new InvalidOperationException("Scoro is not configured.");
 
     /// <summary>
     /// Throws for an answer other than "OK".

@@ -14,7 +14,7 @@ namespace CyveTor.Server.Plugins.Scoro.DataAccess;
 /// as the notes and its ids as the custom data, after the settings' starting tags. The store is
 /// written only when the combinations changed.
 /// </summary>
-public class ScoroTagCombinationsUpdater(DataProvider dataProvider, ITagCombinationStore tagCombinationStore, GlobalAppSettings appSettings, IE ie)
+public class ScoroTagCombinationsUpdater(DataProvider dataProvider, ITagCombinationStore tagCombinationStore, GlobalAppSettings appSettings, IPluginSecretProtector secretProtector)
 {
     private readonly SingleInstanceTask _update = new();
 
@@ -24,7 +24,7 @@ public class ScoroTagCombinationsUpdater(DataProvider dataProvider, ITagCombinat
     private async Task DoUpdateAsync(CancellationToken cancellationToken)
     {
         var snapshot = appSettings.GetSnapshot(SettingsScopes.Global);
-        if (snapshot.GetScoroConfiguration(ie) is null)
+        if (snapshot.GetScoroConfiguration(secretProtector) is null)
             return;
 
         var projects = (await dataProvider.GetAllProjectsAsync(cancellationToken).ConfigureAwait(false)).ToDictionary(a => a.ProjectId, a => a.ProjectName);

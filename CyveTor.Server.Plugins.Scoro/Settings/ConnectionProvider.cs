@@ -7,7 +7,7 @@ namespace CyveTor.Server.Plugins.Scoro.Settings;
 /// Scoro's cards: the user's sign-in (or the offer to sign in once Scoro is configured) and the
 /// administrator's configuration with settings, sync and reports.
 /// </summary>
-public class ConnectionProvider(ConnectionUrls connectionUrls, IE ie) : IConnectionProvider, IConnectionConfigurationProvider
+public class ConnectionProvider(ConnectionUrls connectionUrls, IPluginSecretProtector secretProtector) : IConnectionProvider, IConnectionConfigurationProvider
 {
     public Connection[] GetConnections(ConnectionContext context)
         => context.AppSettingsSnapshot.GetScoroUser() is { } user
@@ -16,7 +16,7 @@ public class ConnectionProvider(ConnectionUrls connectionUrls, IE ie) : IConnect
             : [];
 
     public ConnectionType[] GetConnectionTypes(ConnectionContext context)
-        => context.AppSettingsSnapshot.GetScoroConfiguration(ie) is not null && context.AppSettingsSnapshot.GetScoroUser() is null
+        => context.AppSettingsSnapshot.GetScoroConfiguration(secretProtector) is not null && context.AppSettingsSnapshot.GetScoroUser() is null
             ? [new ConnectionType(context.Translation["scoro.name"], context.Translation["scoro.description"],
                 new ConnectionAction(context.Translation["scoro.connect"], connectionUrls.MyConnectionsForm("connect"), ConnectionActionType.Sublightbox), ScoroPlugin.IconName)]
             : [];
@@ -26,7 +26,7 @@ public class ConnectionProvider(ConnectionUrls connectionUrls, IE ie) : IConnect
     public Connection GetConnectionConfiguration(ConnectionContext context)
     {
         var translation = context.Translation;
-        ConnectionAction[] actions = context.AppSettingsSnapshot.GetScoroConfiguration(ie) is null
+        ConnectionAction[] actions = context.AppSettingsSnapshot.GetScoroConfiguration(secretProtector) is null
             ? [Form("scoro.configure", "configure")]
             :
             [

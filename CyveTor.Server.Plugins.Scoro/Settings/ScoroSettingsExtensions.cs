@@ -8,11 +8,11 @@ public static class ScoroSettingsExtensions
     /// <summary>
     /// "plugins.scoro.configuration", its API key stored encrypted; none until configured.
     /// </summary>
-    public static Configuration? GetScoroConfiguration(this IGlobalAppSettingsSnapshot snapshot, IE ie)
-        => snapshot.Get<Configuration>("plugins.scoro.configuration") is { } configuration ? configuration with { ApiKey = ie.Decrypt(configuration.ApiKey) } : null;
+    public static Configuration? GetScoroConfiguration(this IGlobalAppSettingsSnapshot snapshot, IPluginSecretProtector secretProtector)
+        => snapshot.Get<Configuration>("plugins.scoro.configuration") is { } configuration ? configuration with { ApiKey = secretProtector.Decrypt(configuration.ApiKey) } : null;
 
-    public static void SetScoroConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IE ie)
-        => updater.Update("plugins.scoro.configuration", configuration with { ApiKey = ie.Encrypt(configuration.ApiKey) });
+    public static void SetScoroConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IPluginSecretProtector secretProtector)
+        => updater.Update("plugins.scoro.configuration", configuration with { ApiKey = secretProtector.Encrypt(configuration.ApiKey) });
 
     /// <summary>
     /// "plugins.scoro.settings"; none until saved.

@@ -24,7 +24,7 @@ namespace CyveTor.Server.Plugins.Scoro.Sync;
 /// the tagged time, or deleted where their task has no tagged time left that day; each run writes
 /// a sync report. One run at a time.
 /// </summary>
-public class SyncService(IUserDatabase userDatabase, GlobalAppSettings appSettings, IE ie, DataProvider dataProvider, TagDaySummaryReader daySummaryReader,
+public class SyncService(IUserDatabase userDatabase, GlobalAppSettings appSettings, IPluginSecretProtector secretProtector, DataProvider dataProvider, TagDaySummaryReader daySummaryReader,
     ITagCombinationStore tagCombinationStore, SyncReportService syncReportService, ILogger<SyncService> logger)
 {
     public const int MaxSyncDays = 31;
@@ -34,7 +34,7 @@ public class SyncService(IUserDatabase userDatabase, GlobalAppSettings appSettin
     {
         using var _ = await _lock.LockAsync(cancellationToken).ConfigureAwait(false);
         var snapshot = appSettings.GetSnapshot(SettingsScopes.Global);
-        if (snapshot.GetScoroConfiguration(ie) is null)
+        if (snapshot.GetScoroConfiguration(secretProtector) is null)
             return;
         var scoroUsersByUserId = new Dictionary<int, ScoroReportUser>();
         foreach (var user in await userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false))

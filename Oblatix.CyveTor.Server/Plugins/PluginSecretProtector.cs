@@ -3,9 +3,9 @@ using Microsoft.AspNetCore.DataProtection;
 namespace Oblatix.CyveTor.Server.Plugins;
 
 /// <summary>
-/// <see cref="IE"/> through the server's data protection keys.
+/// <see cref="IPluginSecretProtector"/> through the server's data protection keys.
 /// </summary>
-public class PluginSecretProtector(IDataProtectionProvider dataProtectionProvider) : IE
+public class PluginSecretProtector(IDataProtectionProvider dataProtectionProvider) : IPluginSecretProtector
 {
     private readonly IDataProtector _protector = dataProtectionProvider.CreateProtector("CyveTor.Plugins.Settings");
 

@@ -39,7 +39,7 @@ public class PluginsModule : Module
         builder.RegisterType<TagCombinationPluginStoreObserver>().SingleInstance();
         builder.RegisterType<PluginControllerActivator>().As<IControllerActivator>().SingleInstance();
         builder.RegisterType<HttpContextAccessor>().As<IHttpContextAccessor>().SingleInstance();
-        builder.RegisterType<PluginSecretProtector>().As<IE>().SingleInstance();
+        builder.RegisterType<PluginSecretProtector>().As<IPluginSecretProtector>().SingleInstance();
         builder.RegisterType<LongRunningTaskRunner>().SingleInstance();
     }
 }

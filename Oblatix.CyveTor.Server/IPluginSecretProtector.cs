@@ -4,7 +4,7 @@ namespace Oblatix.CyveTor.Server;
 /// Protects the plug-ins' secrets (client secrets, refresh tokens) kept in the settings: only the
 /// encrypted text is stored.
 /// </summary>
-public interface IE
+public interface IPluginSecretProtector
 {
     string Encrypt(string plainText);
 
