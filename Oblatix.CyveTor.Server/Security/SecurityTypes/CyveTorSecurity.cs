@@ -40,9 +40,9 @@ namespace Oblatix.CyveTor.Server.Security.SecurityTypes
 
             // The user object is built before validation because the email check is a method on
             // it; the four tokens are generated even if that check then fails.
-            var mtUser = new CyveTorUser(username, "Admin", password, _tokenGenerator.Generate(), _tokenGenerator.Generate(), _tokenGenerator.Generate(), _tokenGenerator.Generate());
+            var cyveTorUser = new CyveTorUser(username, "Admin", password, _tokenGenerator.Generate(), _tokenGenerator.Generate(), _tokenGenerator.Generate(), _tokenGenerator.Generate());
 
-            if (!mtUser.ValidateEmail())
+            if (!cyveTorUser.ValidateEmail())
             {
                 logger.Log(ConsoleWriterEntryType.Error, "Username must be a valid email address.");
                 return AddAdministratorResult.InvalidUsername;
@@ -55,17 +55,17 @@ namespace Oblatix.CyveTor.Server.Security.SecurityTypes
                 // result is captured from the callback because ExecuteAsync returns no value.
                 await _scopedTaskRunner.ExecuteAsync(async (IUserService userService, ServerRoleDatabase serverRoleDatabase) =>
                 {
-                    result = await CreateCyvetorUserAdministratorAsync(mtUser, userService, serverRoleDatabase, updateUserIfExists, logger, cancellationToken);
+                    result = await CreateCyveTorUserAdministratorAsync(cyveTorUser, userService, serverRoleDatabase, updateUserIfExists, logger, cancellationToken);
                 }, cancellationToken);
                 return result;
             }
         }
 
-        private bool ValidatePasswordAsync(CyveTorUser mtUser, SecurityLogger logger)
+        private bool ValidatePassword(CyveTorUser cyveTorUser, SecurityLogger logger)
         {
             // The username is passed to the validator as well as the password, so the policy can
             // check one against the other.
-            var passwordValidatorResult = _passwordValidator.Validate(mtUser.Password, new[] {mtUser.Username});
+            var passwordValidatorResult = _passwordValidator.Validate(cyveTorUser.Password, new[] {cyveTorUser.Username});
 
             if (!passwordValidatorResult.Success)
             {
@@ -76,24 +76,24 @@ namespace Oblatix.CyveTor.Server.Security.SecurityTypes
             return true;
         }
 
-        private async Task<AddAdministratorResult> CreateCyvetorUserAdministratorAsync(CyveTorUser mtUser, IUserService userService, ServerRoleDatabase serverRoleDatabase, bool updateUserIfExists, SecurityLogger logger, CancellationToken cancellationToken)
+        private async Task<AddAdministratorResult> CreateCyveTorUserAdministratorAsync(CyveTorUser cyveTorUser, IUserService userService, ServerRoleDatabase serverRoleDatabase, bool updateUserIfExists, SecurityLogger logger, CancellationToken cancellationToken)
         {
             logger.Log(ConsoleWriterEntryType.Info, "Checking if user already exists...");
-            var user = await userService.GetAsync(mtUser, cancellationToken).ConfigureAwait(false);
+            var user = await userService.GetAsync(cyveTorUser, cancellationToken).ConfigureAwait(false);
 
             if (user == null)
             {
                 // The password is validated only after the lookup, because its check is skipped
                 // for an existing user when no password is given.
-                if (!ValidatePasswordAsync(mtUser, logger))
+                if (!ValidatePassword(cyveTorUser, logger))
                 {
                     return AddAdministratorResult.InvalidPassword;
                 }
 
-                user = await userService.CreateUserAsync(mtUser, cancellationToken).ConfigureAwait(false);
+                user = await userService.CreateUserAsync(cyveTorUser, cancellationToken).ConfigureAwait(false);
                 // A newly created account is unlocked straight away so the new administrator can
                 // sign in.
-                await userService.UnlockUserAsync(mtUser, cancellationToken).ConfigureAwait(false);
+                await userService.UnlockUserAsync(cyveTorUser, cancellationToken).ConfigureAwait(false);
                 logger.Log(ConsoleWriterEntryType.Info, "User created.");
             }
             else
@@ -110,14 +110,14 @@ namespace Oblatix.CyveTor.Server.Security.SecurityTypes
                 // For an existing user the password is validated and reset only when one was
                 // given; a null password leaves the stored password and keeps the existing account
                 // as it is.
-                if (mtUser.Password != null)
+                if (cyveTorUser.Password != null)
                 {
-                    if (!ValidatePasswordAsync(mtUser, logger))
+                    if (!ValidatePassword(cyveTorUser, logger))
                     {
                         return AddAdministratorResult.InvalidPassword;
                     }
 
-                    await userService.ResetPasswordHardAsync(mtUser, cancellationToken).ConfigureAwait(false);
+                    await userService.ResetPasswordHardAsync(cyveTorUser, cancellationToken).ConfigureAwait(false);
                     logger.Log(ConsoleWriterEntryType.Info, "User password set.");
                 }
             }
