@@ -40,7 +40,7 @@ public class ExtendedSamplingTelemetryProcessor : ITelemetryProcessor
     {
         // Only trace telemetry has a severity here, and a trace without a severity is never kept
         // in full because of this check.
-        if (_excludedMinSeverityLevel != null && telemetry is TraceTelemetry ttt && ttt.SeverityLevel >= _excludedMinSeverityLevel) {
+        if (_excludedMinSeverityLevel != null && telemetry is TraceTelemetry trace && trace.SeverityLevel >= _excludedMinSeverityLevel) {
             return true;
         }
 
