@@ -62,8 +62,8 @@ public class DatabaseConnectionHandler
                     case DatabaseState.UpToDate:
                     case DatabaseState.UpgradeNeeded:
                         _loadingContextObserver.OnNext(new(translation.Mapper["setup.initializingDb"]));
-                        // Short pause, likely so the loading message gets shown before
-                        // initialization starts.
+                        // A short pause, so the loading message shows before initialization
+                        // starts.
                         await Task.Delay(1000, cancellationToken);
                         await _setupDatabaseServiceProviderInitializer.InitializeAsync(cancellationToken).ConfigureAwait(false);
                         return null;
@@ -91,10 +91,9 @@ public class DatabaseConnectionHandler
         // database or settings for an existing one.
         if (databaseProvider == "SQLite")
         {
-            var navigationUrl = await _sqliteDatabaseConnectionHandler
+            return await _sqliteDatabaseConnectionHandler
                 .HandleSqliteDatabaseProviderSelectedAndGetNavigationUrlAsync(cancellationToken)
                 .ConfigureAwait(false);
-            return navigationUrl;
         }
 
         return createNewDatabase
@@ -140,9 +139,8 @@ public class DatabaseConnectionHandler
         CancellationToken cancellationToken = default)
     {
         var databaseSettings = CreateDatabaseSettings(connectionInfo);
-        var navigationUrl = await HandleExistingDatabaseAndGetNavigationUrl(databaseSettings, a => UpdateSettingsFileAsync(connectionInfo, a), cancellationToken)
+        return await HandleExistingDatabaseAndGetNavigationUrl(databaseSettings, a => UpdateSettingsFileAsync(connectionInfo, a), cancellationToken)
             .ConfigureAwait(false);
-        return navigationUrl;
     }
 
     /// <summary>

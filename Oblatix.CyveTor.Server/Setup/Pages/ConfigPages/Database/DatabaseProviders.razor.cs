@@ -80,7 +80,7 @@ public partial class DatabaseProviders : ComponentBase
         {
             // Errors are logged and shown on the error page, which links back to this page; the
             // loading flag is reset below so the form can be used again.
-            Logger.LogError(e, (string)null);
+            Logger.LogError(e, null);
             NavigationManager.NavigateTo(Urls.Error(e.GetMessage(Translation), Urls.DatabaseProviders()));
         }
 

@@ -146,14 +146,13 @@ public class PortNumber : ComponentBase
       }
     };
 
-    var processHandle = process;
     // Only a Process made here is disposed; one passed in stays the caller's.
-    using var createdProcess = passedProcess == null ? processHandle : null;
+    using var createdProcess = passedProcess == null ? process : null;
 
-    processHandle.Start();
+    process.Start();
     // This blocks the calling thread, here the OK handler, until the elevation prompt and the
     // command have both finished.
-    processHandle.WaitForExit();
+    process.WaitForExit();
   }
 
   private async Task OnOk()
