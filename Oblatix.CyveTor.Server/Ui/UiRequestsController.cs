@@ -92,7 +92,7 @@ public class UiRequestsController : ControllerBase
         var asyncEnumerableType = asyncEnumerableTypes.First();
         var itemType = asyncEnumerableType.GetGenericArguments().Single();
         var writeToNdJsonStreamMethod = typeof(AsyncEnumerableUiRequestExtensions).GetMethod("WriteToNdJsonStreamAsync")
-          ?? throw new InvalidOperationException("StreamEnumerableAsync method not found");
+          ?? throw new InvalidOperationException("WriteToNdJsonStreamAsync method not found");
 
         await (Task)writeToNdJsonStreamMethod
           .MakeGenericMethod(itemType)

@@ -109,11 +109,11 @@ public class Https : ComponentBase
             // Bind HTTPS through Windows HttpAPI.
             if (!string.IsNullOrEmpty(CertificateSerialNumber) && protocol != null)
             {
-                var notDigits = new Regex("[^0-9a-fA-F]");
+                var notHexDigits = new Regex("[^0-9a-fA-F]");
                 // Single throws when no listed certificate or more than one has the chosen serial
                 // number, which lands in the catch below. The regex keeps only hex characters of
                 // the thumbprint for the certhash argument.
-                var certificateHash = notDigits.Replace(Certificates?.Single(option => option.Certificate.SerialNumber == CertificateSerialNumber).Certificate.Thumbprint ?? string.Empty, string.Empty);
+                var certificateHash = notHexDigits.Replace(Certificates?.Single(option => option.Certificate.SerialNumber == CertificateSerialNumber).Certificate.Thumbprint ?? string.Empty, string.Empty);
                 // Strips everything but digits from the configured port and falls back to 8080
                 // when unset, e.g. " 8443" becomes "8443".
                 var port = new Regex("[^0-9]").Replace(SettingsFileUpdater.GetSnapshot().Get<string>("web.host.portNumber") ?? "8080", string.Empty);
