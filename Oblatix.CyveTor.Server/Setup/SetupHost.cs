@@ -39,7 +39,7 @@ public static class SetupHost
 	/// Starts server setup.
 	/// </summary>
 	/// <param name="startupArguments">Command line arguments.</param>
-	/// <param name="appSettings">Cyrarel and user settings.</param>
+	/// <param name="appSettings">CyraRel and user settings.</param>
 	/// <returns>True if executed host startup; false if stopped without running host.</returns>
 	public static bool Start(ServerStartupArguments startupArguments, GlobalAppSettings appSettings, FileLoggerWriter fileLoggerWriter)
 	{
