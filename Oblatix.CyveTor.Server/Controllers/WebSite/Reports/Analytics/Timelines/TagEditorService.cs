@@ -59,13 +59,13 @@ public class TagEditorService
     
     public async Task<TagEditorData?> GetTagEditorTags(int userId, CancellationToken cancellationToken)
     {
-        // Comment: Returns null when the user has no server tag timeline. It throws if the caller
+        // Returns null when the user has no server tag timeline. It throws if the caller
         // lacks edit access.
         var serverTagTimeline = await CheckAccessToTimelineAndGetTimelineAsync(userId, cancellationToken).ConfigureAwait(false);
         if (serverTagTimeline == null)
             return null;
         
-        // Comment: Waits up to 5 seconds for the Activity report to reach the timeline's last
+        // Waits up to 5 seconds for the Activity report to reach the timeline's last
         // change sequence, so that the counts below include recent edits. If it is not ready in
         // time, null is returned instead of stale data.
         var activityReport = await _reportService.WaitForReportAsync(
@@ -80,7 +80,7 @@ public class TagEditorService
         var q = new GetActivitiesQuery.General(new[] { serverTagTimeline.TimelineKey });
         var result = await _activityReader.GetAsync(q, cancellationToken).ToArrayAsync(cancellationToken).ConfigureAwait(false);
 
-        // Comment: This builds one row per tag name across all activities, with billable labels
+        // This builds one row per tag name across all activities, with billable labels
         // excluded. The key, colour and icon are taken from the first occurrence. Hours are summed
         // from each activity's duration. For example, two activities of 1.5 h and 0.25 h give 2
         // uses and 1.75 hours, and the last-used value is the latest StartTime.
@@ -92,7 +92,7 @@ public class TagEditorService
                         : a.First().Group.Icon16.GetIconHash()))
             .ToArray();
 
-        // Comment: This builds one row per distinct tag combination name. The display name joins
+        // This builds one row per distinct tag combination name. The display name joins
         // the single tags with ", ", with labels removed. Count, hours and last use are computed
         // as for single tags. Only the colour of this field is prefixed with "#".
         var combinations = result
@@ -113,7 +113,7 @@ public class TagEditorService
         if (serverTagTimeline == null)
             return;
         
-        // Comment: The delete runs on the timeline returned by the lock, not the one loaded above,
+        // The delete runs on the timeline returned by the lock, not the one loaded above,
         // so the change applies to the locked, up-to-date instance.
         await LockTimelineAndExecuteAsync(serverTagTimeline.TimelineKey, a => _tagService.DeleteTagListsAsync(a, [groupListId], cancellationToken), 
             cancellationToken).ConfigureAwait(false);
@@ -172,7 +172,7 @@ public class TagEditorService
         if (serverTagTimeline == null)
             return;
         
-		// Comment: Only the combination's colour is changed. The empty second dictionary leaves
+		// Only the combination's colour is changed. The empty second dictionary leaves
 		// the other per-list settings untouched.
 		await LockTimelineAndExecuteAsync(serverTagTimeline.TimelineKey, a => _tagService.ChangeTagListsColorAsync(a, 
             new Dictionary<int, string>
@@ -192,7 +192,7 @@ public class TagEditorService
         if (serverTagTimeline == null)
             return;
         
-        // Comment: A single tag's colour goes through the group service, unlike the combination
+        // A single tag's colour goes through the group service, unlike the combination
         // colour, which goes through the tag service.
         await LockTimelineAndExecuteAsync(serverTagTimeline.TimelineKey, a => _groupService.ChangeGroupColorAsync(a, new[] { groupId }, newColor, 
             cancellationToken), cancellationToken).ConfigureAwait(false);
@@ -200,7 +200,7 @@ public class TagEditorService
 
     public async Task<IEnumerable<int>> GetUserIdsForTagEditingAsync(int? userId, int? teamId, CancellationToken cancellationToken)
     {
-        // Comment: userId is null and teamId is 0 together mean every user. Archived users are
+        // userId is null and teamId is 0 together mean every user. Archived users are
         // included so their tags can still be edited. A null or 0 userId with a non-zero team
         // falls through to the team branch below; a user's id with team 0 means that user alone.
         if (userId is null && teamId is 0)
@@ -214,21 +214,21 @@ public class TagEditorService
         {
             var team = await _teamDatabase.GetAsync(teamId.Value, cancellationToken);
 
-            // Comment: An unknown teamId is treated as an error rather than as an empty selection.
+            // An unknown teamId is treated as an error rather than as an empty selection.
             if (team == null)
                 throw new NoNullAllowedException("Team should not be null");
-            // Comment: Only members with no EnvironmentId are kept. A non-null userId narrows the
+            // Only members with no EnvironmentId are kept. A non-null userId narrows the
             // team to that one member, so the result is empty when that user is not in the team.
             return team.Members.Where(a => a.EnvironmentId == null && (userId == null || a.UserId == userId)).Select(a => a.UserId);
         }
         
-        // Comment: A userId of 0 means the calling user. This line is reached only when teamId is
+        // A userId of 0 means the calling user. This line is reached only when teamId is
         // null or 0, and a null userId here throws on .Value.
         return new[] { userId is 0 ? _userAccessor.User.UserId : userId.Value };
     }
 
     /// <summary>
-    /// Comment: Loads the user's server tag timeline and requires EditContent access to it. It
+    /// Loads the user's server tag timeline and requires EditContent access to it. It
     /// returns null when no timeline exists, which callers treat as nothing to do. Denied access
     /// throws a SecurityException rather than returning null, so a caller cannot mistake it for "no
     /// timeline".
@@ -240,7 +240,7 @@ public class TagEditorService
         if (serverTagTimeline == null)
             return null;
 
-        // Comment: The environment is looked up only for timelines that belong to one. It is
+        // The environment is looked up only for timelines that belong to one. It is
         // needed here only for the device display name passed to the access check.
         var environment = serverTagTimeline.EnvironmentId == null ? null : await _timelineEnvironmentDatabase.GetAsync(serverTagTimeline.EnvironmentId, cancellationToken).ConfigureAwait(false);
 
@@ -255,14 +255,14 @@ public class TagEditorService
     }
 
     /// <summary>
-    /// Comment: Runs func while holding the update lock on the timeline, waiting at most 10 seconds
+    /// Runs func while holding the update lock on the timeline, waiting at most 10 seconds
     /// to acquire it. The lock is released when the using scope ends, after func completes or
     /// throws.
     /// </summary>
     private async Task LockTimelineAndExecuteAsync(string timelineKey, Func<Timeline, Task> func, CancellationToken cancellationToken)
     {
         using var updateableTimelineLock = await _timelineLockService.LockAndGetTimelineForUpdateAsync(timelineKey, TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false);
-        // Comment: func must be awaited inside the scope. Returning the task without awaiting it
+        // func must be awaited inside the scope. Returning the task without awaiting it
         // would release the lock before the update finishes.
         await func(updateableTimelineLock.Timeline).ConfigureAwait(false);
     }
