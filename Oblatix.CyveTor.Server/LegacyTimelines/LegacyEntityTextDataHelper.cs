@@ -43,9 +43,9 @@ public static class LegacyEntityTextDataHelper
 				object value;
 				// RelatedActivityId becomes an int only when it parses; otherwise it stays a
 				// string.
-				if (xElement.Name.LocalName == "RelatedActivityId" && int.TryParse(xElement.Value, out var value2))
+				if (xElement.Name.LocalName == "RelatedActivityId" && int.TryParse(xElement.Value, out var activityId))
 				{
-					value = value2;
+					value = activityId;
 				}
 				else
 				{
@@ -59,9 +59,9 @@ public static class LegacyEntityTextDataHelper
 		}
 	}
 
-	public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relactedActivityId, string activityNotes, ExpandoObject other)
+	public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relatedActivityId, string activityNotes, ExpandoObject other)
 	{
-		return GetTextData(schemaName, entityTypeName, relactedActivityId, activityNotes, other);
+		return GetTextData(schemaName, entityTypeName, relatedActivityId, activityNotes, other);
 	}
 
 	public static string GetTextDataFromGroup(string schemaName, string entityTypeName, ExpandoObject other)

@@ -12,8 +12,8 @@ public static class ActivityReaderCacheKey
         return $"{timelineKey},{Format(from)}_{Format(to)}_{refreshId}";
     }
 
-    static string Format(DateTimeSeconds a)
+    static string Format(DateTimeSeconds time)
     {
-        return DateTimeSecondsJson.Serialize(a);
+        return DateTimeSecondsJson.Serialize(time);
     }
 }

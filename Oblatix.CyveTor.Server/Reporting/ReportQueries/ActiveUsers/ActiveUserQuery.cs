@@ -8,5 +8,5 @@ namespace Oblatix.CyveTor.Server.Reporting.ReportQueries.ActiveUsers;
 /// </summary>
 public sealed record ActiveUserQuery(DateOnly From, DateOnly To, IReadOnlySet<int>? UserIds)
 {
-    public Func<Timeline, bool>? timelineFilter { get; init; }
+    public Func<Timeline, bool>? TimelineFilter { get; init; }
 }

@@ -75,7 +75,7 @@ public class ActiveUserReader
 
         // Only check archived users with timelines that contribute to work time
         var timelineByPublishKey = timelines
-            .Where(a => archivedUserIds.Contains(a.OwnerId) && timelineSchemaFilter(a.Schema.Type.Name) && (query.timelineFilter?.Invoke(a) ?? true))
+            .Where(a => archivedUserIds.Contains(a.OwnerId) && timelineSchemaFilter(a.Schema.Type.Name) && (query.TimelineFilter?.Invoke(a) ?? true))
             .ToDictionary(a => a.PublishKey);
         // Timelines are keyed by publish key, so each summary maps back to its owner; ToDictionary
         // throws if two timelines share a publish key.

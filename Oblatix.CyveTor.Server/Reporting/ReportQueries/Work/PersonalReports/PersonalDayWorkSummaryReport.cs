@@ -56,10 +56,10 @@ public class PersonalDayWorkSummaryReport
         // Both range ends are inclusive, so a range from the 1st to the 7th covers seven days.
         var daysInRange = _dayWorkSummaries.Where(c => c.Date >= range.Start && c.Date <= range.End).ToArray();
 
-        var totalWorkDuration = daysInRange.Sum(ct => (decimal)ct.DayDuration.TotalHours);
+        var totalWorkDuration = daysInRange.Sum(day => (decimal)day.DayDuration.TotalHours);
         // Share of day duration that was active, as a whole percent: 6 active hours of 8 gives 75.
         // An empty or zero-duration range gives 0 instead of dividing by zero.
-        var workPercentage = totalWorkDuration == 0 ? 0 : Convert.ToInt32((decimal)daysInRange.Sum(@do => @do.ActiveTime).TotalHours * 100 / totalWorkDuration);
+        var workPercentage = totalWorkDuration == 0 ? 0 : Convert.ToInt32((decimal)daysInRange.Sum(day => day.ActiveTime).TotalHours * 100 / totalWorkDuration);
 
         //calculate counters
         int workingDayWork = 0, workingDayLeave = 0, workingDayMissing = 0, countArrivedLate = 0, countLeftEarly = 0;
@@ -128,16 +128,16 @@ public class PersonalDayWorkSummaryReport
         var workTime = TimeSpanSeconds.Zero;
         // Summed over the current range including today and future days, unlike the comparison
         // overtime.
-        var excectedWorkTime = TimeSpanSeconds.Zero;
+        var expectedWorkTime = TimeSpanSeconds.Zero;
 
         foreach (var day in _dayWorkSummaries
                      .Where(a => a.Date >= _currentRange.Start && a.Date <= _currentRange.End))
         {
             workTime = workTime.Add(day.WorkTime);
-            excectedWorkTime = excectedWorkTime.Add(day.ExpectedWorkTime);
+            expectedWorkTime = expectedWorkTime.Add(day.ExpectedWorkTime);
         }
 
-        return new PersonalReportWorkTimeViolations(workTime, excectedWorkTime, workTime - excectedWorkTime);
+        return new PersonalReportWorkTimeViolations(workTime, expectedWorkTime, workTime - expectedWorkTime);
     }
 
     public PersonalReportUntaggedTime GetUntaggedTimeForLast3Months()

@@ -77,8 +77,8 @@ public class TagEditorService
         if(activityReport == null)
             return null;
 
-        var q = new GetActivitiesQuery.General(new[] { serverTagTimeline.TimelineKey });
-        var result = await _activityReader.GetAsync(q, cancellationToken).ToArrayAsync(cancellationToken).ConfigureAwait(false);
+        var query = new GetActivitiesQuery.General(new[] { serverTagTimeline.TimelineKey });
+        var result = await _activityReader.GetAsync(query, cancellationToken).ToArrayAsync(cancellationToken).ConfigureAwait(false);
 
         // This builds one row per tag name across all activities, with billable labels
         // excluded. The key, colour and icon are taken from the first occurrence. Hours are summed

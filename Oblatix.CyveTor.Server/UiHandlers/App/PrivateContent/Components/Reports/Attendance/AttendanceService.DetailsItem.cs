@@ -36,9 +36,8 @@ public class AttendanceDetailsItem
 
     #endregion
 
-    var users = rangeService.GetAllDays(fromDate, toDate).Select(a =>
+    var items = rangeService.GetAllDays(fromDate, toDate).Select(date =>
     {
-      var date = a;
       // SingleOrDefault is safe here because GroupBy yields at most one group per date. Entries
       // are then regrouped by leave type name.
       var dayItems = dateItems?.SingleOrDefault(i => { return i.Key == date; })?.GroupBy(p => p.Type.Name).ToArray();
@@ -57,7 +56,7 @@ public class AttendanceDetailsItem
                 // array.
                 if (leaveTypeWithUsers?.SelectMany(c => c.Usernames).Contains(r.Key.Name) != true)
                 {
-                  return CreateAttendanceUser2(minActiveTimeInSeconds, r, date, today, attendanceFilter, isSingleUser,
+                  return CreateAttendanceUser(minActiveTimeInSeconds, r, date, today, attendanceFilter, isSingleUser,
                     dayStartShift);
                 }
 
@@ -72,10 +71,10 @@ public class AttendanceDetailsItem
       return result;
     });
 
-    return users.ToArray();
+    return items.ToArray();
   }
 
-  private static AttendanceUser? CreateAttendanceUser2(int minActiveTimeInSeconds,
+  private static AttendanceUser? CreateAttendanceUser(int minActiveTimeInSeconds,
     KeyValuePair<DayWorkSummaryGroup, Dictionary<DateOnly, GroupDayWorkSummary[]>> groupedDayWorkSummaries,
     DateOnly date, DateOnly today, int attendanceFilter, bool isSingleUser, DayStartShift dayStartShift)
   {
@@ -94,7 +93,7 @@ public class AttendanceDetailsItem
 
     // Records with only zero active time count as absent for past and current days and as no data
     // for future days.
-    if (summary.Value.All(by => by.ActiveTime == TimeSpanSeconds.Zero))
+    if (summary.Value.All(day => day.ActiveTime == TimeSpanSeconds.Zero))
     {
       if (attendanceFilter == 1 || isSingleUser)
       {
@@ -116,8 +115,8 @@ public class AttendanceDetailsItem
     }
 
     var duration = RangeService.GetDuration(
-      (int)summary.Value.AverageStartTime(cb => cb.DayInterval?.Start, dayStartShift).Value.ToTimeSpanSeconds(),
-      (int)summary.Value.AverageEndTime(ct => ct.DayInterval?.End, dayStartShift).Value.ToTimeSpanSeconds());
+      (int)summary.Value.AverageStartTime(day => day.DayInterval?.Start, dayStartShift).Value.ToTimeSpanSeconds(),
+      (int)summary.Value.AverageEndTime(day => day.DayInterval?.End, dayStartShift).Value.ToTimeSpanSeconds());
 
     var didHitMinTime = duration >= minActiveTimeInSeconds;
     // Ended is always the opposite of didHitMinTime.

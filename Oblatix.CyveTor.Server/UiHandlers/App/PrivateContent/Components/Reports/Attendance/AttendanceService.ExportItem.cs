@@ -23,18 +23,18 @@ public record AttendanceExportUserDetailsRequest(DateOnly From, DateOnly To, int
 
 public class AttendanceExportUserDetailsRequestHandler : IRequestHandler<AttendanceExportUserDetailsRequest, FileStreamResult>
 {
-  private readonly AttendanceService _attendanceControllerService;
+  private readonly AttendanceService _attendanceService;
   private readonly GlobalAppSettings _appSettings;
   private readonly FileDataExportService _fileDataExportService;
   private readonly IUserAccessor _userAccessor;
   private readonly IClientContextAccessor _clientContextAccessor;
 
-  public AttendanceExportUserDetailsRequestHandler(AttendanceService attendanceControllerService,
+  public AttendanceExportUserDetailsRequestHandler(AttendanceService attendanceService,
     GlobalAppSettings appSettings,
     FileDataExportService fileDataExportService,
     IUserAccessor userAccessor, IClientContextAccessor clientContextAccessor)
   {
-    _attendanceControllerService = attendanceControllerService;
+    _attendanceService = attendanceService;
     _appSettings = appSettings;
     _fileDataExportService = fileDataExportService;
     _userAccessor = userAccessor;
@@ -44,9 +44,9 @@ public class AttendanceExportUserDetailsRequestHandler : IRequestHandler<Attenda
   public async Task<FileStreamResult> Handle(AttendanceExportUserDetailsRequest request, CancellationToken cancellationToken)
   {
     // The parse ignores case; an unknown name throws before any data is read.
-    var parse = Enum.Parse<ExportType>(request.ExportType, true);
+    var exportType = Enum.Parse<ExportType>(request.ExportType, true);
     // The rows are passed to the export unawaited, so the export service consumes them.
-    var rows = _attendanceControllerService.GetExportTableWithOvertimeDetailsForUsersAsync(
+    var rows = _attendanceService.GetExportTableWithOvertimeDetailsForUsersAsync(
       request.From,
       request.To,
       request.TeamId,
@@ -60,7 +60,7 @@ public class AttendanceExportUserDetailsRequestHandler : IRequestHandler<Attenda
 
     var result = await _fileDataExportService.GetExportFileAsync(
       rows,
-      parse,
+      exportType,
       _appSettings.GetSnapshot().GetExportSettings(),
       cancellationToken
     ).ConfigureAwait(false);

@@ -106,9 +106,9 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
             // only its own user's leaves (none for a team or everyone).
             if (exporting)
             {
-                foreach (var (by, cb) in results)
+                foreach (var (group, summariesByDate) in results)
                 {
-                    details.Add(by,
+                    details.Add(group,
                         AttendanceDetails.CreateFromResult(
                             from,
                             to,
@@ -116,13 +116,13 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
                             expectedUserWorkSeconds,
                             attendanceFilterValue,
                             rangeService,
-                            leaves.Where(a => StartEndReport.GroupIdFromKey(by.GroupId, (int)groupBy) == a.User.UserId).ToArray(),
+                            leaves.Where(a => StartEndReport.GroupIdFromKey(group.GroupId, (int)groupBy) == a.User.UserId).ToArray(),
                             true,
                             globalAppSettingsSnapshot.GetWorkFreeDays(),
                             additionalWorkDays,
                             new Dictionary<DayWorkSummaryGroup, Dictionary<DateOnly, GroupDayWorkSummary[]>>()
                             {
-                                { by, cb }
+                                { group, summariesByDate }
                             }, dayStartShift
                         ));
                 }
@@ -192,8 +192,8 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 
             // Every item of every group becomes one row, with the group name repeated on each of
             // its rows.
-            var souces = results.SelectMany(x => x.Value.Items, (a, b) => new { a.Key, Item =  b });
-            foreach (var source in souces)
+            var rows = results.SelectMany(x => x.Value.Items, (a, b) => new { a.Key, Item =  b });
+            foreach (var source in rows)
             {
                 yield return new object[]
                 {

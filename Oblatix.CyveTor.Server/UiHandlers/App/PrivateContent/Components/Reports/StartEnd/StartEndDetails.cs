@@ -23,14 +23,14 @@ public class StartEndDetails
                 {
                     // A date with no summary gives a null groupSummary, and the item then carries
                     // only date, day type and nulls.
-                    var groupSummary = groupSummaries.SingleOrDefault(cb => cb.Key == d).Value;
+                    var groupSummary = groupSummaries.SingleOrDefault(entry => entry.Key == d).Value;
 
                     var startTime = (TimeSpan?)groupSummary
-                        ?.AverageStartTime(ct => ct.DayInterval?.Start, dayStartShift)
+                        ?.AverageStartTime(summary => summary.DayInterval?.Start, dayStartShift)
                         ?.ToTimeSpanSeconds();
 
                     var endTime = (TimeSpan?)groupSummary
-                        ?.AverageEndTime(ex => ex.DayInterval?.End, dayStartShift)
+                        ?.AverageEndTime(summary => summary.DayInterval?.End, dayStartShift)
                         ?.ToTimeSpanSeconds();
 
                     // Duration stays null when there is no summary, so DurationDiff is null as
@@ -58,7 +58,7 @@ public class StartEndDetails
 
                     // Days whose summaries show no active time keep only the basic fields; the
                     // averages below need at least one start and end, so they are skipped.
-                    if (groupSummary == null || !groupSummary.Any(gm => gm.ActiveTime > Oblatix.CyveTor.Shared.Time.TimeSpanSeconds.Zero))
+                    if (groupSummary == null || !groupSummary.Any(summary => summary.ActiveTime > Oblatix.CyveTor.Shared.Time.TimeSpanSeconds.Zero))
                     {
                         return item;
                     }
@@ -76,14 +76,14 @@ public class StartEndDetails
                         : new Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.RequiredPresence(null, null);
 
                     var startTimeAverage = groupSummary.AverageStartTime(
-                        ct => ct.DayInterval?.Start,
+                        summary => summary.DayInterval?.Start,
                         dayStartShift).Value.ToTimeSpanSeconds();
                     // The averaged clock times are converted to seconds relative to the day start
                     // shift, so late times past midnight stay ordered after earlier ones.
                     var startTimeSeconds = Oblatix.CyveTor.Server.Settings.WorkTimeSettingsExtensions.StartTimeSpanToSecondsWithDayStartShift((TimeSpan)startTimeAverage, dayStartShift);
 
                     var endTimeAverage = groupSummary.AverageEndTime(
-                        ex => ex.DayInterval?.End,
+                        summary => summary.DayInterval?.End,
                         dayStartShift).Value.ToTimeSpanSeconds();
                     var endTimeSeconds = Oblatix.CyveTor.Server.Settings.WorkTimeSettingsExtensions.EndTimeSpanToSecondsWithDayStartShift((TimeSpan)endTimeAverage, dayStartShift);
 
@@ -92,7 +92,7 @@ public class StartEndDetails
 
                     // Active time is averaged over the summaries of the day with active time, as
                     // the start and end times are.
-                    item.AverageActiveTime = (int)groupSummary.Where(tm => tm.ActiveTime > Oblatix.CyveTor.Shared.Time.TimeSpanSeconds.Zero).Average(tm => (long)tm.ActiveTime);
+                    item.AverageActiveTime = (int)groupSummary.Where(summary => summary.ActiveTime > Oblatix.CyveTor.Shared.Time.TimeSpanSeconds.Zero).Average(summary => (long)summary.ActiveTime);
 
                     item.ExpectedStartTime = userRequiredPresence.FromTotalSeconds;
                     item.ExpectedEndTime = userRequiredPresence.ToTotalSeconds;
