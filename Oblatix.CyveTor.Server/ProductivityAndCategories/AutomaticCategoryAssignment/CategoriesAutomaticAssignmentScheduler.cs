@@ -85,8 +85,7 @@ public class CategoriesAutomaticAssignmentScheduler
             }
         }
 
-        var pauseScope = await taskScheduler.PauseAsync().ConfigureAwait(false);
-        return pauseScope;
+        return await taskScheduler.PauseAsync().ConfigureAwait(false);
     }
 
     /// <summary>
@@ -113,7 +112,7 @@ public class CategoriesAutomaticAssignmentScheduler
             if (!_taskSchedulersByUsers.TryGetValue(userIdToUse, out var taskScheduler))
             {
                 // Creates the scheduler lazily when a tenant turns the feature on after startup.
-                taskScheduler = new(_ => ProcessRequestsAsync(userIdToUse, _));
+                taskScheduler = new(ct => ProcessRequestsAsync(userIdToUse, ct));
                 _taskSchedulersByUsers.Add(userIdToUse, taskScheduler);
             }
 

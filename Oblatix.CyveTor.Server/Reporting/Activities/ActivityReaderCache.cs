@@ -39,8 +39,7 @@ public class ActivityReaderCache<T>
         {
             try
             {
-                var value = await getAsync().ConfigureAwait(false);
-                result = value;
+                result = await getAsync().ConfigureAwait(false);
                 if (result == null)
                 {
                     throw new InvalidOperationException("Cannot store null value");

@@ -117,11 +117,10 @@ public class GroupDayWorkSummaryReport
                 var environments = (await _timelineEnvironmentDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false)).ToDictionary(a => a.Environment.EnvironmentId);
                 return groupSummariesByUserEnvironment.ToDictionary(a =>
                         {
-                            var kv = a;
-                            return new DayWorkSummaryGroup(TimelineDevice.CreateId(kv.Key.UserId, kv.Key.EnvironmentId),
+                            return new DayWorkSummaryGroup(TimelineDevice.CreateId(a.Key.UserId, a.Key.EnvironmentId),
                                 TimelineDevice.CreateName(
-                                    _timelinesViewHelper.GetDeviceName(kv.Key.EnvironmentId, serverEnvironmentId, () => environments[kv.Key.EnvironmentId].DeviceDisplayName),
-                                    users[kv.Key.UserId].DisplayName));
+                                    _timelinesViewHelper.GetDeviceName(a.Key.EnvironmentId, serverEnvironmentId, () => environments[a.Key.EnvironmentId].DeviceDisplayName),
+                                    users[a.Key.UserId].DisplayName));
                         },
                         a => a.Value.GroupBy(c => c.Date).ToDictionary(d => d.Key, e => e.ToArray())
                     );

@@ -128,14 +128,12 @@ public class OvertimeService
         var dictionary = new Dictionary<DayWorkSummaryGroup, OvertimeDetails[]>();
         if (teamId != null)
         {
-            var task = GetOvertimeDetailsAsync(from, to,
-                                               teamId, userIds,
-                                               groupBy, daysOfWeek,
-                                               today,
-                                               false,
-                                               cancellationToken);
-
-            var res = await task;
+            var res = await GetOvertimeDetailsAsync(from, to,
+                                                    teamId, userIds,
+                                                    groupBy, daysOfWeek,
+                                                    today,
+                                                    false,
+                                                    cancellationToken);
 
             // One group per team, or per member when grouped by user.
             foreach (var keyValue in res)

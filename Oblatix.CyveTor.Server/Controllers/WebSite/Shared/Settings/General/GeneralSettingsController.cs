@@ -55,7 +55,7 @@ public class GeneralSettingsController : Controller
         
         // A plain string comparison, so an If-None-Match that lists several tags or uses the weak
         // form never matches and the full body is returned.
-        return eTag == Request.Headers[HeaderNames.IfNoneMatch] ? (IActionResult)new StatusCodeResult(StatusCodes.Status304NotModified) : new ObjectResult(model);
+        return eTag == Request.Headers[HeaderNames.IfNoneMatch] ? new StatusCodeResult(StatusCodes.Status304NotModified) : new ObjectResult(model);
     }
 
     [Authorize]

@@ -43,7 +43,7 @@ public class AttendanceDetailsItem
       var dayItems = dateItems?.SingleOrDefault(i => { return i.Key == date; })?.GroupBy(p => p.Type.Name).ToArray();
       var leaveTypeWithUsers = GetLeaveTypesWithUsers(dayItems);
 
-      var result = new AttendanceDetailsItem
+      return new AttendanceDetailsItem
       {
         Date = date,
         DayType = DayWorkTypeInfoModel.Create(date, workFreeDays, additionalWorkDays, date.IsWeekend()),
@@ -67,8 +67,6 @@ public class AttendanceDetailsItem
           ? leaveTypeWithUsers
           : null
       };
-
-      return result;
     });
 
     return items.ToArray();

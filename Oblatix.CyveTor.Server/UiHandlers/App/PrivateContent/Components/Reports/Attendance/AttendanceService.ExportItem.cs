@@ -58,13 +58,11 @@ public class AttendanceExportUserDetailsRequestHandler : IRequestHandler<Attenda
       _userAccessor.User.UserId,
       cancellationToken);
 
-    var result = await _fileDataExportService.GetExportFileAsync(
+    return await _fileDataExportService.GetExportFileAsync(
       rows,
       exportType,
       _appSettings.GetSnapshot().GetExportSettings(),
       cancellationToken
     ).ConfigureAwait(false);
-
-    return result;
   }
 }

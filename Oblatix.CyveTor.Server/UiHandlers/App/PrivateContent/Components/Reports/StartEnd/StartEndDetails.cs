@@ -87,7 +87,7 @@ public class StartEndDetails
                         dayStartShift).Value.ToTimeSpanSeconds();
                     var endTimeSeconds = Oblatix.CyveTor.Server.Settings.WorkTimeSettingsExtensions.EndTimeSpanToSecondsWithDayStartShift((TimeSpan)endTimeAverage, dayStartShift);
 
-                    item!.StartTime = startTimeSeconds;
+                    item.StartTime = startTimeSeconds;
                     item.EndTime = endTimeSeconds;
 
                     // Active time is averaged over the summaries of the day with active time, as
