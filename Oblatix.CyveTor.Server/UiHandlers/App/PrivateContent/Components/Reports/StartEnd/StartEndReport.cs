@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
 using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Reporting.ReportQueries;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.StartEnd
 {
@@ -20,8 +21,8 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
         {
             var items = GetItems(dayStartShift, requiredPresence, expectedUserWorkHours, groupBy, expectedPresenceByUser, expectedDurationByUser, groupedDayWorkSummaries).ToArray();
             // Compliance columns need both report-level bounds set and are never shown when
-            // groupBy is 1, even if per-user presence filled the row counts.
-            bool includeComplianceColumns = requiredPresence is { From: not null, To: not null } && groupBy != 1;
+            // grouped by team, even if per-user presence filled the row counts.
+            bool includeComplianceColumns = requiredPresence is { From: not null, To: not null } && groupBy != (int)GroupByUnit.Team;
             var header = CreateHeader(items, includeComplianceColumns);
 
             return new StartEndReport(header, items);
@@ -119,16 +120,16 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
         }
 
         /// <summary>
-        /// Only groupBy 2 and 3 keys carry a user id: 2 is the whole key, 3 is the part before the
-        /// first ';' (e.g. "17;x" gives 17). Any other groupBy yields null, which turns off
+        /// Only User and UserDevice keys carry a user id: User's is the whole key, UserDevice's the
+        /// part before the first ';' (e.g. "17;x" gives 17). Any other groupBy yields null, which turns off
         /// per-user expected duration and required presence for the row. A non-numeric key makes
         /// int.Parse throw.
         /// </summary>
         internal static int? GroupIdFromKey(string? key, int groupBy) => key == null ? null :
             groupBy switch
             {
-                2 => int.Parse(key),
-                3 => int.Parse(key.Split(';')[0]),
+                (int)GroupByUnit.User => int.Parse(key),
+                (int)GroupByUnit.UserDevice => int.Parse(key.Split(';')[0]),
                 _ => null
             };
     }
