@@ -20,7 +20,7 @@ public class CategoriesAutomaticAssignmentScheduler
     private readonly GlobalAppSettings _appSettings;
     private readonly IMultitenancySettings _multitenancySettings;
     private readonly ILogger<CategoriesAutomaticAssignmentScheduler> _logger;
-    private readonly IObserver<AutomaticCategoriesUpdateRunningChanged> _notificationsSavedObserver;
+    private readonly IObserver<AutomaticCategoriesUpdateRunningChanged> _updateRunningChangedObserver;
     private readonly IUserDatabase _userDatabase;
     private readonly UserContextFactory _userContextFactory;
     private readonly IUserContextScopeFactory _userContextScopeFactory;
@@ -34,7 +34,7 @@ public class CategoriesAutomaticAssignmentScheduler
         GlobalAppSettings appSettings,
         IMultitenancySettings multitenancySettings,
         ILogger<CategoriesAutomaticAssignmentScheduler> logger,
-        IObserver<AutomaticCategoriesUpdateRunningChanged> notificationsSavedObserver,
+        IObserver<AutomaticCategoriesUpdateRunningChanged> updateRunningChangedObserver,
         IUserDatabase userDatabase,
         UserContextFactory userContextFactory,
         IUserContextScopeFactory userContextScopeFactory,
@@ -44,7 +44,7 @@ public class CategoriesAutomaticAssignmentScheduler
         _appSettings = appSettings;
         _multitenancySettings = multitenancySettings;
         _logger = logger;
-        _notificationsSavedObserver = notificationsSavedObserver;
+        _updateRunningChangedObserver = updateRunningChangedObserver;
         _userDatabase = userDatabase;
         _userContextFactory = userContextFactory;
         _userContextScopeFactory = userContextScopeFactory;
@@ -211,20 +211,20 @@ public class CategoriesAutomaticAssignmentScheduler
                     var tenantScope = await _userContextFactory.CreateAsync(user, CancellationToken.None).ConfigureAwait(false);
                     using (_userContextScopeFactory.Create(tenantScope))
                     {
-                        _notificationsSavedObserver.OnNext(new(isRunning: false));
+                        _updateRunningChangedObserver.OnNext(new(isRunning: false));
                     }
                 }
             }
             else
             {
-                _notificationsSavedObserver.OnNext(new(isRunning: false));
+                _updateRunningChangedObserver.OnNext(new(isRunning: false));
             }
         }
     }
 
     private async Task StartAutomaticAssignment(CancellationToken cancellationToken)
     {
-        _notificationsSavedObserver.OnNext(new(isRunning: true));
+        _updateRunningChangedObserver.OnNext(new(isRunning: true));
         await _categoriesAutomaticAssignmentService.StartAutomaticCategoriesAssignmentAsync(cancellationToken).ConfigureAwait(false);
     }
 

@@ -125,28 +125,28 @@ public class OvertimeService
             translation.Mapper["overtime.title"],
         ];
 
-        var dictionary = new Dictionary<DayWorkSummaryGroup, OvertimeDetails[]>();
+        var detailsByGroup = new Dictionary<DayWorkSummaryGroup, OvertimeDetails[]>();
         if (teamId != null)
         {
-            var res = await GetOvertimeDetailsAsync(from, to,
-                                                    teamId, userIds,
-                                                    groupBy, daysOfWeek,
-                                                    today,
-                                                    false,
-                                                    cancellationToken);
+            var teamDetails = await GetOvertimeDetailsAsync(from, to,
+                                                            teamId, userIds,
+                                                            groupBy, daysOfWeek,
+                                                            today,
+                                                            false,
+                                                            cancellationToken);
 
             // One group per team, or per member when grouped by user.
-            foreach (var keyValue in res)
-                dictionary.Add(keyValue.Key, keyValue.Value);
+            foreach (var keyValue in teamDetails)
+                detailsByGroup.Add(keyValue.Key, keyValue.Value);
         }
         else
         {
-            dictionary = await GetOvertimeDetailsAsync(from, to,
-                                                       null, userIds,
-                                                       groupBy, daysOfWeek,
-                                                       today,
-                                                       false,
-                                                       cancellationToken);
+            detailsByGroup = await GetOvertimeDetailsAsync(from, to,
+                                                           null, userIds,
+                                                           groupBy, daysOfWeek,
+                                                           today,
+                                                           false,
+                                                           cancellationToken);
         }
 
         // These formats are read once before the loop and reused for every row.
@@ -156,8 +156,8 @@ public class OvertimeService
 
         // Flattens each group's detail array into rows of (group, detail), so every detail row
         // carries its group's name. Groups with an empty detail array produce no rows.
-        foreach (var (group, detail) in dictionary.SelectMany(o => o.Value,
-                                                              (o, i) => (o.Key, i)))
+        foreach (var (group, detail) in detailsByGroup.SelectMany(o => o.Value,
+                                                                  (o, i) => (o.Key, i)))
         {
             yield return
             [
