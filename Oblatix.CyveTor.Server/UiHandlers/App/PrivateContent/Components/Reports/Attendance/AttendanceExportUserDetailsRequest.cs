@@ -46,7 +46,7 @@ public class AttendanceExportUserDetailsRequestHandler : IRequestHandler<Attenda
     // The parse ignores case; an unknown name throws before any data is read.
     var exportType = Enum.Parse<ExportType>(request.ExportType, true);
     // The rows are passed to the export unawaited, so the export service consumes them.
-    var rows = _attendanceService.GetExportTableWithOvertimeDetailsForUsersAsync(
+    var rows = _attendanceService.GetExportTableWithAttendanceDetailsForUsersAsync(
       request.From,
       request.To,
       request.TeamId,

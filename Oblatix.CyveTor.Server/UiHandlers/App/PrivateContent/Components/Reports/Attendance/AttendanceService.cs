@@ -149,7 +149,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
             return details;
         }
 
-        public async IAsyncEnumerable<object[]> GetExportTableWithOvertimeDetailsForUsersAsync(
+        public async IAsyncEnumerable<object[]> GetExportTableWithAttendanceDetailsForUsersAsync(
             DateOnly from,
             DateOnly to,
             int? teamId,
