@@ -7,7 +7,7 @@ public class StartEndDetails
     public StartEndDetailsHeader Header { get; set; }
     public StartEndDetailsItem[] Items { get; set; }
 
-    public static StartEndDetails CreateFromResult(DateOnly fromDate, DateOnly toDate, Oblatix.CyveTor.Shared.Time.DayStartShift dayStartShift, int? expectedUserWorkInSeconds, DayOfWeek[]? daysOfWeek, Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.RequiredPresence? requiredPresence, Controllers.WebSite.Reports.Analytics.RangeService rangeService, int[] userIds, Dictionary<int, Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.RequiredPresence> expectedPresenceByUser, Dictionary<int, int> expectedUserWorkHoursByUser, IReadOnlyDictionary<DateOnly, Oblatix.CyveTor.Server.WorkFreeDays.WorkDayWithName> workFreeDays, IReadOnlyDictionary<DateOnly, Oblatix.CyveTor.Server.WorkFreeDays.WorkDayWithName> additionalWorkDays, Dictionary<Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork.DayWorkSummaryGroup, Dictionary<DateOnly, Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork.GroupDayWorkSummary[]>> groupedDayWorkSummaries, bool shouldIncludeLeaveType)
+    public static StartEndDetails CreateFromResult(DateOnly fromDate, DateOnly toDate, Oblatix.CyveTor.Shared.Time.DayStartShift dayStartShift, int? expectedUserWorkInSeconds, DayOfWeek[]? daysOfWeek, Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.RequiredPresence? requiredPresence, Controllers.WebSite.Reports.Analytics.RangeService rangeService, int[] userIds, Dictionary<int, Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.RequiredPresence> expectedPresenceByUser, Dictionary<int, int> expectedDurationByUser, IReadOnlyDictionary<DateOnly, Oblatix.CyveTor.Server.WorkFreeDays.WorkDayWithName> workFreeDays, IReadOnlyDictionary<DateOnly, Oblatix.CyveTor.Server.WorkFreeDays.WorkDayWithName> additionalWorkDays, Dictionary<Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork.DayWorkSummaryGroup, Dictionary<DateOnly, Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork.GroupDayWorkSummary[]>> groupedDayWorkSummaries, bool shouldIncludeLeaveType)
     {
         // Dates are inclusive of both ends; a null daysOfWeek keeps every day, an empty array
         // keeps none.
@@ -105,7 +105,7 @@ public class StartEndDetails
 
         var header = StartEndDetailsHeader.CreateFromResult(
             dayStartShift,
-            requiredPresence, expectedUserWorkInSeconds, userIds, expectedUserWorkHoursByUser,
+            requiredPresence, expectedUserWorkInSeconds, userIds, expectedDurationByUser,
             expectedPresenceByUser,
             groupedDayWorkSummaries
         );

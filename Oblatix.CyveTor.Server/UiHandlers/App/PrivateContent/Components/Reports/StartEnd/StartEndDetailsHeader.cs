@@ -14,7 +14,7 @@ public sealed record StartEndDetailsHeader(int? AverageStartTime, int? AverageEn
     int? ExpectedStartTime, int? ExpectedEndTime)
 {
     public static StartEndDetailsHeader CreateFromResult(DayStartShift dayStartShift, RequiredPresence? requiredPresence, int? expectedUserWorkInSeconds,
-        int[] userIds, Dictionary<int, int> expectedUserWorkHoursByUser, Dictionary<int, RequiredPresence> expectedPresenceByUser,
+        int[] userIds, Dictionary<int, int> expectedDurationByUser, Dictionary<int, RequiredPresence> expectedPresenceByUser,
         Dictionary<DayWorkSummaryGroup, Dictionary<DateOnly, GroupDayWorkSummary[]>> groupedDayWorkSummaries)
     {
         var days = groupedDayWorkSummaries.Single().Value.Values.SelectMany(a => a).Where(a => a.DayInterval != null && a.ActiveTime > TimeSpanSeconds.Zero).ToArray();
@@ -23,7 +23,7 @@ public sealed record StartEndDetailsHeader(int? AverageStartTime, int? AverageEn
             days.Length == 0 ? null : ((TimeSpan)days.AverageStartTime(a => a.DayInterval!.Start, dayStartShift).ToTimeSpanSeconds()).StartTimeSpanToSecondsWithDayStartShift(dayStartShift),
             days.Length == 0 ? null : ((TimeSpan)days.AverageEndTime(a => a.DayInterval!.End, dayStartShift).ToTimeSpanSeconds()).EndTimeSpanToSecondsWithDayStartShift(dayStartShift),
             days.Length == 0 ? null : (int)days.Average(a => (long)(a.DayInterval!.End - a.DayInterval.Start)),
-            userIds.Length == 1 ? CustomWorkTimeSettingsHelper.GetExpectedDurationForUser(userIds[0], expectedUserWorkHoursByUser) ?? expectedUserWorkInSeconds : null,
+            userIds.Length == 1 ? CustomWorkTimeSettingsHelper.GetExpectedDurationForUser(userIds[0], expectedDurationByUser) ?? expectedUserWorkInSeconds : null,
             presence.FromTotalSeconds,
             presence.ToTotalSeconds);
     }

@@ -13,13 +13,13 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
     {
         public static StartEndReport CreateFromResult(DayStartShift dayStartShift,
             RequiredPresence requiredPresence,
-            int? expectedUserWorkHours,
+            int? expectedUserWorkInSeconds,
             int groupBy,
             Dictionary<int, RequiredPresence> expectedPresenceByUser,
             Dictionary<int, int> expectedDurationByUser,
             Dictionary<DayWorkSummaryGroup, Dictionary<DateOnly, GroupDayWorkSummary[]>> groupedDayWorkSummaries)
         {
-            var items = GetItems(dayStartShift, requiredPresence, expectedUserWorkHours, groupBy, expectedPresenceByUser, expectedDurationByUser, groupedDayWorkSummaries).ToArray();
+            var items = GetItems(dayStartShift, requiredPresence, expectedUserWorkInSeconds, groupBy, expectedPresenceByUser, expectedDurationByUser, groupedDayWorkSummaries).ToArray();
             // Compliance columns need both report-level bounds set and are never shown when
             // grouped by team, even if per-user presence filled the row counts.
             bool includeComplianceColumns = requiredPresence is { From: not null, To: not null } && groupBy != (int)GroupByUnit.Team;
@@ -31,10 +31,10 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
         private static IEnumerable<StartEndItem> GetItems(
             DayStartShift dayStartShift,
             RequiredPresence? requiredPresence,
-            int? expectedUserWorkHours,
+            int? expectedUserWorkInSeconds,
             int groupBy,
             Dictionary<int, RequiredPresence> expectedPresenceByUser,
-            Dictionary<int, int> expectedUserWorkHoursByUser,
+            Dictionary<int, int> expectedDurationByUser,
             Dictionary<DayWorkSummaryGroup, Dictionary<DateOnly, GroupDayWorkSummary[]>> groupedDayWorkSummaries)
         {
             // Lazy sequence; CreateFromResult materializes it once so the header and items share
@@ -59,7 +59,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 
                 var groupId = GroupIdFromKey(result.GroupId, groupBy);
                 result.ExpectedDuration =
-                    groupId.HasValue ? CustomWorkTimeSettingsHelper.GetExpectedDurationForUser(groupId.Value, expectedUserWorkHoursByUser) ?? expectedUserWorkHours : null;
+                    groupId.HasValue ? CustomWorkTimeSettingsHelper.GetExpectedDurationForUser(groupId.Value, expectedDurationByUser) ?? expectedUserWorkInSeconds : null;
 
                 RequiredPresence requiredFromTo = groupId.HasValue
                     ? CustomWorkTimeSettingsHelper.GetRequiredPresenceForUser(groupId.Value, requiredPresence, expectedPresenceByUser)
